@@ -1,0 +1,61 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+
+namespace ZalbeRio.GoPPC.Utils
+{
+	/// <summary>
+	/// Runs a MethodCallInvoker with its arguments on the control's UI thread. The arguments go
+	/// through a queue because the EventHandler passed to Control.Invoke carries none.
+	/// </summary>
+	public class ControlInvoker
+	{
+
+		private class MethodCall
+		{
+			public MethodCallInvoker invoker;
+			public object[] arguments;
+
+			public MethodCall(MethodCallInvoker invoker, object[] arguments)
+			{
+				this.invoker = invoker;
+				this.arguments = arguments;
+			}
+		}
+
+
+
+		Control control;
+		Queue argumentInvokeList = new Queue();
+
+		public ControlInvoker(Control control)
+		{
+			this.control = control;
+		}
+
+		public void Invoke(MethodCallInvoker invoker, params object[] arguments)
+		{
+			try
+			{
+				argumentInvokeList.Enqueue(new MethodCall(invoker, arguments));
+				control.Invoke(new EventHandler(ControlInvoke));
+			}
+			catch(Exception)
+			{
+			}
+		}
+
+		void ControlInvoke(object sender, EventArgs e)
+		{
+			try
+			{
+				// Takes calls in FIFO order, one queued entry for each Invoke call.
+				MethodCall mc = (MethodCall)argumentInvokeList.Dequeue();
+				mc.invoker(mc.arguments);
+			}
+			catch(Exception)
+			{
+			}
+		}
+	}
+}
