@@ -285,7 +285,7 @@ namespace ZalbeRio.NewsGatorAPI
 			if (yahooMedia.ContentUrl != null && yahooMedia.ContentUrl.Length != 0)
 				writer.WriteAttributeString("url", yahooMedia.ContentUrl);
 
-			writer.WriteAttributeString("filesize", yahooMedia.ContentFilesize.ToString());
+			writer.WriteAttributeString("fileSize", yahooMedia.ContentFilesize.ToString());
 
 			if (yahooMedia.ContentType != null && yahooMedia.ContentType.Length != 0)
 				writer.WriteAttributeString("type", yahooMedia.ContentType);
@@ -311,7 +311,7 @@ namespace ZalbeRio.NewsGatorAPI
 			writer.WriteAttributeString("width", yahooMedia.ContentWidth.ToString());
 
 			if (yahooMedia.ContentLang != null && yahooMedia.ContentLang.Length != 0)
-				writer.WriteAttributeString("lang", yahooMedia.ContentLang);
+				writer.WriteAttributeString("language", yahooMedia.ContentLang);
 
 			if (yahooMedia.StreamingUrl != null && yahooMedia.StreamingUrl.Length !=0)
 			{
@@ -331,8 +331,8 @@ namespace ZalbeRio.NewsGatorAPI
 		}
 
 		/// <summary>
-		/// With useGMTDate, the "r" pattern gives text such as "Sun, 06 Nov 1994 08:49:37 GMT". It
-		/// does not convert to UTC; it labels the stored value GMT as it stands.
+		/// With useGMTDate, the date is converted to UTC and written with the "r" pattern, such as
+		/// "Sun, 06 Nov 1994 08:49:37 GMT", which Convert.ToDateTime reads back as the same time.
 		/// </summary>
 		private void WriteItem(ngFeedItem feedItem, XmlWriter writer, bool useGMTDate)
 		{
@@ -370,14 +370,14 @@ namespace ZalbeRio.NewsGatorAPI
 				writer.WriteElementString("author", feedItem.Author);
 
 			if (feedItem.NGRating != null && feedItem.NGRating.Length != 0)
-				writer.WriteElementString("avgRating", feedItem.NGRating);
+				writer.WriteElementString("ng:avgRating", feedItem.NGRating);
 
 			if (feedItem.Link != null && feedItem.Link.Length != 0)
 				writer.WriteElementString("link", feedItem.Link);
 
 
 			if (useGMTDate)
-				writer.WriteElementString("pubDate", feedItem.PubDate.ToString("r", DateTimeFormatInfo.InvariantInfo));
+				writer.WriteElementString("pubDate", feedItem.PubDate.ToUniversalTime().ToString("r", DateTimeFormatInfo.InvariantInfo));
 			else
 				writer.WriteElementString("pubDate", feedItem.PubDate.ToLocalTime().ToString("F", DateTimeFormatInfo.InvariantInfo));
 

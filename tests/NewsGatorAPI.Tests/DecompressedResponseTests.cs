@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Text;
+using Xunit;
+using ZalbeRio.NewsGatorAPI;
+
+namespace NewsGatorAPI.Tests
+{
+	public class DecompressedResponseTests
+	{
+		[Fact]
+		public void GzipBodyIsReadUnpacked()
+		{
+			string text = new string('x', 5000) + "end";
+			MemoryStream packed = new MemoryStream();
+			using (GZipStream gzip = new GZipStream(packed, CompressionMode.Compress))
+			{
+				byte[] bytes = Encoding.UTF8.GetBytes(text);
+				gzip.Write(bytes, 0, bytes.Length);
+			}
+			using (DiscoveryTests.Server server = new DiscoveryTests.Server().Add("gz", "text/plain", packed.ToArray(), "gzip"))
+			{
+				// the class is internal to the library and has no caller there yet
+				Type type = typeof(ngFeed).Assembly.GetType("ZalbeRio.NewsGatorAPI.HttpWebResponseDecompressed");
+				WebResponse response = (WebResponse)Activator.CreateInstance(type, WebRequest.Create(server.Url + "gz"));
+				using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+					Assert.Equal(text, reader.ReadToEnd());
+				response.Close();
+			}
+		}
+	}
+}
