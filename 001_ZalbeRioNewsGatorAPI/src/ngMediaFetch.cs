@@ -25,10 +25,21 @@ namespace ZalbeRio.NewsGatorAPI
 
 		#region Local Enumerators
 		/// <summary>
-		/// Apart from NOT_STARTED, each value is a distinct power of two.
+		/// Apart from NOT_STARTED, each value is a distinct power of two. The integer values are
+		/// written to the feed cache. The program's other names for the same states: not yet
+		/// downloaded UNDOWNLOADED, mfsNone; downloading Progress, DOWNLOADING, mfsInProcess;
+		/// stopped, to be resumed, None, PARTIAL, mfsCanceled; failed Fail, mfsFailed; done Local,
+		/// DOWNLOADED, mfsComplete. UNKNOWN_LENGTH (resumable, size unknown) and NOMEDIA (a list
+		/// row without media) mean states of their own.
 		/// </summary>
 		public enum MediaState {
-			NOT_STARTED = 0, COMPLETE = 1, DELETED=2, STOPPED=4, FAILED=8, IN_PROCESS=16}
+			NOT_STARTED = 0, COMPLETE = 1, DELETED=2, STOPPED=4, FAILED=8, IN_PROCESS=16,
+			UNDOWNLOADED = NOT_STARTED, mfsNone = NOT_STARTED,
+			Progress = IN_PROCESS, DOWNLOADING = IN_PROCESS, mfsInProcess = IN_PROCESS,
+			None = STOPPED, PARTIAL = STOPPED, mfsCanceled = STOPPED,
+			Fail = FAILED, mfsFailed = FAILED,
+			Local = COMPLETE, DOWNLOADED = COMPLETE, mfsComplete = COMPLETE,
+			UNKNOWN_LENGTH = 32, NOMEDIA = 64}
 		
 		#endregion
 
@@ -241,15 +252,16 @@ namespace ZalbeRio.NewsGatorAPI
 				else {
 					req = (HttpWebRequest) WebRequest.Create(url);
 					req.Method = "GET";
+					req.AddRange ((int) prevLength);
 
 					HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
 					stream = resp.GetResponseStream();
 
-					// Size was unknown, so take it from the header; a header that does not parse
-					// leaves fileSize at -1.
+					// Size was unknown, so take it from the header, which counts the bytes after
+					// prevLength; a header that does not parse leaves fileSize at -1.
 					if ( fileSize == -1 && resp.Headers ["Content-Length"] != null ) {
 						try { 
-							fileSize = Convert.ToInt64 (resp.Headers ["Content-Length"].ToString()); 
+							fileSize = prevLength + Convert.ToInt64 (resp.Headers ["Content-Length"].ToString()); 
 							fileSizeString = CreateByteString (fileSize);
 							if ( prevLength >= fileSize ) {
 								allreadyDownloaded = true;
@@ -274,8 +286,6 @@ namespace ZalbeRio.NewsGatorAPI
 							}
 							throw new Exception ("There is not enough space in " + localPath + " to download this media file");
 						}
-				
-						req.AddRange ((int) prevLength);
 
 						args = new MediaArgs (itemId, feedID, fileSize, fileSizeString, 0, "0 bps", url);
 						if (GetMediaDownloadStartHandler != null) {
