@@ -11,8 +11,6 @@ using ZalbeRio.NewsGatorAPI;
 using ZalbeRio.NewsGatorAPI.com.newsgator.services.location;
 using ZalbeRio.GoPPC.Utils;
 using ZalbeRio.GoPPC.Utils.Crypto;
-using ZalbeRio.GoPPC.PIM.NewsGator;
-using ZalbeRio.GoPPC.XmlParsing;
 using ZalbeRio.GoPPC.Controls;
 using Microsoft.WindowsCE.Forms;
 

@@ -9,14 +9,9 @@ using System.Windows.Forms;
 using ZalbeRio.GoPIM;
 using ZalbeRio.GoPPC.Controls;
 using ZalbeRio.GoPPC.Utils;
-using ZalbeRio.NTLMAuthentication;
 
-using NewsGatorAPI;
 
 using FeedFinder;
-using FeedFinder.Logic;
-using FeedFinder.Schema;
-using FeedFinder.Favorites;
 
 
 #endregion

@@ -407,7 +407,7 @@ namespace ZalbeRio.GoPPC
             // clip this post
             if (!feedItem.Clipped)
             {
-                com.newsgator.services.postItem.ClippedPost clippedPost = new com.newsgator.services.postItem.ClippedPost();
+                NewsGatorAPI.com.newsgator.services.postItem.ClippedPost clippedPost = new NewsGatorAPI.com.newsgator.services.postItem.ClippedPost();
                 clippedPost.PostId = feedItem.Id;
                 clippedPost.FolderId = -1;
 

@@ -26,6 +26,9 @@ namespace ZalbeRio.GoPPC {
 
 		private System.Windows.Forms.MainMenu mainMenu1;
 
+		/// <summary>  The outline file in the program folder that the tree is built from. </summary>
+		protected string opmlFile = "folders.opml";
+
 		public FrmFolders(FrmHome parent) {
 			//
 			// Required for Windows Form Designer support
@@ -179,7 +182,7 @@ namespace ZalbeRio.GoPPC {
 			doc.XmlResolver = null;
 			
 			// The outline is read from the directory that holds the executing assembly.
-			string fileName = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName) + "\\folders.opml";
+			string fileName = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName) + "\\" + opmlFile;
 			
 			// With no outline file, the tree stays hidden and the dialog shows nothing, without an
 			// error.

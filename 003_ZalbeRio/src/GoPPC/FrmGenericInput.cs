@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 using Microsoft.WindowsCE.Forms;
 
 using ZalbeRio.GoPPC.Utils;
-using ZalbeRio.GarbeBexAPI;
+using ZalbeRio.NewsGatorAPI;
 using FeedFinder;
 
 using OpenNETCF.Windows.Forms;

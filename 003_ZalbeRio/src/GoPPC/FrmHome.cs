@@ -4891,7 +4891,7 @@ namespace ZalbeRio.GoPPC
 					StoreManager sm = new StoreManager(feed, xmlFileName);
 					sm.Store(false, true);
 					
-					globals.RemoveMedia(feed.Id.ToString());
+					globals.RemoveMedia(args.Id);
 				}
 			}
 			catch(System.Exception ex) { Globals.LogException("FrmHome::DownloadComplete", string.Empty, ex.Message, ref globals.Offset); }

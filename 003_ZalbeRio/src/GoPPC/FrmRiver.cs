@@ -469,7 +469,7 @@ namespace ZalbeRio.GoPPC {
                     if (!curPost.Clipped)
                     {
                         // Quick clip the post
-                        com.newsgator.services.postItem.ClippedPost clip = new com.newsgator.services.postItem.ClippedPost();
+                        NewsGatorAPI.com.newsgator.services.postItem.ClippedPost clip = new NewsGatorAPI.com.newsgator.services.postItem.ClippedPost();
                         clip.PostId = curPost.Id;
                         clip.FolderId = -1;
                         

@@ -570,7 +570,7 @@ namespace ZalbeRio.GoPPC
 
                 // The feed item is looked up with SelectedTask, but the detail form is opened with
                 // SelectedItem.
-                ZalbeRio.NewsGatorAPI.ngFeedItem theFeedItem = (ZalbeRio.NewsGatorAPI.ngFeedItem)searchFauxFeed.FeedItems[(int)lstResults.SelectedTask];
+                ZalbeRio.NewsGatorAPI.ngFeedItem theFeedItem = (ZalbeRio.NewsGatorAPI.ngFeedItem)searchFauxFeed.FeedItems[lstResults.SelectedTask];
                 frmFeedItemDetail = new FrmFeedItemDetail(this, searchFauxFeed.FeedItems, (int)lstResults.SelectedItem, String.Empty);
                 frmFeedItemDetail.Show();
             }

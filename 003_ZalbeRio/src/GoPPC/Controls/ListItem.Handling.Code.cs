@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
-using ZalbeRio.GarbeBexAPI;
+using ZalbeRio.NewsGatorAPI;
 
 namespace ZalbeRio.GoPPC.Controls
 {

@@ -5,6 +5,11 @@ using System.Windows.Forms;
 namespace ZalbeRio.GoPPC.Utils
 {
 	/// <summary>
+	/// Every marshalled call takes its arguments as a single object array.
+	/// </summary>
+	public delegate void MethodCallInvoker(object[] o);
+
+	/// <summary>
 	/// Runs a MethodCallInvoker with its arguments on the control's UI thread. The arguments go
 	/// through a queue because the EventHandler passed to Control.Invoke carries none.
 	/// </summary>

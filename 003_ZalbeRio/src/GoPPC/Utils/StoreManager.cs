@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Windows.Forms;
 using System.ComponentModel;
+using System.Threading;
 using ZalbeRio.NewsGatorAPI;
 using ZalbeRio.GoPPC.Utils;
 using ZalbeRio.GoPPC.Controls;
@@ -42,6 +43,77 @@ namespace ZalbeRio.GoPPC.Utils
 			this.feed = feed;
 			feedId = feed.Id;
 			this.feedFile = feedFile;
+		}
+
+		/// <summary>
+		/// Writes the feed to its file. Read items are kept only when saveUnreadItems is true. On
+		/// the background path the form learns of completion through FeedStored; the synchronous
+		/// path returns with no callback.
+		/// </summary>
+		public void Store(bool useBackgroundThread, bool saveUnreadItems)
+		{
+			this.saveUnreadItems = saveUnreadItems;
+			if (useBackgroundThread)
+			{
+				try
+				{
+					Thread storeThread = new Thread(StatePeristenceWorker);
+					storeThread.Start();
+				}
+				catch (Exception)
+				{
+					// If the thread cannot start, the form is still told, so it does not wait for
+					// a save that never runs.
+					if (parent != null)
+						controlInvoker.Invoke(new MethodCallInvoker(((FrmHome)parent).FeedStored), new object[] { this.feed });
+				}
+			}
+			else
+			{
+				WriteFeedFile();
+			}
+		}
+
+		/// <summary>
+		/// This runs on a worker thread. FeedStored is marshalled to the UI thread through the
+		/// invoker.
+		/// </summary>
+		private void StatePeristenceWorker()
+		{
+			WriteFeedFile();
+			if (parent != null)
+				controlInvoker.Invoke(new MethodCallInvoker(((FrmHome)parent).FeedStored), new object[] { this.feed });
+		}
+
+		private void WriteFeedFile()
+		{
+			XmlTextWriter xmlWriter = null;
+			try
+			{
+				xmlWriter = new XmlTextWriter(feedFile, System.Text.Encoding.UTF8);
+				xmlWriter.WriteStartDocument();
+				xmlWriter.WriteStartElement("rss");
+				xmlWriter.WriteAttributeString("version", "2.0");
+				// Declares the "ng" and "media" prefixes on the root. The restore code matches on
+				// the prefixed names "ng:id", "media:content" and so on, so the prefixes must stay.
+				xmlWriter.WriteAttributeString("xmlns", "ng", null, "http://newsgator.com/schema/opml");
+				xmlWriter.WriteAttributeString("xmlns", "media", null, "http://search.yahoo.com/mrss/");
+				feed.Serialize(ref xmlWriter, saveUnreadItems);
+			}
+			catch (Exception)
+			{ }
+			finally
+			{
+				if (xmlWriter != null)
+				{
+					// Closes the "rss" element opened above. The file is only a complete document
+					// once this and WriteEndDocument have run.
+					xmlWriter.WriteEndElement();
+					xmlWriter.WriteEndDocument();
+					xmlWriter.Flush();
+					xmlWriter.Close();
+				}
+			}
 		}
 		
 

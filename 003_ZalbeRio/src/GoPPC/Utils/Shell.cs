@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Runtime.InteropServices;
 
-namespace ZalbeRio.SmartReadPPC.Utils
+namespace ZalbeRio.GoPPC.Utils
 {
     /// <summary>
     /// Field order and types must match the native SHELLEXECUTEINFO layout, because the struct is

@@ -1,0 +1,104 @@
+using System.IO;
+using Xunit;
+using ZalbeRio.GoPPC.Utils;
+using ZalbeRio.NewsGatorAPI;
+
+namespace GoPPC.Tests
+{
+	/// <summary>
+	/// The feed files that StoreManager writes and FrmHome's media callbacks rewrite, as the feed
+	/// list reads them back.
+	/// </summary>
+	public class FeedCacheTests
+	{
+		private static ngFeed MakeFeed()
+		{
+			ngFeed feed = new ngFeed();
+			feed.Id = 42;
+			feed.Title = "Podcast";
+			feed.FeedItems.Add(MakeItem("p1", false, false, ngMediaFetch.MediaState.PARTIAL));
+			feed.FeedItems.Add(MakeItem("p2", true, true, ngMediaFetch.MediaState.DOWNLOADED));
+			return feed;
+		}
+
+		private static ngFeedItem MakeItem(string id, bool read, bool clipped, ngMediaFetch.MediaState state)
+		{
+			ngFeedItem item = new ngFeedItem();
+			item.Id = id;
+			item.Title = "Episode " + id;
+			item.Description = "Notes " + id;
+			item.Read = read;
+			item.Clipped = clipped;
+			item.Media = new ngMedia("http://127.0.0.1/" + id + ".mp3", 1000, "audio/mpeg", state);
+			return item;
+		}
+
+		[Fact]
+		public void StoreThenRestoreKeepsPostsAndMediaStatesAndDropsReadPostsWhenAsked()
+		{
+			using (Home home = new Home())
+			{
+				string file = Path.Combine(home.FeedStorage, "42.xml");
+				new StoreManager(MakeFeed(), file).Store(false, true);
+
+				ngFeed back = StoreManager.RestorePostsFromCache(file);
+				Assert.Equal(42, back.Id);
+				Assert.Equal("Podcast", back.Title);
+				Assert.Equal(2, back.FeedItems.Count);
+				ngItem p1 = back.FeedItems["p1"];
+				ngItem p2 = back.FeedItems["p2"];
+				Assert.Equal("Episode p1", p1.Title);
+				Assert.Equal("Notes p1", p1.Description);
+				Assert.False(p1.Read);
+				Assert.True(p2.Read);
+				Assert.True(p2.Clipped);
+				Assert.Equal(ngMediaFetch.MediaState.PARTIAL, p1.Media.State);
+				Assert.Equal(ngMediaFetch.MediaState.DOWNLOADED, p2.Media.State);
+				Assert.Equal("http://127.0.0.1/p1.mp3", p1.Media.Url);
+				Assert.Equal(1000, p1.Media.Length);
+
+				new StoreManager(MakeFeed(), file).Store(false, false);
+				back = StoreManager.RestorePostsFromCache(file);
+				Assert.Equal("p1", ((ngItem)Assert.Single(back.FeedItems)).Id);
+			}
+		}
+
+		/// <summary>
+		/// A download's start, stop and completion reach the feed file in the states that the
+		/// post list's media menu acts on: stop leaves a download it resumes (PARTIAL), and
+		/// completion one it plays (DOWNLOADED), read, queued for the server and no longer
+		/// registered.
+		/// </summary>
+		[Fact]
+		public void MediaCallbacksStoreTheStatesTheListActsOn()
+		{
+			using (Home home = new Home())
+			{
+				ngFeed feed = MakeFeed();
+				feed.FeedItems["p1"].Media.State = ngMediaFetch.MediaState.UNDOWNLOADED;
+				new StoreManager(feed, Path.Combine(home.FeedStorage, "42.xml")).Store(false, true);
+				ngMediaFetch fetch = new ngMediaFetch(42, "p1", home.FeedStorage, "p1.mp3", "http://127.0.0.1/p1.mp3", 1000);
+				home.Form.MyGlobals.AddMedia("p1", fetch);
+				MediaArgs args = new MediaArgs("p1", 42, 1000, "1000", 0, "0 bps", "http://127.0.0.1/p1.mp3");
+
+				home.Form.DownloadStart(args);
+				Assert.Equal(ngMediaFetch.MediaState.DOWNLOADING, Restore(home).Media.State);
+
+				home.Form.DownloadStop(args);
+				Assert.Equal(ngMediaFetch.MediaState.PARTIAL, Restore(home).Media.State);
+
+				home.Form.DownloadComplete(args);
+				ngItem p1 = Restore(home);
+				Assert.Equal(ngMediaFetch.MediaState.DOWNLOADED, p1.Media.State);
+				Assert.True(p1.Read);
+				Assert.Equal(new object[] { "42:p1,R1,0;0;0" }, home.Form.MyGlobals.updatedPostsCollection.ToArray());
+				Assert.Null(home.Form.MyGlobals.GetMedia("p1"));
+			}
+		}
+
+		private static ngItem Restore(Home home)
+		{
+			return StoreManager.RestorePostsFromCache(home.FeedStorage, 42).FeedItems["p1"];
+		}
+	}
+}
