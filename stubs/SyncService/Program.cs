@@ -1,15 +1,18 @@
 // Stand-in for the online feed-sync service that library 001's Sync calls (PLAN.md, protocol.md).
-// Start: dotnet SyncService.dll --urls http://127.0.0.1:PORT [--data FOLDER] [--accounts FILE] [--latest VERSION]
+// Start: dotnet SyncService.dll --urls http://127.0.0.1:PORT [--data FOLDER] [--accounts FILE] [--latest VERSION] [--feeds DIR]
 // FOLDER (default: data beside the dll) gets state.json and outbox.txt; FILE (default: accounts.txt
 // beside the dll) lists "user password" lines; VERSION (default 0.0.0) is what CheckForUpdates
 // compares with. Endpoints: /feed, /subscription, /postItem, /location, /utility, each behind
-// HTTP Basic authentication.
+// HTTP Basic authentication. DIR, when given, is served at /feeds/ without authentication, as the web
+// sites that feeds, OPML files and media come from.
 using System;
 using System.IO;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.FileProviders;
+using Microsoft.AspNetCore.StaticFiles;
 using SoapCore;
 
 namespace SyncService
@@ -32,6 +35,15 @@ namespace SyncService
 			builder.Services.AddSingleton<ILocationService>(s => s.GetService<Service>());
 			builder.Services.AddSingleton<IUtilityService>(s => s.GetService<Service>());
 			IApplicationBuilder app = builder.Build();
+			if (config["feeds"] != null)
+			{
+				FileExtensionContentTypeProvider types = new FileExtensionContentTypeProvider();
+				types.Mappings[".rss"] = "application/rss+xml";
+				types.Mappings[".atom"] = "application/atom+xml";
+				types.Mappings[".opml"] = "text/xml+opml";
+				app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(Path.GetFullPath(config["feeds"])),
+					RequestPath = "/feeds", ContentTypeProvider = types, ServeUnknownFileTypes = true });
+			}
 			app.Use(async (context, next) =>
 			{
 				string user = store.Authenticate(context.Request.Headers.Authorization);

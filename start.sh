@@ -1,0 +1,26 @@
+#!/usr/bin/env bash
+# Starts the program the way its users start it, against the stand-ins: builds the solution, starts
+# the sync-service stand-in on 127.0.0.1:5080 (it also serves samples/ at /feeds/), then runs the
+# program under Mono from its build folder, where AppConfig.xml points it at the stand-in. Without a
+# display it runs under Xvfb (display :99) with a small window manager; see README.md.
+set -euo pipefail
+cd "$(dirname "$0")"
+root=$(pwd)
+dotnet build ZalbeRio.sln -v q -nologo
+pids=()
+trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
+mkdir -p run/service
+dotnet stubs/SyncService/bin/Debug/net10.0/SyncService.dll --urls http://127.0.0.1:5080 \
+	--data "$root/run/service" --feeds "$root/samples" > run/service.log 2>&1 &
+pids+=($!)
+if [ -z "${DISPLAY:-}" ]; then
+	export DISPLAY=:99
+	Xvfb :99 -screen 0 480x640x24 > run/xvfb.log 2>&1 &
+	pids+=($!)
+	sleep 1
+	matchbox-window-manager -use_titlebar no > run/wm.log 2>&1 &
+	pids+=($!)
+fi
+until curl -s -o /dev/null http://127.0.0.1:5080/feeds/news.rss; do sleep 0.5; done
+cd 003_ZalbeRio/src/GoPPC/bin/Debug/net48
+MONO_IOMAP=all mono ZalbeRio.GoPPC.exe
