@@ -2,7 +2,7 @@
 # Starts the program the way its users start it, against the stand-ins: builds the solution, starts
 # the sync-service stand-in on 127.0.0.1:5080 (it also serves samples/ at /feeds/), then runs the
 # program under Mono from its build folder, where AppConfig.xml points it at the stand-in. Without a
-# display it runs under Xvfb (display :99) with a small window manager; see README.md.
+# display it runs under Xvfb, on the first free display, with a small window manager; see README.md.
 set -euo pipefail
 cd "$(dirname "$0")"
 root=$(pwd)
@@ -14,10 +14,12 @@ dotnet stubs/SyncService/bin/Debug/net10.0/SyncService.dll --urls http://127.0.0
 	--data "$root/run/service" --feeds "$root/samples" > run/service.log 2>&1 &
 pids+=($!)
 if [ -z "${DISPLAY:-}" ]; then
-	export DISPLAY=:99
-	Xvfb :99 -screen 0 480x640x24 > run/xvfb.log 2>&1 &
+	rm -f run/display
+	Xvfb -displayfd 3 -screen 0 480x640x24 3> run/display 2> run/xvfb.log &
 	pids+=($!)
-	sleep 1
+	until [ -s run/display ]; do sleep 0.2; done
+	export DISPLAY=:$(cat run/display)
+	echo "The program runs on display $DISPLAY"
 	matchbox-window-manager -use_titlebar no > run/wm.log 2>&1 &
 	pids+=($!)
 fi

@@ -1395,6 +1395,15 @@ namespace ZalbeRio.GoPPC
                     #region Reset local cache
 					if(frmAllSettings.NewLocation == true || frmAllSettings.NewUser == true)
 					{
+						// A location chosen by name syncs from now on, as it does at start-up.
+						if(frmAllSettings.NewUser == false)
+						{
+							foreach (ngLocation l in locations)
+							{
+								if(l.Name == settings.GetSetting("NewsGatorLocation", string.Empty)) { sync.Location = l; break; }
+							}
+						}
+
 						treFeeds.Nodes.Clear();
 
 		                ZalbeRio.NewsGatorAPI.ngTreeNode allfeeds = new ZalbeRio.NewsGatorAPI.ngTreeNode();
@@ -3382,8 +3391,8 @@ namespace ZalbeRio.GoPPC
         }
 
 		/// <summary>
-		/// Sends copies of all clipped posts in one call. The list is cleared only after ClipPosts
-		/// returns, so a failed send keeps them.
+		/// Sends copies of all clipped posts in one call. The list and posts2.dat are cleared only
+		/// after ClipPosts returns, so a failed send keeps them.
 		/// </summary>
 		private void UpdateClippedPosts()
 		{
@@ -3401,6 +3410,8 @@ namespace ZalbeRio.GoPPC
 
 			sync.ClipPosts(cp);
 			globals.clippedPosts.Clear();
+			string clippedPosts = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName) + "\\" + "posts2.dat";
+			if(File.Exists(clippedPosts)) { File.Delete(clippedPosts); }
 		}
 
         /// <summary>
@@ -3897,6 +3908,10 @@ namespace ZalbeRio.GoPPC
 		/// </summary>
 		private void RefreshTreeView(Globals.MessageState messageState)
 		{
+			// The splash's message loop ends before the tree is shown: the windowing layer serves
+			// both threads from one connection, and the splash's loop would take the expose event
+			// that expanding the tree waits for.
+			CloseSplash();
 			treFeeds.Visible = false;
 			lblNoFeeds.Visible = false;
             
