@@ -42,6 +42,7 @@ namespace ZalbeRio.NewsGatorAPI
 				newRiverItem.Title = item.Title.Trim(); 
 				newRiverItem.Link = item.Link;
 				newRiverItem.Description = item.Description.Trim();
+				newRiverItem.Read = item.Read;
 
 				// sorting to maintain chronology.
 				// sorting current set of items (based on posts) - stored in the river

@@ -126,6 +126,12 @@ namespace SyncService
 					enclosure.SetAttribute("length", post.EnclosureLength ?? "0");
 					enclosure.SetAttribute("type", post.EnclosureType ?? string.Empty);
 				}
+				if (post.MediaContent != null)
+				{
+					XmlDocument media = new XmlDocument();
+					media.LoadXml(post.MediaContent);
+					item.AppendChild(doc.ImportNode(media.DocumentElement, true));
+				}
 			}
 			return doc;
 		}

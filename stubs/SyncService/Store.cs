@@ -33,6 +33,8 @@ namespace SyncService
 		public string EnclosureUrl { get; set; }
 		public string EnclosureLength { get; set; }
 		public string EnclosureType { get; set; }
+		/// <summary>  The item's media:content element as fetched (Yahoo Media RSS), or null. </summary>
+		public string MediaContent { get; set; }
 		public long Seq { get; set; }
 	}
 
@@ -124,6 +126,7 @@ namespace SyncService
 		private static readonly XNamespace atom = "http://www.w3.org/2005/Atom";
 		private static readonly XNamespace dc = "http://purl.org/dc/elements/1.1/";
 		private static readonly XNamespace content = "http://purl.org/rss/1.0/modules/content/";
+		private static readonly XNamespace media = "http://search.yahoo.com/mrss/";
 		private readonly string statePath;
 		private readonly Dictionary<string, string> accounts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
@@ -219,6 +222,7 @@ namespace SyncService
 						EnclosureUrl = (string)enclosure?.Attribute("url"),
 						EnclosureLength = (string)enclosure?.Attribute("length"),
 						EnclosureType = (string)enclosure?.Attribute("type"),
+						MediaContent = item.Element(media + "content")?.ToString(SaveOptions.DisableFormatting),
 					};
 					post.Key = (string)item.Element("guid") ?? post.Link ?? post.Title;
 					feed.Items.Add(post);

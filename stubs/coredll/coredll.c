@@ -170,8 +170,9 @@ void *LocalFree(void *memory)
 }
 
 /*
- * Opens lpFile with xdg-open, the desktop's handler for files and URLs, left running on its own.
- * Without xdg-open the file is reported on stderr and the call fails with ERROR_NO_ASSOCIATION.
+ * Opens lpFile with xdg-open, the desktop's handler for files and URLs, left running on its own;
+ * in a file's path, backslashes are read as slashes. Without xdg-open the file is reported on
+ * stderr and the call fails with ERROR_NO_ASSOCIATION.
  */
 int ShellExecuteEx(SHELLEXECUTEINFO *info)
 {
@@ -182,6 +183,10 @@ int ShellExecuteEx(SHELLEXECUTEINFO *info)
 	int status = 1;
 
 	utf16_to_utf8(info->lpFile, file, sizeof file);
+	if (strstr(file, "://") == NULL)
+		for (char *p = file; *p; p++)
+			if (*p == '\\')
+				*p = '/';
 	if (posix_spawn(&pid, "/bin/sh", NULL, NULL, argv, environ) == 0 && waitpid(pid, &status, 0) < 0)
 		status = 1;
 	if (status != 0) {

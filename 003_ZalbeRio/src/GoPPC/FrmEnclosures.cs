@@ -206,6 +206,9 @@ namespace ZalbeRio.GoPPC
 						if (selectedRow < 0)
 							selectedRow = 0;
 
+						// The files are listed again into a new list, which the grid then binds anew.
+						myMedia = new ArrayList();
+						GetMedia();
 						RefreshUI();
 
 						// The count check keeps the new selection inside the list when the
@@ -487,7 +490,8 @@ namespace ZalbeRio.GoPPC
 			col1.HeaderText = "Name";
 			col1.MappingName = "Name";
 
-			FieldInfo fi = this.grdEnclosures.GetType().GetField("m_sbVert", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
+			// The grid's vertical scroll bar: m_sbVert on the device, vert_scrollbar in Mono's DataGrid.
+			FieldInfo fi = this.grdEnclosures.GetType().GetField("vert_scrollbar", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
 			VScrollBar scrollBar = (VScrollBar)fi.GetValue(this.grdEnclosures);
 
 			// The Name column takes whatever width the 60-pixel Date column and a 4-pixel margin

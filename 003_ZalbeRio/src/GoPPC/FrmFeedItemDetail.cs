@@ -553,7 +553,7 @@ namespace ZalbeRio.GoPPC
                     }
                     feedItem.ClickThruCount += 1;
                     feedItem.Read = true;
-                    frmHome.MyGlobals.AddToUpdatedPosts(((FrmFeedItems)parentForm).feed.Id.ToString(), feedItem);
+                    frmHome.MyGlobals.AddToUpdatedPosts(((ngRiverItem)feedItem).FeedId.ToString(), feedItem);
                 }
             }
             catch (Exception oe)

@@ -576,6 +576,22 @@ namespace ZalbeRio.GoPPC.Controls
 
 		}
 
+		/// <summary>
+		/// The arrow keys reach OnKeyDown, as on the device, instead of moving the focus.
+		/// </summary>
+		protected override bool IsInputKey(Keys keyData)
+		{
+			switch (keyData)
+			{
+				case Keys.Up:
+				case Keys.Down:
+				case Keys.Left:
+				case Keys.Right:
+					return true;
+			}
+			return base.IsInputKey(keyData);
+		}
+
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
 			try
@@ -696,7 +712,9 @@ namespace ZalbeRio.GoPPC.Controls
       try
       {
         // A tap outside any item leaves the selection unchanged. The lookup below then uses the
-        // previous selection, or throws into the catch when nothing is selected.
+        // previous selection, or throws into the catch when nothing is selected. As for the Down
+        // key, a scroll that EnsureVisible makes must not move the selection to the new top.
+        silentScrollBarChange = true;
         SelectedItem = HitTest(e.X, e.Y);
         TaskListItem item = (TaskListItem)List[SelectedItem];
         // Separators can be selected by tap, but the mouse event is not passed on for them.
