@@ -84,6 +84,8 @@ namespace NewsGatorAPI.Tests
 					if (path == SlowPath) { Thread.Sleep(5000); }
 					lock (documents) { documents.TryGetValue(path, out text); }
 					context.Response.StatusCode = text == null ? 404 : 200;
+					if (path.EndsWith(".rss")) { context.Response.ContentType = "application/rss+xml"; }
+					if (path.EndsWith(".opml")) { context.Response.ContentType = "text/xml"; }
 					byte[] body = Encoding.UTF8.GetBytes(text ?? "missing");
 					context.Response.OutputStream.Write(body, 0, body.Length);
 					context.Response.Close();

@@ -606,6 +606,11 @@ namespace ZalbeRio.GoPPC
 					mnuCheckVersion.Text = "Check for New";
 					mnuCheckVersion.Click += new EventHandler(this.mnuVersionCheckForNew_Click);
 					this.mnuMenu.MenuItems.Add(mnuCheckVersion);
+
+					MenuItem mnuClipping = new MenuItem();
+					mnuClipping.Text = "Quick Clip Folder";
+					mnuClipping.Click += new EventHandler(this.mnuClipping_Click);
+					this.mnuMenu.MenuItems.Add(mnuClipping);
 					break;
 				case View.SYNCHRONIZATION:
 					this.mnuLeft.Text = "Save";
@@ -1747,9 +1752,8 @@ namespace ZalbeRio.GoPPC
 			double totalDouble = Convert.ToDouble(total);
 
 			// The clamp keeps the value inside the ProgressBar's default range of 0 to 100, whose
-			// setter throws outside it. A free size of 0 makes the division infinite, and the
-			// clamp caps that at 100.
-			double pctFree = Math.Floor((totalDouble / freeDouble) * 100);
+			// setter throws outside it.
+			double pctFree = Math.Floor((freeDouble / totalDouble) * 100);
 			if (pctFree > 100)
 			{
 				pctFree = 100;
@@ -1906,7 +1910,7 @@ namespace ZalbeRio.GoPPC
 			double freeDouble = Convert.ToDouble(free);
 			double totalDouble = Convert.ToDouble(total);
 
-			double pctFree = Math.Floor((totalDouble / freeDouble) * 100);
+			double pctFree = Math.Floor((freeDouble / totalDouble) * 100);
 			if (pctFree > 100)
 			{
 				pctFree = 100;
@@ -1950,6 +1954,7 @@ namespace ZalbeRio.GoPPC
 					parent.MySettings.SetSetting("EnclosureStorage",frm.Directory.Trim());
 					this.txtEnclosureStorageLocation.Text = frm.Directory.Trim();
 					this.SetEnclosureProgressBarLevel(this.txtEnclosureStorageLocation.Text);
+					this.persistChanges = true;
 				}
 			}
 			catch (Exception)

@@ -161,13 +161,15 @@ namespace ZalbeRio.GoPPC {
 				// move and the new-folder code use.
 				rootNode.Text = "\\";
 				rootNode.Tag = rootNode.Text;
-				treDirectory.Nodes.Add(rootNode);
 				
 				DirectoryInfo rootParentInfo = new DirectoryInfo(rootNode.Tag.ToString());
 				// If the root is missing, the tree stays empty and closing with Done keeps asking
 				// for a selection.
 				if (rootParentInfo.Exists) {
 					BuildDirectoryTree(rootNode);
+					// Added once built: a tree takes each node slowly, and a Linux root holds tens
+					// of thousands of folders.
+					treDirectory.Nodes.Add(rootNode);
 					
 					// Preselects the node matching the old directory, so Done without changes
 					// moves nothing.
@@ -312,7 +314,9 @@ namespace ZalbeRio.GoPPC {
 			// skipped, keeping any nodes already added.
 			try {
 				DirectoryInfo info = new DirectoryInfo(node.Tag.ToString());
-				if (info.Exists) {
+				// A link is listed but not walked: it leads back into folders the walk already
+				// holds, endlessly so for a link to a parent (a Linux root has such links).
+				if (info.Exists && (info.Attributes & FileAttributes.ReparsePoint) == 0) {
 					foreach (DirectoryInfo directory in info.GetDirectories()) {
 						TreeNode newNode = new TreeNode();
 						newNode.Text = directory.Name;

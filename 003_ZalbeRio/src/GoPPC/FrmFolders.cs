@@ -140,7 +140,13 @@ namespace ZalbeRio.GoPPC {
 			}		
 		}
 
+		/// <summary>
+		/// The callers read treeView.SelectedNode after the dialog has closed. Mono destroys a
+		/// dialog's handles then, and a tree without a handle reports the node selected before it
+		/// had one, so the tree leaves the form first and keeps the chosen node.
+		/// </summary>
 		private void FrmFolders_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
+			this.Controls.Remove(this.treeView);
 		}
 
 		private void FrmFolders_Resize(object sender, System.EventArgs e) {

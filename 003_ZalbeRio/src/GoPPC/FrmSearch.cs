@@ -390,14 +390,15 @@ namespace ZalbeRio.GoPPC
                             {
                                 sortDescending = true;
                             }
+                            // Results are cleared before parsing because Parse and ParseFeeds
+                            // only append. Post results are loaded into searchFauxFeed.
                             if (searchType == "posts")
                             {
+                                this.searchFauxFeed.FeedItems.Clear();
                                 this.searchFauxFeed.Parse(oRoot, 0, sortDescending);
                             }
                             else
                             {
-                                // Feed results are cleared before parsing because ParseFeeds only
-                                // appends. Post results are loaded into searchFauxFeed.
                                 this.feeds.Clear();
                                 ParseFeeds(oRoot);
                             }
@@ -660,7 +661,7 @@ namespace ZalbeRio.GoPPC
 				}
 
 				ngFeedItem f = (ngFeedItem)this.searchFauxFeed.FeedItems[this.lstResults.SelectedTask];
-				this.frmFeedItemDetail = new FrmFeedItemDetail(this,this.searchFauxFeed.FeedItems,this.lstResults.SelectedItem,string.Empty);
+				this.frmFeedItemDetail = new FrmFeedItemDetail(this,this.searchFauxFeed.FeedItems,this.searchFauxFeed.FeedItems.IndexOf(f),string.Empty);
 				this.frmFeedItemDetail.Show();
 			}
 		}

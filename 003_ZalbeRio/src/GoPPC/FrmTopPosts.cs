@@ -540,7 +540,8 @@ namespace ZalbeRio.GoPPC
             }
 
             // The sort setting only affects how Parse orders FeedItems. The list below re-sorts by
-            // date as items are inserted.
+            // date as items are inserted. Parse only appends, so the last range's posts go first.
+            searchFauxFeed.FeedItems.Clear();
             searchFauxFeed.Parse(results, 0, descending);
 
             //
@@ -568,10 +569,9 @@ namespace ZalbeRio.GoPPC
                     frmFeedItemDetail = null;
                 }
 
-                // The feed item is looked up with SelectedTask, but the detail form is opened with
-                // SelectedItem.
+                // The list is sorted apart from FeedItems, so the post is found by its id.
                 ZalbeRio.NewsGatorAPI.ngFeedItem theFeedItem = (ZalbeRio.NewsGatorAPI.ngFeedItem)searchFauxFeed.FeedItems[lstResults.SelectedTask];
-                frmFeedItemDetail = new FrmFeedItemDetail(this, searchFauxFeed.FeedItems, (int)lstResults.SelectedItem, String.Empty);
+                frmFeedItemDetail = new FrmFeedItemDetail(this, searchFauxFeed.FeedItems, searchFauxFeed.FeedItems.IndexOf(theFeedItem), String.Empty);
                 frmFeedItemDetail.Show();
             }
         }
