@@ -15,7 +15,7 @@ dotnet stubs/SyncService/bin/Debug/net10.0/SyncService.dll --urls http://127.0.0
 pids+=($!)
 if [ -z "${DISPLAY:-}" ]; then
 	rm -f run/display
-	Xvfb -displayfd 3 -screen 0 480x640x24 3> run/display 2> run/xvfb.log &
+	Xvfb -displayfd 3 -screen 0 240x320x24 3> run/display 2> run/xvfb.log &
 	pids+=($!)
 	until [ -s run/display ]; do sleep 0.2; done
 	export DISPLAY=:$(cat run/display)
