@@ -123,7 +123,7 @@ namespace SyncService
 				{
 					XmlElement enclosure = Add(item, "enclosure", null);
 					enclosure.SetAttribute("url", post.EnclosureUrl);
-					enclosure.SetAttribute("length", post.EnclosureLength ?? "0");
+					if (post.EnclosureLength != null) { enclosure.SetAttribute("length", post.EnclosureLength); }
 					enclosure.SetAttribute("type", post.EnclosureType ?? string.Empty);
 				}
 				if (post.MediaContent != null)
