@@ -1,7 +1,3 @@
-using System.IO;
-using Xunit;
-using ZalbeRio.GoPPC;
-
 namespace GoPPC.Tests
 {
 	public class ClippingsFoldersTests

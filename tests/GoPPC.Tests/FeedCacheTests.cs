@@ -1,8 +1,3 @@
-using System.IO;
-using Xunit;
-using ZalbeRio.GoPPC.Utils;
-using ZalbeRio.NewsGatorAPI;
-
 namespace GoPPC.Tests
 {
 	/// <summary>

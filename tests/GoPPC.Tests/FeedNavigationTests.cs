@@ -1,7 +1,3 @@
-using System.Windows.Forms;
-using Xunit;
-using ZalbeRio.NewsGatorAPI;
-
 namespace GoPPC.Tests
 {
 	/// <summary>
@@ -36,7 +32,7 @@ namespace GoPPC.Tests
 			root.Nodes.Add(b);
 			root.Nodes.Add(Node(4, true, ngTreeNode.FetchedState.Fetched));
 			root.Nodes.Add(Node(5, true, ngTreeNode.FetchedState.ErrorState));
-			home.Field<TreeView>("treFeeds").Nodes.Add(root);
+			home.Tree.Nodes.Add(root);
 		}
 
 		private static int Next(Home home, int feedId, bool previous)

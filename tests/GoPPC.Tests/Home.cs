@@ -1,9 +1,3 @@
-using System;
-using System.IO;
-using System.Reflection;
-using ZalbeRio.GoPPC;
-using ZalbeRio.GoPPC.Utils;
-
 namespace GoPPC.Tests
 {
 	/// <summary>
@@ -25,22 +19,51 @@ namespace GoPPC.Tests
 			Form.MyGlobals = new Globals(10);
 		}
 
-		/// <summary>  Calls a private method of FrmHome. </summary>
+		/// <summary>  Calls a method of FrmHome, picked by name and argument count. </summary>
 		public object Call(string method, params object[] args)
 		{
-			try
-			{
-				return typeof(FrmHome).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Form, args);
-			}
-			catch (TargetInvocationException e)
-			{
-				throw e.InnerException;
-			}
+			return Jobs.Call(Form, method, args);
 		}
 
 		public T Field<T>(string name)
 		{
-			return (T)typeof(FrmHome).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form);
+			return Jobs.Field<T>(Form, name);
+		}
+
+		public TreeView Tree
+		{
+			get { return Field<TreeView>("treFeeds"); }
+		}
+
+		/// <summary>  The node of the tree with this title, searched depth first. </summary>
+		public ngTreeNode Node(string title)
+		{
+			return Find(Tree.Nodes, title);
+		}
+
+		private static ngTreeNode Find(TreeNodeCollection nodes, string title)
+		{
+			foreach (ngTreeNode node in nodes)
+			{
+				ngTreeNode found = node.Title == title ? node : Find(node.Nodes, title);
+				if (found != null) { return found; }
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Waits for the fetch worker to end: it hands back the Sync key and reopens the auto-sync
+		/// gate (the start from the cache gives the key back at once).
+		/// </summary>
+		public void Synced()
+		{
+			Jobs.Until(delegate { return Field<MenuItem>("mnuSync").Text == "Sync" && Field<ManualResetEvent>("autoSyncEvent").WaitOne(0); });
+		}
+
+		/// <summary>  The read marks queued for the service, "feed:post,state,actions" each. </summary>
+		public string Queued()
+		{
+			return string.Join(" ", (string[])Form.MyGlobals.updatedPostsCollection.ToArray(typeof(string)));
 		}
 
 		public void Dispose()

@@ -1,16 +1,5 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
 using System.Reflection;
-using System.Threading;
-using System.Windows.Forms;
-using NewsGatorAPI.Tests;
-using Xunit;
-using ZalbeRio.GoPPC;
-using ZalbeRio.GoPPC.Utils;
-using ZalbeRio.NewsGatorAPI;
 
 namespace GoPPC.Tests
 {
@@ -19,124 +8,23 @@ namespace GoPPC.Tests
 	/// service. Message boxes get Yes, FrmLogin gets the credentials in logins (one a show), and
 	/// other dialogs go to the handler in dialogs once they are shown.
 	/// </summary>
-	public class HomeJobsTests : IClassFixture<SyncFixture>, IDisposable
+	public class HomeJobsTests : Jobs
 	{
-		private readonly SyncFixture service;
-		private readonly string folder = Path.GetDirectoryName(typeof(FrmHome).Assembly.Location);
-		private readonly string config;
-		private readonly List<string> boxes = new List<string>();
 		private readonly Queue<string[]> logins = new Queue<string[]>();
-		private readonly Dictionary<Type, Action<Form>> dialogs = new Dictionary<Type, Action<Form>>();
-		private readonly List<Form> seen = new List<Form>();
-		private readonly System.Windows.Forms.Timer answerer = new System.Windows.Forms.Timer();
 
-		public HomeJobsTests(SyncFixture service)
+		public HomeJobsTests(SyncFixture service) : base(service)
 		{
-			this.service = service;
-			config = File.ReadAllText(Path.Combine(folder, "AppConfig.xml"));
-			answerer.Interval = 50;
-			answerer.Tick += Answer;
-			answerer.Start();
-		}
-
-		public void Dispose()
-		{
-			answerer.Dispose();
-			File.WriteAllText(Path.Combine(folder, "AppConfig.xml"), config);
-			foreach (string file in new string[] { "folders.opml", "locations.dat", "clippings.opml", "posts0.dat", "posts2.dat" }) { File.Delete(Path.Combine(folder, file)); }
+			dialogs[typeof(FrmLogin)] = Login;
 		}
 
 		#region Helpers
-		private void Answer(object sender, EventArgs e)
+		private void Login(Form form)
 		{
-			foreach (Form form in new ArrayList(Application.OpenForms))
-			{
-				if (seen.Contains(form)) { continue; }
-				if (form.GetType().Name == "MessageBoxForm")
-				{
-					seen.Add(form);
-					boxes.Add(form.Text);
-					form.DialogResult = DialogResult.Yes;
-				}
-				else if (form is FrmLogin && form.Visible)
-				{
-					seen.Add(form);
-					if (logins.Count == 0) { form.DialogResult = DialogResult.Cancel; continue; }
-					string[] login = logins.Dequeue();
-					Set(form, "txtUserName", login[0]);
-					Set(form, "txtPassword", login[1]);
-					form.DialogResult = DialogResult.OK;
-				}
-				else if (dialogs.ContainsKey(form.GetType()) && form.Visible)
-				{
-					seen.Add(form);
-					Action<Form> handle = dialogs[form.GetType()];
-					form.BeginInvoke((MethodInvoker)delegate { handle(form); });
-				}
-			}
-		}
-
-		private static void Set(Form form, string field, string text)
-		{
-			((TextBox)form.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Text = text;
-		}
-
-		/// <summary>  Runs a FrmHome method, picked by name and argument count. </summary>
-		private static object Run(Home home, string name, params object[] args)
-		{
-			foreach (MethodInfo method in typeof(FrmHome).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
-			{
-				ParameterInfo[] parameters = method.GetParameters();
-				if (method.Name == name && parameters.Length == args.Length && (args.Length == 0 || parameters[0].ParameterType != typeof(object[])))
-				{
-					try { return method.Invoke(home.Form, args); }
-					catch (TargetInvocationException e) { throw e.InnerException; }
-				}
-			}
-			throw new MissingMethodException(name);
-		}
-
-		private static void Click(Home home, string handler)
-		{
-			Run(home, handler, home.Form, EventArgs.Empty);
-		}
-
-		private static void Until(Func<bool> done)
-		{
-			for (DateTime end = DateTime.Now.AddSeconds(30); !done(); Thread.Sleep(20))
-			{
-				Assert.True(DateTime.Now < end, "timed out");
-				Application.DoEvents();
-			}
-		}
-
-		/// <summary>
-		/// Waits for the fetch worker to end: it hands back the Sync key and reopens the auto-sync
-		/// gate (the start from the cache gives the key back at once).
-		/// </summary>
-		private static void Synced(Home home)
-		{
-			Until(delegate { return home.Field<MenuItem>("mnuSync").Text == "Sync" && home.Field<ManualResetEvent>("autoSyncEvent").WaitOne(0); });
-		}
-
-		private static TreeView Tree(Home home)
-		{
-			return home.Field<TreeView>("treFeeds");
-		}
-
-		private static ngTreeNode Node(Home home, string title)
-		{
-			return Find(Tree(home).Nodes, title);
-		}
-
-		private static ngTreeNode Find(TreeNodeCollection nodes, string title)
-		{
-			foreach (ngTreeNode node in nodes)
-			{
-				ngTreeNode found = node.Title == title ? node : Find(node.Nodes, title);
-				if (found != null) { return found; }
-			}
-			return null;
+			if (logins.Count == 0) { form.DialogResult = DialogResult.Cancel; return; }
+			string[] login = logins.Dequeue();
+			Field<TextBox>(form, "txtUserName").Text = login[0];
+			Field<TextBox>(form, "txtPassword").Text = login[1];
+			form.DialogResult = DialogResult.OK;
 		}
 
 		/// <summary>  The tree as "title(unread)" in display order. </summary>
@@ -152,7 +40,7 @@ namespace GoPPC.Tests
 
 		private static void Select(Home home, string title)
 		{
-			Tree(home).SelectedNode = Node(home, title);
+			home.Tree.SelectedNode = home.Node(title);
 		}
 
 		private string Feed(string path, string title, params string[] items)
@@ -161,28 +49,11 @@ namespace GoPPC.Tests
 		}
 
 		/// <summary>
-		/// A FrmHome connected as user to location "Go", where folders (name, then
-		/// "path|title|posts[|days old]" feeds, each post 31 days older than the one before) are
-		/// subscribed, after a Reset Sync.
+		/// Feeds "path|title|posts[|days old]" for Open, each post 31 days older than the one before.
 		/// </summary>
-		private Home Open(string user, params string[][] folders)
+		protected override string Serve(string[] feed)
 		{
-			Home home = new Home();
-			IntPtr handle = home.Form.Handle;
-			home.Form.MySync = service.Connect(user, "Go");
-			foreach (string[] feeds in folders)
-			{
-				int id = home.Form.MySync.CreateFeedFolder(feeds[0], 0);
-				for (int i = 1; i < feeds.Length; i++)
-				{
-					string[] feed = feeds[i].Split('|');
-					int age = feed.Length > 3 ? Convert.ToInt32(feed[3]) : 0;
-					home.Form.MySync.AddSubscription(Feed(feed[0], feed[1], Posts(feed[0], Convert.ToInt32(feed[2]), age)), id, false);
-				}
-			}
-			Click(home, "mnuFullSync_Click");
-			Synced(home);
-			return home;
+			return Feed(feed[0], feed[1], Posts(feed[0], Convert.ToInt32(feed[2]), feed.Length > 3 ? Convert.ToInt32(feed[3]) : 0));
 		}
 
 		private static string[] Posts(string path, int count, int daysAgo)
@@ -198,16 +69,9 @@ namespace GoPPC.Tests
 			return service.Connect(user, "Go").GetNews(feedId, true, string.Empty, false, 0, false, false).SelectNodes("//item").Count;
 		}
 
-		private static T Opened<T>() where T : Form
-		{
-			foreach (Form form in Application.OpenForms) { if (form is T) { return (T)form; } }
-			return null;
-		}
-
 		private static int Listed(Form form)
 		{
-			return ((ZalbeRio.GoPPC.Controls.TaskListControl)form.GetType().GetField(form is FrmFeedItems ? "lstFeedItems" : "lstResults",
-				BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).List.Count;
+			return Field<ZalbeRio.GoPPC.Controls.TaskListControl>(form, form is FrmFeedItems ? "lstFeedItems" : "lstResults").List.Count;
 		}
 
 		private static bool Cached(Home home, int feedId)
@@ -237,29 +101,29 @@ namespace GoPPC.Tests
 				logins.Enqueue(new string[] { "login", "wrong" });
 				logins.Enqueue(new string[] { "login", "pw" });
 				IntPtr handle = first.Form.Handle;
-				Run(first, "FrmHome_Activated", first.Form, EventArgs.Empty);
-				Synced(first);
+				Call(first.Form, "FrmHome_Activated", first.Form, EventArgs.Empty);
+				first.Synced();
 
 				Assert.Empty(logins);
 				Assert.Contains("NewsGator Go! Sync", boxes);
-				Assert.Equal(" My Feeds(2) { NewsGator News(2) { Start News(2) } }", Shape(Tree(first).Nodes));
-				ngTreeNode feed = Node(first, "Start News");
+				Assert.Equal(" My Feeds(2) { NewsGator News(2) { Start News(2) } }", Shape(first.Tree.Nodes));
+				ngTreeNode feed = first.Node("Start News");
 				Assert.Equal(ngTreeNode.FetchedState.Fetched, feed.Fetched);
 				Assert.True(Cached(first, feed.Id));
 				Assert.Equal("NGMobile-" + System.Net.Dns.GetHostName(), first.Form.MySync.Location.Name);
 				Assert.True(File.Exists(Path.Combine(folder, "locations.dat")));
 
-				Run(first, "MarkFeedRead", feed);
-				Run(first, "FrmHome_Closing", first.Form, new CancelEventArgs());
+				Call(first.Form, "MarkFeedRead", feed);
+				Call(first.Form, "FrmHome_Closing", first.Form, new CancelEventArgs());
 				Assert.Equal(0, service.Connect("login", first.Form.MySync.Location.Name).GetNews(feed.Id, true, string.Empty, false, 0, false, false).SelectNodes("//item").Count);
 				Assert.False(File.Exists(Path.Combine(folder, "posts0.dat")));
 
 				Feed("/start.rss", "Start News", SyncFixture.Item("new", "New", 0));
 				handle = second.Form.Handle;
-				Run(second, "FrmHome_Activated", second.Form, EventArgs.Empty);
-				Synced(second);
-				Run(second, "FrmHome_Closing", second.Form, new CancelEventArgs());
-				Assert.Equal(" My Feeds(1) { NewsGator News(1) { Start News(1) } }", Shape(Tree(second).Nodes));
+				Call(second.Form, "FrmHome_Activated", second.Form, EventArgs.Empty);
+				second.Synced();
+				Call(second.Form, "FrmHome_Closing", second.Form, new CancelEventArgs());
+				Assert.Equal(" My Feeds(1) { NewsGator News(1) { Start News(1) } }", Shape(second.Tree.Nodes));
 				Assert.Single(boxes);
 			}
 			finally
@@ -282,15 +146,15 @@ namespace GoPPC.Tests
 		{
 			using (Home home = Open("reader", new string[] { "News", "/r1.rss|One|2" }, new string[] { "Sport", "/r2.rss|Two|1" }))
 			{
-				Assert.Equal(" My Feeds(3) { News(2) { One(2) } Sport(1) { Two(1) } }", Shape(Tree(home).Nodes));
-				ngTreeNode one = Node(home, "One");
+				Assert.Equal(" My Feeds(3) { News(2) { One(2) } Sport(1) { Two(1) } }", Shape(home.Tree.Nodes));
+				ngTreeNode one = home.Node("One");
 				Assert.True(Cached(home, one.Id));
-				Run(home, "MarkFeedRead", one);
+				Call(home.Form, "MarkFeedRead", one);
 				File.WriteAllText(Path.Combine(home.FeedStorage, "99.xml"), "<rss/>");
 
-				Click(home, "mnuFullSync_Click");
-				Synced(home);
-				Assert.Equal(" My Feeds(3) { News(2) { One(2) } Sport(1) { Two(1) } }", Shape(Tree(home).Nodes));
+				Click(home.Form, "mnuFullSync_Click");
+				home.Synced();
+				Assert.Equal(" My Feeds(3) { News(2) { One(2) } Sport(1) { Two(1) } }", Shape(home.Tree.Nodes));
 				Assert.Empty(home.Form.MyGlobals.updatedPostsCollection);
 				Assert.False(File.Exists(Path.Combine(home.FeedStorage, "99.xml")));
 				Assert.Equal(2, UnreadOnService("reader", one.Id));
@@ -307,20 +171,20 @@ namespace GoPPC.Tests
 		{
 			using (Home home = Open("state", new string[] { "News", "/s1.rss|One|1", "/s2.rss|Two|1" }, new string[] { "Misc", "/s3.rss|Three|1" }))
 			{
-				ngTreeNode two = Node(home, "Two"), three = Node(home, "Three");
+				ngTreeNode two = home.Node("Two"), three = home.Node("Three");
 				Select(home, "Two");
-				Click(home, "mnuRemoveFeedFromNewsGator_Click");
+				Click(home.Form, "mnuRemoveFeedFromNewsGator_Click");
 				Select(home, "Three");
-				Click(home, "mnuRemoveFeedFromGo_Click");
+				Click(home.Form, "mnuRemoveFeedFromGo_Click");
 				Feed("/s1.rss", "One", Posts("/s1.rss", 2, 0));
-				home.Form.MySync.AddSubscription(Feed("/s4.rss", "Four", Posts("/s4.rss", 1, 0)), Node(home, "News").Id, false);
+				home.Form.MySync.AddSubscription(Feed("/s4.rss", "Four", Posts("/s4.rss", 1, 0)), home.Node("News").Id, false);
 
-				Click(home, "mnuSync_Click");
-				Synced(home);
-				Assert.Equal(" My Feeds(3) { News(3) { Four(1) One(2) } }", Shape(Tree(home).Nodes));
+				Click(home.Form, "mnuSync_Click");
+				home.Synced();
+				Assert.Equal(" My Feeds(3) { News(3) { Four(1) One(2) } }", Shape(home.Tree.Nodes));
 				Assert.False(Cached(home, two.Id));
 				Assert.False(Cached(home, three.Id));
-				Assert.Equal(2, StoreManager.RestorePostsFromCache(home.FeedStorage, Node(home, "One").Id).FeedItems.Count);
+				Assert.Equal(2, StoreManager.RestorePostsFromCache(home.FeedStorage, home.Node("One").Id).FeedItems.Count);
 			}
 		}
 
@@ -336,14 +200,14 @@ namespace GoPPC.Tests
 				service.SlowPath = "/slow.rss";
 				try
 				{
-					Click(home, "mnuSync_Click");
+					Click(home.Form, "mnuSync_Click");
 					Until(delegate { return home.Field<TextBox>("txtStatusBar").Text.StartsWith("Slow"); });
 					DateTime cancelled = DateTime.Now.AddSeconds(1);
 					Until(delegate { return DateTime.Now > cancelled; });
-					Click(home, "mnuSync_Click");
-					Synced(home);
+					Click(home.Form, "mnuSync_Click");
+					home.Synced();
 					Assert.True(DateTime.Now - cancelled < TimeSpan.FromSeconds(3));
-					Assert.Equal(ngTreeNode.FetchedState.ErrorState, Node(home, "Slow").Fetched);
+					Assert.Equal(ngTreeNode.FetchedState.ErrorState, home.Node("Slow").Fetched);
 				}
 				finally
 				{
@@ -361,9 +225,9 @@ namespace GoPPC.Tests
 		{
 			using (Home home = Open("faults", new string[] { "News", "/c1.rss|Mixed|3", "/c2.rss|Old|1|90" }))
 			{
-				ngTreeNode mixed = Node(home, "Mixed"), old = Node(home, "Old");
-				Click(home, "mnuCleanup_Click");
-				Assert.Equal(" My Feeds(2) { News(2) { Mixed(2) } }", Shape(Tree(home).Nodes));
+				ngTreeNode mixed = home.Node("Mixed"), old = home.Node("Old");
+				Click(home.Form, "mnuCleanup_Click");
+				Assert.Equal(" My Feeds(2) { News(2) { Mixed(2) } }", Shape(home.Tree.Nodes));
 				Assert.Equal(2, StoreManager.RestorePostsFromCache(home.FeedStorage, mixed.Id).FeedItems.Count);
 				Assert.False(Cached(home, old.Id));
 				Assert.Equal(2, UnreadOnService("faults", mixed.Id));
@@ -383,14 +247,14 @@ namespace GoPPC.Tests
 				Feed("/f2.rss", "Two", Posts("/f2.rss", 3, 0));
 				Feed("/f3.rss", "Three", Posts("/f3.rss", 2, 0));
 				Select(home, "One");
-				Click(home, "mnuRefreshFeed_Click");
-				Assert.Equal(" My Feeds(4) { News(2) { One(2) } Sport(2) { Three(1) Two(1) } }", Shape(Tree(home).Nodes));
-				Assert.Equal(2, StoreManager.RestorePostsFromCache(home.FeedStorage, Node(home, "One").Id).FeedItems.Count);
+				Click(home.Form, "mnuRefreshFeed_Click");
+				Assert.Equal(" My Feeds(4) { News(2) { One(2) } Sport(2) { Three(1) Two(1) } }", Shape(home.Tree.Nodes));
+				Assert.Equal(2, StoreManager.RestorePostsFromCache(home.FeedStorage, home.Node("One").Id).FeedItems.Count);
 
 				Select(home, "Sport");
-				Click(home, "mnuRefreshFeed_Click");
-				Synced(home);
-				Assert.Equal(" My Feeds(7) { News(2) { One(2) } Sport(5) { Three(2) Two(3) } }", Shape(Tree(home).Nodes));
+				Click(home.Form, "mnuRefreshFeed_Click");
+				home.Synced();
+				Assert.Equal(" My Feeds(7) { News(2) { One(2) } Sport(5) { Three(2) Two(3) } }", Shape(home.Tree.Nodes));
 			}
 		}
 
@@ -403,17 +267,17 @@ namespace GoPPC.Tests
 		{
 			using (Home home = Open("places", new string[] { "News", "/m1.rss|One|2" }, new string[] { "Sport", "/m2.rss|Two|1", "/m3.rss|Three|2" }))
 			{
-				int[] ids = { Node(home, "One").Id, Node(home, "Two").Id, Node(home, "Three").Id };
+				int[] ids = { home.Node("One").Id, home.Node("Two").Id, home.Node("Three").Id };
 				Select(home, "One");
-				Click(home, "mnuMarkFeedReadUnread_Click");
+				Click(home.Form, "mnuMarkFeedReadUnread_Click");
 				Select(home, "Sport");
-				Click(home, "mnuMarkFeedReadUnread_Click");
-				Assert.Equal(" My Feeds(0) { News(0) { One(0) } Sport(0) { Three(0) Two(0) } }", Shape(Tree(home).Nodes));
+				Click(home.Form, "mnuMarkFeedReadUnread_Click");
+				Assert.Equal(" My Feeds(0) { News(0) { One(0) } Sport(0) { Three(0) Two(0) } }", Shape(home.Tree.Nodes));
 				Assert.True(File.Exists(Path.Combine(folder, "posts0.dat")));
 
-				Click(home, "mnuSync_Click");
-				Synced(home);
-				Assert.Empty(Tree(home).Nodes);
+				Click(home.Form, "mnuSync_Click");
+				home.Synced();
+				Assert.Empty(home.Tree.Nodes);
 				Assert.False(File.Exists(Path.Combine(folder, "posts0.dat")));
 				foreach (int id in ids) { Assert.Equal(0, UnreadOnService("places", id)); }
 			}
@@ -431,13 +295,13 @@ namespace GoPPC.Tests
 				dialogs[typeof(FrmGenericInput)] = delegate(Form form)
 				{
 					((FrmGenericInput)form).txtInput.Text = url;
-					form.GetType().GetMethod("mnuAdd_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { form, EventArgs.Empty });
+					Click(form, "mnuAdd_Click");
 					form.DialogResult = DialogResult.Cancel;
 				};
 				Select(home, "News");
-				Click(home, "mnuAddFeedToGo_Click");
-				Synced(home);
-				Assert.Equal(" My Feeds(3) { News(3) { Added(2) One(1) } }", Shape(Tree(home).Nodes));
+				Click(home.Form, "mnuAddFeedToGo_Click");
+				home.Synced();
+				Assert.Equal(" My Feeds(3) { News(3) { Added(2) One(1) } }", Shape(home.Tree.Nodes));
 			}
 		}
 
@@ -451,18 +315,18 @@ namespace GoPPC.Tests
 			using (Home home = Open("search", new string[] { "News", "/v1.rss|One|2", "/v2.rss|Two|1" }))
 			{
 				Select(home, "One");
-				Run(home, "treFeeds_KeyDown", home.Form, new KeyEventArgs(Keys.Enter));
+				Call(home.Form, "treFeeds_KeyDown", home.Form, new KeyEventArgs(Keys.Enter));
 				Until(delegate { return Opened<FrmFeedItems>() != null && Listed(Opened<FrmFeedItems>()) == 2; });
 				Select(home, "News");
-				Click(home, "mnuDynamicFlowRiver_Click");
+				Click(home.Form, "mnuDynamicFlowRiver_Click");
 				Until(delegate { return Opened<FrmRiver>() != null && Listed(Opened<FrmRiver>()) == 3; });
-				Click(home, "mnuTopPosts_Click");
-				Click(home, "mnuSearch_Click");
+				Click(home.Form, "mnuTopPosts_Click");
+				Click(home.Form, "mnuSearch_Click");
 				Assert.NotNull(Opened<FrmTopPosts>());
 				Assert.NotNull(Opened<FrmSearch>());
 				bool media = false;
 				dialogs[typeof(FrmEnclosures)] = delegate(Form form) { media = true; form.DialogResult = DialogResult.Cancel; };
-				Click(home, "mnuMedia_Click");
+				Click(home.Form, "mnuMedia_Click");
 				Assert.True(media);
 				foreach (Form form in new Form[] { Opened<FrmFeedItems>(), Opened<FrmRiver>(), Opened<FrmTopPosts>(), Opened<FrmSearch>() }) { form.Dispose(); }
 			}
@@ -477,7 +341,7 @@ namespace GoPPC.Tests
 			service.Connect("top1", "Desk").AddSubscription(Feed("/l2.rss", "Desk Feed", Posts("/l2.rss", 1, 0)), 0, false);
 			using (Home home = Open("top1", new string[] { "News", "/l1.rss|Go Feed|1" }))
 			{
-				ngTreeNode go = Node(home, "Go Feed");
+				ngTreeNode go = home.Node("Go Feed");
 				ArrayList locations = home.Field<ArrayList>("locations");
 				foreach (string name in new string[] { "Go", "Desk" }) { ngLocation location = new ngLocation(); location.Name = name; locations.Add(location); }
 				dialogs[typeof(FrmAllSettings)] = delegate(Form form)
@@ -486,9 +350,9 @@ namespace GoPPC.Tests
 					home.Form.MySettings.SetSetting("NewsGatorLocation", "Desk");
 					form.DialogResult = DialogResult.OK;
 				};
-				Click(home, "mnuSettings_Click");
-				Synced(home);
-				Assert.Equal(" My Feeds(1) { Desk Feed(1) }", Shape(Tree(home).Nodes));
+				Click(home.Form, "mnuSettings_Click");
+				home.Synced();
+				Assert.Equal(" My Feeds(1) { Desk Feed(1) }", Shape(home.Tree.Nodes));
 				Assert.False(Cached(home, go.Id));
 			}
 		}
@@ -506,13 +370,13 @@ namespace GoPPC.Tests
 				dialogs[typeof(FrmFolders)] = delegate(Form form)
 				{
 					picker.treeView.SelectedNode = picker.treeView.Nodes[0].Nodes[1];
-					form.GetType().GetMethod("mnuDone_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { form, EventArgs.Empty });
+					Click(form, "mnuDone_Click");
 				};
 				Assert.Equal(DialogResult.OK, picker.ShowDialog());
 				Assert.Equal("My Feeds", picker.treeView.Nodes[0].Text);
 				Assert.Equal(new string[] { "News", "Sport" }, new string[] { picker.treeView.Nodes[0].Nodes[0].Text, picker.treeView.Nodes[0].Nodes[1].Text });
 				Assert.Empty(picker.treeView.Nodes[0].Nodes[0].Nodes);
-				Assert.Equal(Node(home, "Sport").Id, picker.treeView.SelectedNode.Tag);
+				Assert.Equal(home.Node("Sport").Id, picker.treeView.SelectedNode.Tag);
 			}
 		}
 
@@ -529,7 +393,7 @@ namespace GoPPC.Tests
 				typeof(FrmHome).GetField("currentOrientation", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(home.Form,
 					landscape ? Globals.ScreenOrientation.Portrait : Globals.ScreenOrientation.Landscape);
 				home.Form.ClientSize = new System.Drawing.Size(320, 200);
-				Assert.Equal(new System.Drawing.Rectangle(0, 0, 320, 200), Tree(home).Bounds);
+				Assert.Equal(new System.Drawing.Rectangle(0, 0, 320, 200), home.Tree.Bounds);
 			}
 		}
 	}

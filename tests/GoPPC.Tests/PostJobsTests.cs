@@ -1,18 +1,4 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Reflection;
-using System.Threading;
-using System.Windows.Forms;
 using System.Xml;
-using NewsGatorAPI.Tests;
-using Xunit;
-using ZalbeRio.GoPPC;
-using ZalbeRio.GoPPC.Controls;
-using ZalbeRio.GoPPC.Utils;
-using ZalbeRio.NewsGatorAPI;
 
 namespace GoPPC.Tests
 {
@@ -22,109 +8,14 @@ namespace GoPPC.Tests
 	/// boxes get reply, other dialogs go to their handler in dialogs, and what the program hands
 	/// to the device's browser or player reaches an xdg-open on PATH that writes it to opened.
 	/// </summary>
-	public class PostJobsTests : IClassFixture<SyncFixture>, IDisposable
+	public class PostJobsTests : Jobs
 	{
-		private readonly SyncFixture service;
-		private readonly string folder = Path.GetDirectoryName(typeof(FrmHome).Assembly.Location);
-		private readonly string config;
-		private readonly string temp = Path.Combine(Path.GetTempPath(), "posts-" + Guid.NewGuid().ToString("N"));
-		private readonly string path = Environment.GetEnvironmentVariable("PATH");
-		private DialogResult reply = DialogResult.Yes;
-		private readonly Dictionary<Type, Action<Form>> dialogs = new Dictionary<Type, Action<Form>>();
-		private readonly List<Form> seen = new List<Form>();
-		private readonly System.Windows.Forms.Timer answerer = new System.Windows.Forms.Timer();
-
-		public PostJobsTests(SyncFixture service)
+		public PostJobsTests(SyncFixture service) : base(service)
 		{
-			this.service = service;
-			config = File.ReadAllText(Path.Combine(folder, "AppConfig.xml"));
-			Directory.CreateDirectory(temp);
-			string open = Path.Combine(temp, "xdg-open");
-			File.WriteAllText(open, "#!/bin/sh\necho \"$1\" >> \"" + Path.Combine(temp, "opened") + "\"\n");
-			Process.Start("chmod", "+x " + open).WaitForExit();
-			Environment.SetEnvironmentVariable("PATH", temp + ":" + path);
-			answerer.Interval = 50;
-			answerer.Tick += Answer;
-			answerer.Start();
-		}
-
-		public void Dispose()
-		{
-			answerer.Dispose();
-			Environment.SetEnvironmentVariable("PATH", path);
-			File.WriteAllText(Path.Combine(folder, "AppConfig.xml"), config);
-			foreach (string file in new string[] { "folders.opml", "clippings.opml", "posts0.dat", "posts2.dat" }) { File.Delete(Path.Combine(folder, file)); }
-			Directory.Delete(temp, true);
+			RecordOpens();
 		}
 
 		#region Helpers
-		private void Answer(object sender, EventArgs e)
-		{
-			foreach (Form form in new ArrayList(Application.OpenForms))
-			{
-				if (seen.Contains(form) || !form.Visible) { continue; }
-				if (form.GetType().Name == "MessageBoxForm")
-				{
-					seen.Add(form);
-					form.DialogResult = reply;
-				}
-				else if (dialogs.ContainsKey(form.GetType()))
-				{
-					seen.Add(form);
-					Action<Form> handle = dialogs[form.GetType()];
-					form.BeginInvoke((MethodInvoker)delegate { handle(form); });
-				}
-			}
-		}
-
-		private static object Call(object target, string name, params object[] args)
-		{
-			foreach (MethodInfo method in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
-			{
-				ParameterInfo[] parameters = method.GetParameters();
-				if (method.Name == name && parameters.Length == args.Length && (args.Length == 0 || parameters[0].ParameterType != typeof(object[])))
-				{
-					try { return method.Invoke(target, args); }
-					catch (TargetInvocationException e) { throw e.InnerException; }
-				}
-			}
-			throw new MissingMethodException(name);
-		}
-
-		/// <summary>  A menu or soft key tap: the handler with the form as sender. </summary>
-		private static void Tap(Form form, string handler)
-		{
-			Call(form, handler, form, EventArgs.Empty);
-		}
-
-		private static T Field<T>(object target, string name)
-		{
-			return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-		}
-
-		private static void Until(Func<bool> done)
-		{
-			for (DateTime end = DateTime.Now.AddSeconds(30); !done(); Thread.Sleep(20))
-			{
-				Assert.True(DateTime.Now < end, "timed out");
-				Application.DoEvents();
-			}
-		}
-
-		/// <summary>
-		/// A key press as the message loop hands it on: pre-processed by the control, then, unless
-		/// that took it, dispatched to it.
-		/// </summary>
-		private static void Key(Control control, Keys key)
-		{
-			Message message = Message.Create(control.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
-			if (!control.PreProcessMessage(ref message))
-			{
-				Call(control, "WndProc", message);
-			}
-			Application.DoEvents();
-		}
-
 		/// <summary>  A device key release, as the post view's message filter sees it. </summary>
 		private static void Filter(FrmFeedItemDetail view, int key)
 		{
@@ -134,24 +25,10 @@ namespace GoPPC.Tests
 			Assert.True(view.keyFilter.PreFilterMessage(ref message));
 		}
 
-		/// <summary>
-		/// A FrmHome connected as user to location "Go" and synced, with "path|title|posts[|item]"
-		/// feeds in a folder; post i is i days old.
-		/// </summary>
-		private Home Open(string user, params string[] feeds)
+		/// <summary>  Feeds "path|title|posts[|item]" for Open; post i is i days old. </summary>
+		protected override string Serve(string[] feed)
 		{
-			Home home = new Home();
-			IntPtr handle = home.Form.Handle;
-			home.Form.MySync = service.Connect(user, "Go");
-			int id = home.Form.MySync.CreateFeedFolder("News", 0);
-			foreach (string feed in feeds)
-			{
-				string[] parts = feed.Split('|');
-				home.Form.MySync.AddSubscription(Serve(parts[0], parts[1], Convert.ToInt32(parts[2]), parts.Length > 3 ? parts[3] : string.Empty), id, false);
-			}
-			Call(home.Form, "mnuFullSync_Click", home.Form, EventArgs.Empty);
-			Until(delegate { return home.Field<MenuItem>("mnuSync").Text == "Sync" && home.Field<ManualResetEvent>("autoSyncEvent").WaitOne(0); });
-			return home;
+			return Serve(feed[0], feed[1], Convert.ToInt32(feed[2]), feed.Length > 3 ? feed[3] : string.Empty);
 		}
 
 		private string Serve(string feed, string title, int count, params string[] more)
@@ -159,29 +36,6 @@ namespace GoPPC.Tests
 			string[] items = new string[count];
 			for (int i = 0; i < count; i++) { items[i] = SyncFixture.Item(feed + i, "Post " + i, i); }
 			return service.Serve(feed, SyncFixture.Rss(items).Replace("<title>Feed</title>", "<title>" + title + "</title>").Replace("</channel>", string.Join("", more) + "</channel>"));
-		}
-
-		private static ngTreeNode Node(Home home, string title)
-		{
-			foreach (ngTreeNode folder in home.Field<TreeView>("treFeeds").Nodes[0].Nodes)
-			{
-				foreach (ngTreeNode node in folder.Nodes) { if (node.Title == title) { return node; } }
-			}
-			return null;
-		}
-
-		/// <summary>  Opens a feed from the tree, as a tap on it does, once its posts are restored. </summary>
-		private static FrmFeedItems List(Home home, string title)
-		{
-			Call(home.Form, "ViewFeed", Node(home, title));
-			return Restored(home.Field<FrmFeedItems>("frmFeedItems"));
-		}
-
-		private static FrmFeedItems Restored(FrmFeedItems list)
-		{
-			if (!list.Visible) { list.Show(); }
-			Until(delegate { return list.IsDisposed || list.restoreComplete.WaitOne(0); });
-			return list;
 		}
 
 		private static string Titles(FrmFeedItems list)
@@ -217,26 +71,6 @@ namespace GoPPC.Tests
 			return Field<OpenNETCF.Windows.Forms.WebBrowser>(view, "browser").DocumentText;
 		}
 
-		private static void Close(Form form)
-		{
-			form.Close();
-			Until(delegate { return form.IsDisposed; });
-		}
-
-		private static string Queued(Home home)
-		{
-			return string.Join(" ", (string[])home.Form.MyGlobals.updatedPostsCollection.ToArray(typeof(string)));
-		}
-
-		private string Opened()
-		{
-			string file = Path.Combine(temp, "opened");
-			Until(delegate { return File.Exists(file); });
-			string text = File.ReadAllText(file);
-			File.Delete(file);
-			return text.Trim();
-		}
-
 		/// <summary>  Whether the service holds the post as clipped. </summary>
 		private bool ClippedOnService(string user, int feedId, string postId)
 		{
@@ -253,7 +87,7 @@ namespace GoPPC.Tests
 		[Fact]
 		public void ListShowsTheCachedPostsAndFetchesNewOnesOnAccess()
 		{
-			using (Home home = Open("reader", "/l1.rss|One|2"))
+			using (Home home = Open("reader", new string[] { "News", "/l1.rss|One|2" }))
 			{
 				FrmFeedItems list = List(home, "One");
 				Assert.Equal("Post 0|Post 1", Titles(list));
@@ -261,7 +95,7 @@ namespace GoPPC.Tests
 
 				Serve("/l1.rss", "One", 2, SyncFixture.Item("new", "New", 0));
 				home.Form.MySettings.SetSetting("UpdateFeedOnAccess", "true");
-				int id = Node(home, "One").Id;
+				int id = home.Node("One").Id;
 				string file = Path.Combine(home.FeedStorage, id + ".xml");
 				ngFeed feed = StoreManager.RestorePostsFromCache(file);
 				feed.LastSyncAttemptDate = DateTime.Now.AddMinutes(-20);
@@ -281,7 +115,7 @@ namespace GoPPC.Tests
 		[Fact]
 		public void TappingAPostShowsItAndMarksItRead()
 		{
-			using (Home home = Open("reader", "/l2.rss|Two|2"))
+			using (Home home = Open("reader", new string[] { "News", "/l2.rss|Two|2" }))
 			{
 				FrmFeedItems list = List(home, "Two");
 				Select(list, "Post 1");
@@ -292,7 +126,7 @@ namespace GoPPC.Tests
 				Assert.Contains("Text of Post 1", Shown(view));
 				Assert.False(list.Visible);
 				Assert.True(post.Read);
-				Assert.Equal(list.feed.Id + ":" + post.Id + ",R1,1;0;0", Queued(home));
+				Assert.Equal(list.feed.Id + ":" + post.Id + ",R1,1;0;0", home.Queued());
 				Close(view);
 				Close(list);
 			}
@@ -305,7 +139,7 @@ namespace GoPPC.Tests
 		[Fact]
 		public void ToggleReadStateMarksThePostAndHidesItWhenReadPostsAreHidden()
 		{
-			using (Home home = Open("state", "/l3.rss|Three|2"))
+			using (Home home = Open("state", new string[] { "News", "/l3.rss|Three|2" }))
 			{
 				FrmFeedItems list = List(home, "Three");
 				ngFeedItem post = Post(list, "Post 0");
@@ -315,7 +149,7 @@ namespace GoPPC.Tests
 				Assert.Equal(TaskListItem.state.READ_ENABLED, ((TaskListItem)list.FeedList.List[0]).State);
 				Key(list.FeedList, Keys.Left);
 				Assert.False(post.Read);
-				Assert.Equal(list.feed.Id + ":" + post.Id + ",R0,0;0;0", Queued(home));
+				Assert.Equal(list.feed.Id + ":" + post.Id + ",R0,0;0;0", home.Queued());
 
 				home.Form.MySettings.SetSetting("ShowReadPosts", "false");
 				Key(list.FeedList, Keys.A);
@@ -331,17 +165,17 @@ namespace GoPPC.Tests
 		[Fact]
 		public void MarkAllReadsEveryPostThenMakesThemAllUnread()
 		{
-			using (Home home = Open("state", "/l4.rss|Four|3"))
+			using (Home home = Open("state", new string[] { "News", "/l4.rss|Four|3" }))
 			{
 				FrmFeedItems list = List(home, "Four");
 				list.FeedList.SelectedItem = 1;
 				Key(list.FeedList, Keys.A);
-				Tap(list, "mnuMarkAllRead_Click");
+				Click(list, "mnuMarkAllRead_Click");
 				foreach (ngFeedItem post in list.feed.FeedItems) { Assert.True(post.Read); }
 				Assert.Equal(3, home.Form.MyGlobals.updatedPostsCollection.Count);
-				Tap(list, "mnuMarkAllRead_Click");
+				Click(list, "mnuMarkAllRead_Click");
 				foreach (ngFeedItem post in list.feed.FeedItems) { Assert.False(post.Read); }
-				Assert.DoesNotContain(",R1,", Queued(home));
+				Assert.DoesNotContain(",R1,", home.Queued());
 				Close(list);
 			}
 		}
@@ -352,11 +186,11 @@ namespace GoPPC.Tests
 		[Fact]
 		public void MarkThisAndOlderReadLeavesNewerPostsUnread()
 		{
-			using (Home home = Open("state", "/l5.rss|Five|3"))
+			using (Home home = Open("state", new string[] { "News", "/l5.rss|Five|3" }))
 			{
 				FrmFeedItems list = List(home, "Five");
 				Select(list, "Post 1");
-				Tap(list, "mnuMarkOlderRead_Click");
+				Click(list, "mnuMarkOlderRead_Click");
 				Assert.False(Post(list, "Post 0").Read);
 				Assert.True(Post(list, "Post 1").Read);
 				Assert.True(Post(list, "Post 2").Read);
@@ -371,7 +205,7 @@ namespace GoPPC.Tests
 		[Fact]
 		public void ShowHideReadPostsSwitchesTheSettingAndTheRows()
 		{
-			using (Home home = Open("state", "/l6.rss|Six|2"))
+			using (Home home = Open("state", new string[] { "News", "/l6.rss|Six|2" }))
 			{
 				FrmFeedItems list = List(home, "Six");
 				list.FeedList.SelectedItem = 0;
@@ -394,7 +228,7 @@ namespace GoPPC.Tests
 		[Fact]
 		public void ClipFromTheListGoesToThePickedFolderAndReachesTheServiceAtTheNextSync()
 		{
-			using (Home home = Open("clip", "/l7.rss|Seven|2"))
+			using (Home home = Open("clip", new string[] { "News", "/l7.rss|Seven|2" }))
 			{
 				Call(home.Form, "GetClippingsFolders");
 				FrmFeedItems list = List(home, "Seven");
@@ -415,7 +249,7 @@ namespace GoPPC.Tests
 				Close(list);
 				Assert.True(File.Exists(Path.Combine(folder, "posts2.dat")));
 
-				Call(home.Form, "mnuSync_Click", home.Form, EventArgs.Empty);
+				Click(home.Form, "mnuSync_Click");
 				Until(delegate { return home.Field<MenuItem>("mnuSync").Text == "Sync" && home.Form.MyGlobals.clippedPosts.Count == 0; });
 				Assert.True(ClippedOnService("clip", list.feed.Id, post.Id));
 				Assert.False(File.Exists(Path.Combine(folder, "posts2.dat")));
@@ -429,19 +263,19 @@ namespace GoPPC.Tests
 		[Fact]
 		public void EmailSendsThePostToTheServiceOutbox()
 		{
-			using (Home home = Open("mail", "/l8.rss|Eight|2"))
+			using (Home home = Open("mail", new string[] { "News", "/l8.rss|Eight|2" }))
 			{
 				FrmFeedItems list = List(home, "Eight");
 				Select(list, "Post 1");
 				bool refused = false;
 				dialogs[typeof(FrmEmail)] = delegate(Form mail)
 				{
-					Tap(mail, "mnuSend_Click");
+					Click(mail, "mnuSend_Click");
 					refused = mail.Visible;
 					((FrmEmail)mail).txtTo.Text = "friend@example.com";
-					Tap(mail, "mnuSend_Click");
+					Click(mail, "mnuSend_Click");
 				};
-				Tap(list, "mnuEmail_Click");
+				Click(list, "mnuEmail_Click");
 				Assert.True(refused);
 				Assert.True(Post(list, "Post 1").Emailed);
 				string outbox = File.ReadAllText(Path.Combine(service.Folder, "outbox.txt"));
@@ -458,7 +292,7 @@ namespace GoPPC.Tests
 		[Fact]
 		public void NextAndPreviousFeedLoadTheNeighboursAndMarkTheFeedLeftRead()
 		{
-			using (Home home = Open("places", "/a.rss|A|2", "/b.rss|B|1"))
+			using (Home home = Open("places", new string[] { "News", "/a.rss|A|2", "/b.rss|B|1" }))
 			{
 				FrmFeedItems list = List(home, "A");
 				home.Form.MySettings.SetSetting("MarkFeedReadOnNavigation", "false");
@@ -469,13 +303,13 @@ namespace GoPPC.Tests
 				list.FeedList.SelectedItem = 0;
 				Key(list.FeedList, Keys.Up);
 				Assert.Equal("A", list.feed.Title);
-				Assert.Equal(2, Node(home, "A").UnreadCount);
+				Assert.Equal(2, home.Node("A").UnreadCount);
 
 				home.Form.MySettings.SetSetting("MarkFeedReadOnNavigation", "true");
 				list.FeedList.SelectedItem = 1;
 				Key(list.FeedList, Keys.Down);
 				Assert.Equal("B", list.feed.Title);
-				Assert.Equal(0, Node(home, "A").UnreadCount);
+				Assert.Equal(0, home.Node("A").UnreadCount);
 				Assert.Equal(2, home.Form.MyGlobals.updatedPostsCollection.Count);
 				Close(list);
 			}
@@ -487,13 +321,13 @@ namespace GoPPC.Tests
 		[Fact]
 		public void ClosingTheListStoresTheFeedAndUpdatesTheTreeCount()
 		{
-			using (Home home = Open("places", "/l11.rss|Eleven|3"))
+			using (Home home = Open("places", new string[] { "News", "/l11.rss|Eleven|3" }))
 			{
 				FrmFeedItems list = List(home, "Eleven");
 				list.FeedList.SelectedItem = 0;
 				Key(list.FeedList, Keys.A);
 				Close(list);
-				ngTreeNode node = Node(home, "Eleven");
+				ngTreeNode node = home.Node("Eleven");
 				Assert.Equal(2, node.UnreadCount);
 				Assert.True(StoreManager.RestorePostsFromCache(home.FeedStorage, node.Id).FeedItems[list.feed.FeedItems[0].Id].Read);
 				Assert.True(File.Exists(Path.Combine(folder, "posts0.dat")));
@@ -507,7 +341,7 @@ namespace GoPPC.Tests
 		[Fact]
 		public void ArrowKeysWalkThePostsAndRunOnIntoTheNextFeed()
 		{
-			using (Home home = Open("reader", "/d2a.rss|A|2", "/d2b.rss|B|1"))
+			using (Home home = Open("reader", new string[] { "News", "/d2a.rss|A|2", "/d2b.rss|B|1" }))
 			{
 				FrmFeedItems list = List(home, "A");
 				list.FeedList.SelectedItem = 0;
@@ -519,7 +353,7 @@ namespace GoPPC.Tests
 				Filter(view, 0x27);
 				Filter(view, 0x27);
 				Assert.Contains("<b>B</b>", Shown(view));
-				Assert.Equal(0, Node(home, "A").UnreadCount);
+				Assert.Equal(0, home.Node("A").UnreadCount);
 				Close(view);
 				Close(list);
 			}
@@ -532,13 +366,13 @@ namespace GoPPC.Tests
 		[Fact]
 		public void ViewFullPostAndATappedLinkOpenTheBrowser()
 		{
-			using (Home home = Open("reader", "/d3.rss|Full|1"))
+			using (Home home = Open("reader", new string[] { "News", "/d3.rss|Full|1" }))
 			{
 				FrmFeedItems list = List(home, "Full");
 				list.FeedList.SelectedItem = 0;
 				FrmFeedItemDetail view = View(list);
 				ngFeedItem post = Post(list, "Post 0");
-				Tap(view, "mnuViewFullPost_Click");
+				Click(view, "mnuViewFullPost_Click");
 				Assert.Equal(post.Link, Opened());
 				Call(view, "browser_HotSpot", view, new OpenNETCF.Windows.Forms.WebBrowserHotSpotEventArgs("http://127.0.0.1/page"));
 				Assert.Equal("http://127.0.0.1/page", Opened());
@@ -555,7 +389,7 @@ namespace GoPPC.Tests
 		[Fact]
 		public void ClipFromThePostGoesToTheQuickClipFolder()
 		{
-			using (Home home = Open("clip", "/d4.rss|Quick|1"))
+			using (Home home = Open("clip", new string[] { "News", "/d4.rss|Quick|1" }))
 			{
 				home.Form.MySettings.SetSetting("QuickClipFolderId", "0");
 				FrmFeedItems list = List(home, "Quick");
@@ -563,10 +397,10 @@ namespace GoPPC.Tests
 				FrmFeedItemDetail view = View(list);
 				ngFeedItem post = Post(list, "Post 0");
 				reply = DialogResult.No;
-				Tap(view, "mnuClipPost_Click");
+				Click(view, "mnuClipPost_Click");
 				Assert.False(post.Clipped);
 				reply = DialogResult.Yes;
-				Tap(view, "mnuClipPost_Click");
+				Click(view, "mnuClipPost_Click");
 				Assert.True(post.Clipped);
 				Call(home.Form, "UpdateClippedPosts");
 				Assert.True(ClippedOnService("clip", list.feed.Id, post.Id));
@@ -584,12 +418,12 @@ namespace GoPPC.Tests
 			string stream = "<item><guid>live</guid><title>Live</title><description>On air</description>"
 				+ "<media:content xmlns:media=\"http://search.yahoo.com/mrss/\" type=\"video/mp4\">"
 				+ "<media:streaming url=\"http://127.0.0.1/live.mp4\"/></media:content></item>";
-			using (Home home = Open("reader", "/d5.rss|Stream|0|" + stream))
+			using (Home home = Open("reader", new string[] { "News", "/d5.rss|Stream|0|" + stream }))
 			{
 				FrmFeedItems list = List(home, "Stream");
 				list.FeedList.SelectedItem = 0;
 				FrmFeedItemDetail view = View(list);
-				Tap(view, "mnuMedia_Click");
+				Click(view, "mnuMedia_Click");
 				Assert.Equal("http://127.0.0.1/live.mp4", Opened());
 				Assert.Equal(1, Post(list, "Live").EnclosureViewCount);
 				Close(view);
@@ -604,7 +438,7 @@ namespace GoPPC.Tests
 		[Fact]
 		public void ClosingThePostShowsTheListWithoutThePostRead()
 		{
-			using (Home home = Open("reader", "/d6.rss|Six|2"))
+			using (Home home = Open("reader", new string[] { "News", "/d6.rss|Six|2" }))
 			{
 				home.Form.MySettings.SetSetting("ShowReadPosts", "false");
 				FrmFeedItems list = List(home, "Six");

@@ -1,12 +1,7 @@
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Xml;
-using Xunit;
-using ZalbeRio.GoPPC.Utils;
-using ZalbeRio.NewsGatorAPI;
 
 namespace GoPPC.Tests
 {

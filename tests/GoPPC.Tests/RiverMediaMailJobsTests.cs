@@ -1,18 +1,4 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Net;
-using System.Reflection;
-using System.Threading;
-using System.Windows.Forms;
-using NewsGatorAPI.Tests;
-using Xunit;
-using ZalbeRio.GoPPC;
-using ZalbeRio.GoPPC.Controls;
-using ZalbeRio.GoPPC.Utils;
-using ZalbeRio.NewsGatorAPI;
 
 namespace GoPPC.Tests
 {
@@ -23,140 +9,32 @@ namespace GoPPC.Tests
 	/// boxes are answered Yes, other dialogs go to their handler in dialogs, and what the program
 	/// hands to the device's player reaches an xdg-open on PATH that writes it to opened.
 	/// </summary>
-	public class RiverMediaMailJobsTests : IClassFixture<SyncFixture>, IDisposable
+	public class RiverMediaMailJobsTests : Jobs
 	{
-		private readonly SyncFixture service;
-		private readonly string folder = Path.GetDirectoryName(typeof(FrmHome).Assembly.Location);
-		private readonly string config;
-		private readonly string temp = Path.Combine(Path.GetTempPath(), "river-" + Guid.NewGuid().ToString("N"));
-		private readonly string path = Environment.GetEnvironmentVariable("PATH");
-		private readonly Dictionary<Type, Action<Form>> dialogs = new Dictionary<Type, Action<Form>>();
-		private readonly List<Form> seen = new List<Form>();
-		private readonly System.Windows.Forms.Timer answerer = new System.Windows.Forms.Timer();
-		private int boxes;
-
-		public RiverMediaMailJobsTests(SyncFixture service)
+		public RiverMediaMailJobsTests(SyncFixture service) : base(service)
 		{
-			this.service = service;
-			config = File.ReadAllText(Path.Combine(folder, "AppConfig.xml"));
-			Directory.CreateDirectory(temp);
-			string open = Path.Combine(temp, "xdg-open");
-			File.WriteAllText(open, "#!/bin/sh\necho \"$1\" >> \"" + Path.Combine(temp, "opened") + "\"\n");
-			Process.Start("chmod", "+x " + open).WaitForExit();
-			Environment.SetEnvironmentVariable("PATH", temp + ":" + path);
-			answerer.Interval = 50;
-			answerer.Tick += Answer;
-			answerer.Start();
-		}
-
-		public void Dispose()
-		{
-			answerer.Dispose();
-			Environment.SetEnvironmentVariable("PATH", path);
-			File.WriteAllText(Path.Combine(folder, "AppConfig.xml"), config);
-			foreach (string file in new string[] { "folders.opml", "clippings.opml", "posts0.dat", "posts2.dat", "contacts.txt" }) { File.Delete(Path.Combine(folder, file)); }
-			Directory.Delete(temp, true);
+			RecordOpens();
 		}
 
 		#region Helpers
-		private void Answer(object sender, EventArgs e)
+		/// <summary>  Feeds "path|title|items" for Open. </summary>
+		protected override string Serve(string[] feed)
 		{
-			foreach (Form form in new ArrayList(Application.OpenForms))
-			{
-				if (seen.Contains(form) || !form.Visible) { continue; }
-				if (form.GetType().Name == "MessageBoxForm")
-				{
-					seen.Add(form);
-					boxes++;
-					form.DialogResult = DialogResult.Yes;
-				}
-				else if (dialogs.ContainsKey(form.GetType()))
-				{
-					seen.Add(form);
-					Action<Form> handle = dialogs[form.GetType()];
-					form.BeginInvoke((MethodInvoker)delegate { handle(form); });
-				}
-			}
+			return service.Serve(feed[0], SyncFixture.Rss(feed[2]).Replace("<title>Feed</title>", "<title>" + feed[1] + "</title>"));
 		}
 
-		private static object Call(object target, string name, params object[] args)
-		{
-			try { return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args); }
-			catch (TargetInvocationException e) { throw e.InnerException; }
-		}
-
-		/// <summary>  A menu or soft key tap: the handler with the form as sender. </summary>
-		private static void Tap(Form form, string handler)
-		{
-			Call(form, handler, form, EventArgs.Empty);
-		}
-
-		private static T Field<T>(object target, string name)
-		{
-			return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-		}
-
-		private static void Until(Func<bool> done)
-		{
-			for (DateTime end = DateTime.Now.AddSeconds(30); !done(); Thread.Sleep(20))
-			{
-				Assert.True(DateTime.Now < end, "timed out");
-				Application.DoEvents();
-			}
-		}
-
-		/// <summary>  A key press as the message loop hands it on to the list. </summary>
-		private static void Key(Control control, Keys key)
-		{
-			Message message = Message.Create(control.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
-			if (!control.PreProcessMessage(ref message)) { Call(control, "WndProc", message); }
-			Application.DoEvents();
-		}
-
-		private static void Close(Form form)
-		{
-			form.Close();
-			Until(delegate { return form.IsDisposed; });
-		}
-
-		/// <summary>
-		/// A FrmHome of user, synced, with "path|title|items" feeds in one folder.
-		/// </summary>
-		private Home Open(string user, params string[] feeds)
-		{
-			Home home = new Home();
-			IntPtr handle = home.Form.Handle;
-			home.Form.MySync = service.Connect(user, "Go");
-			int id = home.Form.MySync.CreateFeedFolder("Papers", 0);
-			foreach (string feed in feeds)
-			{
-				string[] parts = feed.Split('|');
-				home.Form.MySync.AddSubscription(service.Serve(parts[0], SyncFixture.Rss(parts[2]).Replace("<title>Feed</title>", "<title>" + parts[1] + "</title>")), id, false);
-			}
-			Tap(home.Form, "mnuFullSync_Click");
-			Until(delegate { return home.Field<MenuItem>("mnuSync").Text == "Sync" && home.Field<ManualResetEvent>("autoSyncEvent").WaitOne(0); });
-			return home;
-		}
-
-		/// <summary>  Two feeds, A (posts 0 and 2 days old) and B (1 and 3 days old). </summary>
+		/// <summary>  Two feeds in folder Papers, A (posts 0 and 2 days old) and B (1 and 3 days old). </summary>
 		private Home Papers(string user)
 		{
-			return Open(user, "/" + user + "a.rss|A|" + SyncFixture.Item(user + "a0", "A0", 0) + SyncFixture.Item(user + "a1", "A1", 2),
-				"/" + user + "b.rss|B|" + SyncFixture.Item(user + "b0", "B0", 1) + SyncFixture.Item(user + "b1", "B1", 3));
-		}
-
-		private static ngTreeNode Node(Home home, string title)
-		{
-			foreach (ngTreeNode node in home.Field<TreeView>("treFeeds").Nodes[0].Nodes[0].Nodes) { if (node.Title == title) { return node; } }
-			return null;
+			return Open(user, new string[] { "Papers", "/" + user + "a.rss|A|" + SyncFixture.Item(user + "a0", "A0", 0) + SyncFixture.Item(user + "a1", "A1", 2),
+				"/" + user + "b.rss|B|" + SyncFixture.Item(user + "b0", "B0", 1) + SyncFixture.Item(user + "b1", "B1", 3) });
 		}
 
 		/// <summary>  Menu Folder > Newspaper View on the folder. </summary>
 		private static FrmRiver River(Home home)
 		{
-			TreeView tree = home.Field<TreeView>("treFeeds");
-			tree.SelectedNode = tree.Nodes[0].Nodes[0];
-			Tap(home.Form, "mnuDynamicFlowRiver_Click");
+			home.Tree.SelectedNode = home.Tree.Nodes[0].Nodes[0];
+			Click(home.Form, "mnuDynamicFlowRiver_Click");
 			FrmRiver river = null;
 			Until(delegate
 			{
@@ -186,39 +64,16 @@ namespace GoPPC.Tests
 			for (int row = 0; row < rows.List.Count && ((TaskListItem)rows.List[rows.SelectedItem]).FullTitle != title; row++) { Key(rows, Keys.Down); }
 		}
 
-		private static string Queued(Home home)
-		{
-			return string.Join(" ", (string[])home.Form.MyGlobals.updatedPostsCollection.ToArray(typeof(string)));
-		}
-
 		private static ngFeedItem Cached(Home home, string feed, string title)
 		{
-			foreach (ngFeedItem item in StoreManager.RestorePostsFromCache(home.FeedStorage, Node(home, feed).Id).FeedItems) { if (item.Title == title) { return item; } }
+			foreach (ngFeedItem item in StoreManager.RestorePostsFromCache(home.FeedStorage, home.Node(feed).Id).FeedItems) { if (item.Title == title) { return item; } }
 			return null;
-		}
-
-		private string Opened()
-		{
-			string file = Path.Combine(temp, "opened");
-			Until(delegate { return File.Exists(file); });
-			string text = File.ReadAllText(file);
-			File.Delete(file);
-			return text.Trim();
-		}
-
-		/// <summary>  Opens a feed from the tree, as a tap on it does, once its posts are restored. </summary>
-		private static FrmFeedItems List(Home home, string title)
-		{
-			Call(home.Form, "ViewFeed", Node(home, title));
-			FrmFeedItems list = home.Field<FrmFeedItems>("frmFeedItems");
-			Until(delegate { return list.Visible && list.restoreComplete.WaitOne(0); });
-			return list;
 		}
 
 		/// <summary>  The text the Media menu item shows for the selected post. </summary>
 		private static string MediaText(FrmFeedItems list)
 		{
-			Tap(list, "mnuMenu_Popup");
+			Click(list, "mnuMenu_Popup");
 			return Field<MenuItem>(list, "mnuMedia").Text;
 		}
 		#endregion
@@ -242,12 +97,12 @@ namespace GoPPC.Tests
 				Until(delegate { return !river.Visible; });
 				Assert.Contains(">B0</A><HR><b>B</b>", Field<OpenNETCF.Windows.Forms.WebBrowser>(view, "browser").DocumentText);
 				string b0 = Cached(home, "B", "B0").Id;
-				Assert.Equal(Node(home, "B").Id + ":" + b0 + ",R1,1;0;0", Queued(home));
+				Assert.Equal(home.Node("B").Id + ":" + b0 + ",R1,1;0;0", home.Queued());
 				Close(view);
 				Assert.True(river.Visible);
 				Assert.Equal(TaskListItem.state.READ_ENABLED, ((TaskListItem)Rows(river).List[1]).State);
 
-				Tap(river, "mnuShowReadPosts_Click");
+				Click(river, "mnuShowReadPosts_Click");
 				Assert.Equal("A0|A1|B1", Titles(river));
 				Close(river);
 				Assert.True(home.Form.Visible);
@@ -269,22 +124,22 @@ namespace GoPPC.Tests
 				Select(river, "A0");
 				Key(Rows(river), Keys.Left);
 				Assert.Equal(TaskListItem.state.READ_ENABLED, ((TaskListItem)Rows(river).List[0]).State);
-				Tap(river, "mnuMarkRead_Click");
+				Click(river, "mnuMarkRead_Click");
 				Assert.Equal(TaskListItem.state.UNREAD_ENABLED, ((TaskListItem)Rows(river).List[0]).State);
-				Assert.Equal(Node(home, "A").Id + ":" + Cached(home, "A", "A0").Id + ",R0,0;0;0", Queued(home));
+				Assert.Equal(home.Node("A").Id + ":" + Cached(home, "A", "A0").Id + ",R0,0;0;0", home.Queued());
 
-				Tap(river, "mnuMarkAll_Click");
-				Tap(river, "mnuMarkAll_Click");
+				Click(river, "mnuMarkAll_Click");
+				Click(river, "mnuMarkAll_Click");
 				foreach (TaskListItem row in Rows(river).List) { Assert.Equal(TaskListItem.state.UNREAD_ENABLED, row.State); }
-				Tap(river, "mnuMarkAll_Click");
+				Click(river, "mnuMarkAll_Click");
 				Select(river, "B1");
 				Key(Rows(river), Keys.Left);
 				Close(river);
 
 				Assert.True(Cached(home, "A", "A0").Read && Cached(home, "A", "A1").Read && Cached(home, "B", "B0").Read);
 				Assert.False(Cached(home, "B", "B1").Read);
-				Assert.Equal(0, Node(home, "A").UnreadCount);
-				Assert.Equal(1, Node(home, "B").UnreadCount);
+				Assert.Equal(0, home.Node("A").UnreadCount);
+				Assert.Equal(1, home.Node("B").UnreadCount);
 				Assert.Equal(4, home.Form.MyGlobals.updatedPostsCollection.Count);
 				Assert.True(File.Exists(Path.Combine(folder, "posts0.dat")));
 			}
@@ -320,7 +175,7 @@ namespace GoPPC.Tests
 
 				Call(home.Form, "UpdateClippedPosts");
 				Assert.Empty(home.Form.MyGlobals.clippedPosts);
-				System.Xml.XmlElement news = service.Connect("clip", "Go").GetNews(Node(home, "B").Id, false, string.Empty, false, 0, false, false);
+				System.Xml.XmlElement news = service.Connect("clip", "Go").GetNews(home.Node("B").Id, false, string.Empty, false, 0, false, false);
 				Assert.Equal("true", news.SelectSingleNode("//item[*[local-name()='postId']='" + Cached(home, "B", "B1").Id + "']/*[local-name()='clipped']").InnerText);
 			}
 		}
@@ -340,27 +195,27 @@ namespace GoPPC.Tests
 				Select(river, "A1");
 				string picked = null, cleared = null;
 				bool refused = false;
-				int asked = boxes;
+				int asked = boxes.Count;
 				dialogs[typeof(FrmContacts)] = delegate(Form picker)
 				{
 					TreeView people = ((FrmContacts)picker).treeView;
 					people.Nodes[0].Checked = true;
 					people.Nodes[1].Nodes[1].Checked = true;
-					Tap(picker, "mnuDone_Click");
+					Click(picker, "mnuDone_Click");
 				};
 				dialogs[typeof(FrmEmail)] = delegate(Form mail)
 				{
 					TextBox to = ((FrmEmail)mail).txtTo;
-					Tap(mail, "mnuSend_Click");
-					refused = mail.Visible && boxes == asked + 1;
-					Tap(mail, "mnuContacts_Click");
+					Click(mail, "mnuSend_Click");
+					refused = mail.Visible && boxes.Count == asked + 1;
+					Click(mail, "mnuContacts_Click");
 					picked = to.Text;
-					Tap(mail, "mnuClear_Click");
+					Click(mail, "mnuClear_Click");
 					cleared = to.Text;
 					to.Text = picked;
-					Tap(mail, "mnuSend_Click");
+					Click(mail, "mnuSend_Click");
 				};
-				Tap(river, "mnuEmail_Click");
+				Click(river, "mnuEmail_Click");
 				Assert.True(refused);
 				Assert.Equal("ann@example.com; bob@example.org", picked);
 				Assert.Equal(string.Empty, cleared);
@@ -368,8 +223,8 @@ namespace GoPPC.Tests
 				Assert.Contains("To: ann@example.com; bob@example.org", outbox);
 				Assert.Contains("Subject: A1", outbox);
 
-				dialogs[typeof(FrmEmail)] = delegate(Form mail) { Tap(mail, "mnuDone_Click"); };
-				Tap(river, "mnuEmail_Click");
+				dialogs[typeof(FrmEmail)] = delegate(Form mail) { Click(mail, "mnuDone_Click"); };
+				Click(river, "mnuEmail_Click");
 				Assert.Equal(outbox, File.ReadAllText(Path.Combine(service.Folder, "outbox.txt")));
 				Close(river);
 			}
@@ -433,24 +288,24 @@ namespace GoPPC.Tests
 				+ "<media:streaming url=\"http://127.0.0.1/live.mp3\"/></media:content></item>";
 			try
 			{
-				using (Home home = Open("places", "/pod.rss|Pod|" + items))
+				using (Home home = Open("places", new string[] { "Papers", "/pod.rss|Pod|" + items }))
 				{
 					FrmFeedItems list = List(home, "Pod");
 					Select(list, "Episode");
 					string id = Rows(list).SelectedTask;
-					int asked = boxes;
-					Tap(list, "mnuMedia_Click");
-					Until(delegate { return boxes == asked + 1; });
+					int asked = boxes.Count;
+					Click(list, "mnuMedia_Click");
+					Until(delegate { return boxes.Count == asked + 1; });
 					Assert.Null(home.Form.MyGlobals.GetMedia(id));
 
 					home.Form.MySettings.SetSetting("EnclosureStorage", temp + "," + storage);
 					Assert.Equal("Get Media", MediaText(list));
-					Tap(list, "mnuMedia_Click");
+					Click(list, "mnuMedia_Click");
 					string part = Path.Combine(Path.Combine(storage, "tmp"), "ep.mp3");
 					Until(delegate { return File.Exists(part) && new FileInfo(part).Length > 0; });
 					Assert.Equal(ngMediaFetch.MediaState.DOWNLOADING, Cached(home, "Pod", "Episode").Media.State);
 					Assert.Equal("Stop Download", MediaText(list));
-					Tap(list, "mnuMedia_Click");
+					Click(list, "mnuMedia_Click");
 					Assert.Equal(ngMediaFetch.MediaState.STOPPED, Rows(list).GetTaskListItem(id).MediaState);
 					Assert.Equal(ngMediaFetch.MediaState.STOPPED, Cached(home, "Pod", "Episode").Media.State);
 					long kept = new FileInfo(part).Length;
@@ -460,7 +315,7 @@ namespace GoPPC.Tests
 					list = List(home, "Pod");
 					Select(list, "Episode");
 					Assert.Equal("Start Download", MediaText(list));
-					Tap(list, "mnuMedia_Click");
+					Click(list, "mnuMedia_Click");
 					Until(delegate { return home.Form.MyGlobals.GetMedia(id) == null; });
 					string file = Path.Combine(storage, "ep.mp3");
 					Assert.Equal(episode, File.ReadAllBytes(file));
@@ -469,13 +324,13 @@ namespace GoPPC.Tests
 					ngFeedItem cached = Cached(home, "Pod", "Episode");
 					Assert.Equal(ngMediaFetch.MediaState.COMPLETE, cached.Media.State);
 					Assert.True(cached.Read);
-					Assert.StartsWith(Node(home, "Pod").Id + ":" + id + ",R1,", Queued(home));
+					Assert.StartsWith(home.Node("Pod").Id + ":" + id + ",R1,", home.Queued());
 
 					Assert.Equal("Play Media", MediaText(list));
-					Tap(list, "mnuMedia_Click");
+					Click(list, "mnuMedia_Click");
 					Assert.Equal(file, Opened());
 					Select(list, "Live");
-					Tap(list, "mnuMedia_Click");
+					Click(list, "mnuMedia_Click");
 					Assert.Equal("http://127.0.0.1/live.mp3", Opened());
 					Close(list);
 				}
@@ -531,9 +386,9 @@ namespace GoPPC.Tests
 				Assert.Equal("b.mp3|a.mp3|c.mp3", rows());
 
 				grid.CurrentCell = new DataGridCell(1, 0);
-				Tap(media, "mnuPlay_Click");
+				Click(media, "mnuPlay_Click");
 				Assert.Equal(names[1], Opened());
-				Tap(media, "mnuDelete_Click");
+				Click(media, "mnuDelete_Click");
 				Assert.False(File.Exists(names[1]));
 				Assert.Equal("b.mp3|c.mp3", rows());
 				Assert.Equal(2, grid.BindingContext[grid.DataSource].Count);

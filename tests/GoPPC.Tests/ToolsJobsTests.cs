@@ -1,16 +1,4 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
-using System.Threading;
-using System.Windows.Forms;
 using System.Xml;
-using NewsGatorAPI.Tests;
-using Xunit;
-using ZalbeRio.GoPPC;
-using ZalbeRio.GoPPC.Controls;
-using ZalbeRio.NewsGatorAPI;
 using ZalbeRio.NewsGatorAPI.com.newsgator.services.postItem;
 
 namespace GoPPC.Tests
@@ -21,44 +9,30 @@ namespace GoPPC.Tests
 	/// boxes) and runs the queued steps in turn, each once a form of its type is loaded, shown and
 	/// enabled (a form is disabled while a dialog of its own is open).
 	/// </summary>
-	public class ToolsJobsTests : IClassFixture<SyncFixture>, IDisposable
+	public class ToolsJobsTests : Jobs
 	{
-		private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-		private readonly SyncFixture service;
-		private readonly string folder = Path.GetDirectoryName(typeof(FrmHome).Assembly.Location);
-		private readonly string config;
-		private readonly List<string> boxes = new List<string>();
-		private readonly List<Form> answered = new List<Form>();
 		private readonly Queue<KeyValuePair<Type, Action<Form>>> steps = new Queue<KeyValuePair<Type, Action<Form>>>();
-		private readonly System.Windows.Forms.Timer driver = new System.Windows.Forms.Timer();
 		private Exception failure;
 
-		public ToolsJobsTests(SyncFixture service)
+		public ToolsJobsTests(SyncFixture service) : base(service)
 		{
-			this.service = service;
-			config = File.ReadAllText(Path.Combine(folder, "AppConfig.xml"));
-			driver.Interval = 50;
-			driver.Tick += Drive;
-			driver.Start();
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
-			driver.Dispose();
-			File.WriteAllText(Path.Combine(folder, "AppConfig.xml"), config);
-			foreach (string file in new string[] { "folders.opml", "clippings.opml", "locations.dat" }) { File.Delete(Path.Combine(folder, file)); }
+			base.Dispose();
 			Assert.Null(failure);
 		}
 
 		#region Helpers
-		private void Drive(object sender, EventArgs e)
+		protected override void Answer(object sender, EventArgs e)
 		{
 			foreach (Form form in new ArrayList(Application.OpenForms))
 			{
-				if (form.GetType().Name == "MessageBoxForm" && !answered.Contains(form))
+				if (form.GetType().Name == "MessageBoxForm" && !seen.Contains(form))
 				{
-					answered.Add(form);
-					boxes.Add(Get<string>(form, "msgbox_text"));
+					seen.Add(form);
+					boxes.Add(Field<string>(form, "msgbox_text"));
 					form.DialogResult = DialogResult.Yes;
 					return;
 				}
@@ -89,58 +63,11 @@ namespace GoPPC.Tests
 			}));
 		}
 
-		private static object Call(object target, string name, params object[] args)
-		{
-			for (Type type = target.GetType(); ; type = type.BaseType)
-			{
-				MethodInfo method = type.GetMethod(name, Private);
-				if (method == null) { continue; }
-				try { return method.Invoke(target, args); }
-				catch (TargetInvocationException e) { throw e.InnerException; }
-			}
-		}
-
-		private static void Click(object target, string handler)
-		{
-			Call(target, handler, target, EventArgs.Empty);
-		}
-
 		/// <summary>  Picks an item of the form's Menu soft key by its text. </summary>
 		private static void Menu(Form form, string text)
 		{
-			foreach (MenuItem item in Get<MenuItem>(form, "mnuMenu").MenuItems) { if (item.Text == text) { item.PerformClick(); return; } }
+			foreach (MenuItem item in Field<MenuItem>(form, "mnuMenu").MenuItems) { if (item.Text == text) { item.PerformClick(); return; } }
 			throw new ArgumentException(text);
-		}
-
-		private static T Get<T>(object target, string name)
-		{
-			for (Type type = target.GetType(); ; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(name, Private);
-				if (field != null) { return (T)field.GetValue(target); }
-			}
-		}
-
-		private static void Until(Func<bool> done)
-		{
-			for (DateTime end = DateTime.Now.AddSeconds(60); !done(); Thread.Sleep(20))
-			{
-				Assert.True(DateTime.Now < end, "timed out");
-				Application.DoEvents();
-			}
-		}
-
-		private static T Opened<T>() where T : Form
-		{
-			foreach (Form form in Application.OpenForms) { if (form is T) { return (T)form; } }
-			return null;
-		}
-
-		private Home Open(string user)
-		{
-			Home home = new Home();
-			home.Form.MySync = service.Connect(user, "Go");
-			return home;
 		}
 
 		/// <summary>  Subscribes user to a served feed of posts "title|days old", returns the URL. </summary>
@@ -166,7 +93,7 @@ namespace GoPPC.Tests
 		private static List<string> Titles(Form form)
 		{
 			List<string> titles = new List<string>();
-			foreach (TaskListItem item in Get<TaskListControl>(form, "lstResults").List) { titles.Add(item.FullTitle); }
+			foreach (TaskListItem item in Field<TaskListControl>(form, "lstResults").List) { titles.Add(item.FullTitle); }
 			return titles;
 		}
 
@@ -174,8 +101,8 @@ namespace GoPPC.Tests
 		private static void Tap(TaskListControl list, int row)
 		{
 			list.Refresh();
-			Until(delegate { return Get<int>(list, "m_itemHeight") > 0; });
-			int height = Get<int>(list, "m_itemHeight") * 2;
+			Until(delegate { return Field<int>(list, "m_itemHeight") > 0; });
+			int height = Field<int>(list, "m_itemHeight") * 2;
 			MouseEventArgs pen = new MouseEventArgs(MouseButtons.Left, 1, 5, row * height + height / 2, 0);
 			Call(list, "OnMouseDown", pen);
 			Call(list, "OnMouseUp", pen);
@@ -184,8 +111,8 @@ namespace GoPPC.Tests
 		/// <summary>  The title of the post the form's open post view shows. </summary>
 		private static string Shown(Form form)
 		{
-			FrmFeedItemDetail detail = Get<FrmFeedItemDetail>(form, "frmFeedItemDetail");
-			return Get<ngItemCollection>(detail, "feedItems")[Get<int>(detail, "feedItemIndex")].Title;
+			FrmFeedItemDetail detail = Field<FrmFeedItemDetail>(form, "frmFeedItemDetail");
+			return Field<ngItemCollection>(detail, "feedItems")[Field<int>(detail, "feedItemIndex")].Title;
 		}
 
 		private string Setting(string key)
@@ -215,22 +142,22 @@ namespace GoPPC.Tests
 		public void SearchListsTheFeedsOrPostsOfEachSearch()
 		{
 			Subscribe("search", "/s1.rss", "Quokka Weekly", "quokka one|1", "quokka two|2", "wombat one|3");
-			using (Home home = Open("search"))
+			using (Home home = Connect("search"))
 			{
 				Click(home.Form, "mnuSearch_Click");
 				FrmSearch search = Opened<FrmSearch>();
-				Get<TextBox>(search, "txtSearch").Text = "Quokka Weekly";
+				Field<TextBox>(search, "txtSearch").Text = "Quokka Weekly";
 				Click(search, "mnuSearch_Click");
 				Assert.Equal(new string[] { "Quokka Weekly" }, Titles(search));
-				Tap(Get<TaskListControl>(search, "lstResults"), 0);
+				Tap(Field<TaskListControl>(search, "lstResults"), 0);
 				Assert.Equal(new string[] { "About things" }, boxes);
 				Click(search, "mnuSearch_Click");
-				Get<RadioButton>(search, "rdoPosts").Checked = true;
-				Get<TextBox>(search, "txtSearch").Text = "quokka";
+				Field<RadioButton>(search, "rdoPosts").Checked = true;
+				Field<TextBox>(search, "txtSearch").Text = "quokka";
 				Click(search, "mnuSearch_Click");
 				Assert.Equal(new string[] { "quokka one", "quokka two" }, Titles(search));
 				Click(search, "mnuSearch_Click");
-				Get<TextBox>(search, "txtSearch").Text = "wombat";
+				Field<TextBox>(search, "txtSearch").Text = "wombat";
 				Click(search, "mnuSearch_Click");
 				Assert.Equal(new string[] { "wombat one" }, Titles(search));
 				search.Close();
@@ -245,18 +172,18 @@ namespace GoPPC.Tests
 		public void TappedPostResultOpensThatPost()
 		{
 			Subscribe("search", "/s4.rss", "Koalas", "koala new|1", "koala mid|2", "koala old|3");
-			using (Home home = Open("search"))
+			using (Home home = Connect("search"))
 			{
 				home.Form.MySettings.SetSetting("SortPostsDescendingDate", "false");
 				Click(home.Form, "mnuSearch_Click");
 				FrmSearch search = Opened<FrmSearch>();
-				Get<RadioButton>(search, "rdoPosts").Checked = true;
-				Get<TextBox>(search, "txtSearch").Text = "koala";
+				Field<RadioButton>(search, "rdoPosts").Checked = true;
+				Field<TextBox>(search, "txtSearch").Text = "koala";
 				Click(search, "mnuSearch_Click");
 				Assert.Equal(new string[] { "koala new", "koala mid", "koala old" }, Titles(search));
-				Tap(Get<TaskListControl>(search, "lstResults"), 2);
+				Tap(Field<TaskListControl>(search, "lstResults"), 2);
 				Assert.Equal("koala old", Shown(search));
-				Tap(Get<TaskListControl>(search, "lstResults"), 0);
+				Tap(Field<TaskListControl>(search, "lstResults"), 0);
 				Assert.Equal("koala new", Shown(search));
 				search.Close();
 			}
@@ -270,16 +197,16 @@ namespace GoPPC.Tests
 		public void SubscribeFromSearchUsesThePickedFolder()
 		{
 			string url = Subscribe("places", "/s3.rss", "Platypus Notes", "egg|1");
-			using (Home home = Open("clip"))
+			using (Home home = Connect("clip"))
 			{
 				int id = home.Form.MySync.CreateFeedFolder("Reading", 0);
 				File.WriteAllText(Path.Combine(folder, "folders.opml"), "<opml xmlns:ng=\"http://newsgator.com/schema/opml\"><body><outline title=\"My Feeds\" ng:id=\"0\" ng:feed=\"False\">"
 					+ "<outline title=\"Reading\" ng:id=\"" + id + "\" ng:feed=\"False\"/></outline></body></opml>");
 				Click(home.Form, "mnuSearch_Click");
 				FrmSearch search = Opened<FrmSearch>();
-				Get<TextBox>(search, "txtSearch").Text = "Platypus";
+				Field<TextBox>(search, "txtSearch").Text = "Platypus";
 				Click(search, "mnuSearch_Click");
-				Get<TaskListControl>(search, "lstResults").SelectedItem = 0;
+				Field<TaskListControl>(search, "lstResults").SelectedItem = 0;
 				Step<FrmFolders>(delegate(FrmFolders picker)
 				{
 					picker.treeView.SelectedNode = picker.treeView.Nodes[0].Nodes[0];
@@ -299,7 +226,7 @@ namespace GoPPC.Tests
 		public void TopPostsListTheReadPostsAndOpenTheTappedOne()
 		{
 			string url = Subscribe("top1", "/t1.rss", "Emus", "emu new|1", "emu mid|2", "emu old|3");
-			using (Home home = Open("top1"))
+			using (Home home = Connect("top1"))
 			{
 				List<PostMetadata> reads = new List<PostMetadata>();
 				XmlElement news = home.Form.MySync.GetNews(home.Form.MySync.AddSubscription(url, 0, false), false, string.Empty, false, 0, false, false);
@@ -322,11 +249,11 @@ namespace GoPPC.Tests
 				// A post of an earlier answer that the next one lacks.
 				XmlDocument earlier = new XmlDocument();
 				earlier.LoadXml("<rss xmlns:ng=\"http://newsgator.com/schema/extensions\"><channel><item><title>emu gone</title><ng:postId>9999</ng:postId></item></channel></rss>");
-				Get<ngFeed>(top, "searchFauxFeed").Parse(earlier.DocumentElement, 0, false);
+				Field<ngFeed>(top, "searchFauxFeed").Parse(earlier.DocumentElement, 0, false);
 				Click(top, "mnu2Weeks_Click");
 				Click(top, "mnuRefresh_Click");
 				Assert.Equal(new string[] { "emu new", "emu mid", "emu old" }, Titles(top));
-				Tap(Get<TaskListControl>(top, "lstResults"), 2);
+				Tap(Field<TaskListControl>(top, "lstResults"), 2);
 				Assert.Equal("emu old", Shown(top));
 				top.Close();
 			}
@@ -342,7 +269,7 @@ namespace GoPPC.Tests
 		{
 			string url = service.Serve("/a1.rss", SyncFixture.Rss(SyncFixture.Item("a1", "ant", 1)));
 			string page = service.Serve("/a1.html", "<html><head><title>No feeds</title></head><body>none</body></html>");
-			using (Home home = Open("places"))
+			using (Home home = Connect("places"))
 			{
 				int id = home.Form.MySync.CreateFeedFolder("Adds", 0);
 				Clipboard.SetText(url);
@@ -373,7 +300,7 @@ namespace GoPPC.Tests
 			string two = service.Serve("/a2b.rss", SyncFixture.Rss(SyncFixture.Item("a2b", "cow", 1)));
 			string opml = service.Serve("/a2.opml", "<opml version=\"1.1\"><body><outline text=\"Outlined\"><outline text=\"Bee\" xmlUrl=\"" + one
 				+ "\"/><outline text=\"Cow\" xmlUrl=\"" + two + "\"/></outline></body></opml>");
-			using (Home home = Open("state"))
+			using (Home home = Connect("state"))
 			using (FrmGenericInput add = new FrmGenericInput("Add Feed(s)", home.Form.MySync, 0))
 			{
 				add.Show();
@@ -396,11 +323,11 @@ namespace GoPPC.Tests
 			string two = service.Serve("/a3b.rss", SyncFixture.Rss(SyncFixture.Item("a3b", "elk", 1)));
 			string page = service.Serve("/a3.html", "<html><head><link rel=\"alternate\" type=\"application/rss+xml\" title=\"Dogs\" href=\"" + one
 				+ "\"/><link rel=\"alternate\" type=\"application/atom+xml\" title=\"Elks\" href=\"" + two + "\"/></head><body/></html>");
-			using (Home home = Open("incr"))
+			using (Home home = Connect("incr"))
 			using (FrmGenericInput add = new FrmGenericInput("Add Feed(s)", home.Form.MySync, 0))
 			{
 				add.Show();
-				ListView list = Get<ListView>(add, "lstFeeds");
+				ListView list = Field<ListView>(add, "lstFeeds");
 				add.txtInput.Text = page;
 				Click(add, "mnuAdd_Click");
 				Assert.True(list.Visible);
@@ -427,7 +354,7 @@ namespace GoPPC.Tests
 			File.WriteAllText(Path.Combine(folder, "clippings.opml"), "<opml xmlns:ng=\"http://newsgator.com/schema/opml\"><body><outline title=\"Clippings\" ng:id=\"0\" ng:feed=\"false\">"
 				+ "<outline title=\"Work\" ng:id=\"12\" ng:feed=\"false\"/><outline title=\"Later\" ng:id=\"13\" ng:feed=\"false\"/></outline></body></opml>");
 			string selected = null;
-			using (Home home = Open("reader"))
+			using (Home home = Connect("reader"))
 			{
 				Step<FrmAllSettings>(delegate(FrmAllSettings settings) { Menu(settings, "Quick Clip Folder"); });
 				Step<FrmClippingsFolders>(delegate(FrmClippingsFolders picker)
@@ -458,36 +385,36 @@ namespace GoPPC.Tests
 		{
 			List<FrmAllSettings.View> views = new List<FrmAllSettings.View>();
 			int used = 0;
-			using (Home home = Open("reader"))
+			using (Home home = Connect("reader"))
 			{
 				home.Form.MySettings.SetSetting("UserName", "reader");
 				home.Form.MySettings.SetSetting("EnclosureStorage", home.FeedStorage);
-				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "lnkCredentials_Click"); Get<TextBox>(form, "txtPassword").Text = string.Empty; Click(form, "mnuLeft_Click"); });
-				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Get<TextBox>(form, "txtPassword").Text = "pw"; Click(form, "mnuLeft_Click"); });
+				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "lnkCredentials_Click"); Field<TextBox>(form, "txtPassword").Text = string.Empty; Click(form, "mnuLeft_Click"); });
+				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Field<TextBox>(form, "txtPassword").Text = "pw"; Click(form, "mnuLeft_Click"); });
 				Step<FrmAllSettings>(delegate(FrmAllSettings form)
 				{
 					Click(form, "lnkSynchronization_Click");
-					Get<CheckBox>(form, "chkAutoSync").Checked = true;
-					Get<RadioButton>(form, "rdoOnceADay").Checked = true;
-					Get<NumericUpDown>(form, "numSyncHour").Value = 5;
+					Field<CheckBox>(form, "chkAutoSync").Checked = true;
+					Field<RadioButton>(form, "rdoOnceADay").Checked = true;
+					Field<NumericUpDown>(form, "numSyncHour").Value = 5;
 					Click(form, "mnuLeft_Click");
 				});
-				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "lnkUserInterface_Click"); Get<CheckBox>(form, "chkPostsDescending").Checked = false; Click(form, "mnuLeft_Click"); });
+				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "lnkUserInterface_Click"); Field<CheckBox>(form, "chkPostsDescending").Checked = false; Click(form, "mnuLeft_Click"); });
 				Step<FrmAllSettings>(delegate(FrmAllSettings form)
 				{
 					Click(form, "lnkWebBrowsing_Click");
-					Get<CheckBox>(form, "chkSqueeze").Checked = true;
-					Get<ComboBox>(form, "cboSqueezeMethod").SelectedIndex = 1;
+					Field<CheckBox>(form, "chkSqueeze").Checked = true;
+					Field<ComboBox>(form, "cboSqueezeMethod").SelectedIndex = 1;
 					Click(form, "mnuLeft_Click");
 				});
-				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "lnkNetwork_Click"); Get<TextBox>(form, "txtProxyUsername").Text = "px"; Click(form, "mnuLeft_Click"); });
-				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "lnkMedia_Click"); Menu(form, "Options"); Get<CheckBox>(form, "chkUseDefaultThumbnailBitmap").Checked = true; Click(form, "mnuLeft_Click"); });
-				Step<FrmAllSettings>(delegate(FrmAllSettings form) { views.Add(Get<FrmAllSettings.View>(form, "thisView")); Click(form, "mnuLeft_Click"); });
-				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "lnkFeeds_Click"); Menu(form, "Options"); Get<CheckBox>(form, "chkMarkFeedReadOnNavigation").Checked = false; Click(form, "mnuLeft_Click"); });
+				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "lnkNetwork_Click"); Field<TextBox>(form, "txtProxyUsername").Text = "px"; Click(form, "mnuLeft_Click"); });
+				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "lnkMedia_Click"); Menu(form, "Options"); Field<CheckBox>(form, "chkUseDefaultThumbnailBitmap").Checked = true; Click(form, "mnuLeft_Click"); });
+				Step<FrmAllSettings>(delegate(FrmAllSettings form) { views.Add(Field<FrmAllSettings.View>(form, "thisView")); Click(form, "mnuLeft_Click"); });
+				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "lnkFeeds_Click"); Menu(form, "Options"); Field<CheckBox>(form, "chkMarkFeedReadOnNavigation").Checked = false; Click(form, "mnuLeft_Click"); });
 				Step<FrmAllSettings>(delegate(FrmAllSettings form)
 				{
-					views.Add(Get<FrmAllSettings.View>(form, "thisView"));
-					used = Get<ProgressBar>(form, "pbrFeedsSpace").Value;
+					views.Add(Field<FrmAllSettings.View>(form, "thisView"));
+					used = Field<ProgressBar>(form, "pbrFeedsSpace").Value;
 					Click(form, "mnuLeft_Click");
 				});
 				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "mnuLeft_Click"); });
@@ -511,7 +438,7 @@ namespace GoPPC.Tests
 		{
 			List<string> listed = new List<string>();
 			string version = null;
-			using (Home home = Open("faults"))
+			using (Home home = Connect("faults"))
 			{
 				home.Form.MySync.CreateLocation("Desk");
 				home.Form.MySync.CreateLocation("Van");
@@ -519,11 +446,11 @@ namespace GoPPC.Tests
 				{
 					Click(form, "lnkLocations_Click");
 					Menu(form, "Refresh");
-					ComboBox list = Get<ComboBox>(form, "cboLocations");
+					ComboBox list = Field<ComboBox>(form, "cboLocations");
 					foreach (object item in list.Items) { listed.Add(list.GetItemText(item)); }
 					Click(form, "mnuCancel_Click");
 				});
-				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Menu(form, "Current"); version = Get<TextBox>(form, "txtVersion").Text; Click(form, "mnuLeft_Click"); });
+				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Menu(form, "Current"); version = Field<TextBox>(form, "txtVersion").Text; Click(form, "mnuLeft_Click"); });
 				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Menu(form, "Check for New"); Click(form, "mnuLeft_Click"); });
 				Click(home.Form, "mnuSettings_Click");
 				Assert.Equal(new string[] { "Desk", "Van" }, listed);
@@ -542,7 +469,7 @@ namespace GoPPC.Tests
 		[Fact]
 		public void StoragePickersMakeAndPickDeviceFolders()
 		{
-			using (Home home = Open("mail"))
+			using (Home home = Connect("mail"))
 			{
 				File.WriteAllText(Path.Combine(home.FeedStorage, "5.xml"), "<rss/>");
 				File.WriteAllText(Path.Combine(home.FeedStorage, "notes.txt"), "stays");
@@ -555,11 +482,11 @@ namespace GoPPC.Tests
 					});
 					Step<FrmDirectoryPicker>(delegate(FrmDirectoryPicker picker)
 					{
-						TreeView tree = Get<TreeView>(picker, "treDirectory");
+						TreeView tree = Field<TreeView>(picker, "treDirectory");
 						tree.SelectedNode = Find(tree.Nodes, home.FeedStorage) ?? throw new DirectoryNotFoundException(home.FeedStorage);
 						Menu(picker, "New Folder");
 					});
-					Step<FrmNewFolder>(delegate(FrmNewFolder form) { Get<TextBox>(form, "txtNewFolder").Text = name; Click(form, "mnuDone_Click"); });
+					Step<FrmNewFolder>(delegate(FrmNewFolder form) { Field<TextBox>(form, "txtNewFolder").Text = name; Click(form, "mnuDone_Click"); });
 					Step<FrmDirectoryPicker>(delegate(FrmDirectoryPicker picker) { Click(picker, "mnuDone_Click"); });
 					Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "mnuLeft_Click"); });
 					Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "mnuLeft_Click"); });
