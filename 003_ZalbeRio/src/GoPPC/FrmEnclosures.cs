@@ -63,7 +63,7 @@ namespace ZalbeRio.GoPPC
 			this.mnuDelete = new System.Windows.Forms.MenuItem();
 			this.imageList = new System.Windows.Forms.ImageList();
 			this.lblNoFiles = new System.Windows.Forms.Label();
-			this.grdEnclosures = new System.Windows.Forms.DataGrid();
+			this.grdEnclosures = new MediaGrid();
 			this.SuspendLayout();
 			// 
 			// mainMenu
@@ -486,12 +486,12 @@ namespace ZalbeRio.GoPPC
 			// which is an ArrayList here.
 			ts.MappingName = "ArrayList";
 			
-			DataGridTextBoxColumn col1 = new DataGridTextBoxColumn();
+			DataGridTextBoxColumn col1 = new MediaGridColumn();
 			col1.HeaderText = "Name";
 			col1.MappingName = "Name";
 
 			// The grid's vertical scroll bar: m_sbVert on the device, vert_scrollbar in Mono's DataGrid.
-			FieldInfo fi = this.grdEnclosures.GetType().GetField("vert_scrollbar", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
+			FieldInfo fi = typeof(DataGrid).GetField("vert_scrollbar", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
 			VScrollBar scrollBar = (VScrollBar)fi.GetValue(this.grdEnclosures);
 
 			// The Name column takes whatever width the 60-pixel Date column and a 4-pixel margin
@@ -500,13 +500,13 @@ namespace ZalbeRio.GoPPC
 
 			ts.GridColumnStyles.Add(col1);
 
-			DataGridTextBoxColumn col2 = new DataGridTextBoxColumn();
+			DataGridTextBoxColumn col2 = new MediaGridColumn();
 			col2.HeaderText = "Date";
 			col2.MappingName = "CreationDateString";
 			col2.Width = 60;
 			ts.GridColumnStyles.Add(col2);
 
-			DataGridTextBoxColumn col3 = new DataGridTextBoxColumn();
+			DataGridTextBoxColumn col3 = new MediaGridColumn();
 			col3.HeaderText = "";
 			col3.MappingName = "Directory";
 			// Width 0 hides the folder from the user but keeps it readable as cell column 2 for
@@ -517,6 +517,24 @@ namespace ZalbeRio.GoPPC
 			this.grdEnclosures.TableStyles.Add(ts);
 		}
 		#endregion
+	}
+
+	// The device's grid neither edits its cells nor keeps Enter for itself. Mono's DataGrid opens a
+	// text box on the current cell, which takes the keys and stays drawn after a delete, and moves
+	// to the next row on Enter, so these keep its rows read-only and hand Enter to KeyDown.
+	public class MediaGrid : DataGrid
+	{
+		protected override bool IsInputKey(Keys keyData)
+		{
+			return keyData == Keys.Enter || base.IsInputKey(keyData);
+		}
+	}
+
+	public class MediaGridColumn : DataGridTextBoxColumn
+	{
+		protected override void Edit(CurrencyManager source, int rowNum, Rectangle bounds, bool readOnly, string displayText, bool cellIsVisible)
+		{
+		}
 	}
 
 	public class Media
