@@ -72,6 +72,29 @@ namespace GoPPC.Tests
 			}
 		}
 
+		/// <summary>
+		/// H21 offline: an exit whose send fails still writes the pending read marks to posts0.dat
+		/// for the next start.
+		/// </summary>
+		[Fact]
+		public void ExitWithTheServiceUnreachableKeepsTheMarks()
+		{
+			using (Home home = new Home())
+			{
+				home.Form.MyGlobals.AddToUpdatedPosts("42", Item("p1", true, 0, false));
+				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+				home.Form.MySync = new Sync(null, "http://", "127.0.0.1:" + port, string.Empty);
+				home.Call("FrmHome_Closing", home.Form, new System.ComponentModel.CancelEventArgs());
+
+				home.Form.MyGlobals = new Globals(10);
+				home.Call("RestorePostStateChanges");
+				Assert.Equal("42:p1,R1,0;0;0", home.Queued());
+			}
+		}
+
 		/// <summary>  The sent changes written back as "feed:post,state,actions" entries. </summary>
 		private static string Sent(XmlDocument request)
 		{

@@ -891,15 +891,19 @@ namespace ZalbeRio.GoPPC
 					// radio is not switched off.
 					if(syncOnExit == true && syncNow == false)
 					{
-						UpdateReadState();
-						if(globals.clippedPosts.Count > 0)
+						try
 						{
-							UpdateClippedPosts();
+							UpdateReadState();
+							if(globals.clippedPosts.Count > 0)
+							{
+								UpdateClippedPosts();
+							}
 						}
+						catch {}
 					}
 
-					// Whatever is still pending is written to disk for the next start. After a
-					// successful send the collections are empty and nothing is written.
+					// Whatever is still pending, sent or not, is written to disk for the next
+					// start. After a successful send the collections are empty and nothing is written.
 					PersistPostStateChanges();
 					PersistClippedPosts();
 
