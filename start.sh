@@ -20,7 +20,7 @@ if [ -z "${DISPLAY:-}" ]; then
 	until [ -s run/display ]; do sleep 0.2; done
 	export DISPLAY=:$(cat run/display)
 	echo "The program runs on display $DISPLAY"
-	matchbox-window-manager -use_titlebar no > run/wm.log 2>&1 &
+	matchbox-window-manager -use_titlebar yes > run/wm.log 2>&1 &
 	pids+=($!)
 fi
 until curl -s -o /dev/null http://127.0.0.1:5080/feeds/news.rss; do sleep 0.5; done
