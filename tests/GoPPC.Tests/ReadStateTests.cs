@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Xml;
 
@@ -36,10 +35,7 @@ namespace GoPPC.Tests
 				home.Form.MyGlobals = new Globals(10);
 				home.Call("RestorePostStateChanges");
 
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
+				int port = SyncFixture.FreePort();
 				HttpListener service = new HttpListener();
 				service.Prefixes.Add("http://127.0.0.1:" + port + "/");
 				service.Start();
@@ -82,10 +78,7 @@ namespace GoPPC.Tests
 			using (Home home = new Home())
 			{
 				home.Form.MyGlobals.AddToUpdatedPosts("42", Item("p1", true, 0, false));
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
+				int port = SyncFixture.FreePort();
 				home.Form.MySync = new Sync(null, "http://", "127.0.0.1:" + port, string.Empty);
 				home.Call("FrmHome_Closing", home.Form, new System.ComponentModel.CancelEventArgs());
 

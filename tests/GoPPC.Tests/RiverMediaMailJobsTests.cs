@@ -273,10 +273,7 @@ namespace GoPPC.Tests
 			new Random(7).NextBytes(episode);
 			ManualResetEvent release = new ManualResetEvent(false);
 			List<string> ranges = new List<string>();
-			System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-			probe.Stop();
+			string url = "http://127.0.0.1:" + SyncFixture.FreePort() + "/";
 			HttpListener files = new HttpListener();
 			files.Prefixes.Add(url);
 			files.Start();

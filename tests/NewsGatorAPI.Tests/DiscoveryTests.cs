@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -38,10 +37,7 @@ namespace NewsGatorAPI.Tests
 
 			public Server()
 			{
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-				probe.Stop();
+				Url = "http://127.0.0.1:" + SyncFixture.FreePort() + "/";
 				listener.Prefixes.Add(Url);
 				listener.Start();
 				new Thread(Serve) { IsBackground = true }.Start();

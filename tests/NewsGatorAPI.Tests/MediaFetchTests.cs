@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 using ZalbeRio.NewsGatorAPI;
@@ -24,10 +23,7 @@ namespace NewsGatorAPI.Tests
 		{
 			new Random(7).NextBytes(content);
 			Directory.CreateDirectory(folder);
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = SyncFixture.FreePort();
 			url = "http://127.0.0.1:" + port + "/media/ep.mp3";
 			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			listener.Start();

@@ -62,7 +62,8 @@ namespace NewsGatorAPI.Tests
 			}
 		}
 
-		private static int FreePort()
+		/// <summary>  A port of 127.0.0.1 that nothing listens on. </summary>
+		public static int FreePort()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
