@@ -23,9 +23,10 @@ namespace ZalbeRio.SmartReadPPC.Utils
         }
         /// <summary>
         /// Calls are queued in FIFO order. Each Invoke adds one call and triggers exactly one
-        /// dequeue on the UI thread, so they pair up in order.
+        /// dequeue on the UI thread, so they pair up in order. The queue is synchronized, as
+        /// worker threads enqueue while the UI thread dequeues.
         /// </summary>
-        System.Collections.Queue argumentInvokeList = new System.Collections.Queue();
+        System.Collections.Queue argumentInvokeList = System.Collections.Queue.Synchronized(new System.Collections.Queue());
 
         public ControlInvoker(Control control)
         {
@@ -43,6 +44,10 @@ namespace ZalbeRio.SmartReadPPC.Utils
             }
             catch (Exception)
             {
+                // ControlInvoke never ran for this call: one queued call is taken back, so the
+                // queue and the later dequeues still pair up.
+                if (this.argumentInvokeList.Count > 0)
+                    this.argumentInvokeList.Dequeue();
             }
         }
         /// <summary>
