@@ -133,8 +133,6 @@ namespace ZalbeRio.SmartReadPPC.Utils
                     xmlWriter.Flush();
                     xmlWriter.Close();
                 }
-                if (parent != null)
-                    controlInvoker.Invoke(new MethodCallInvoker(((FrmHome)parent).FeedStored), new object[] { this.feed });
             }
             if (parent != null)
                 controlInvoker.Invoke(new MethodCallInvoker(((FrmHome)parent).FeedStored), new object[] { this.feed });
@@ -308,6 +306,7 @@ namespace ZalbeRio.SmartReadPPC.Utils
         {
             System.IO.StreamReader reader = null;
             XmlTextReader rssReader = null;
+            bool restored = true;
 
             try
             {
@@ -426,8 +425,9 @@ namespace ZalbeRio.SmartReadPPC.Utils
             }
             catch (Exception)
             {
-                // On a parse failure the form is told false here, and then true again from the
-                // finally block below.
+                // On a parse failure the form is told false here, and the finally block below
+                // does not tell it true.
+                restored = false;
                 if(parent != null)
                     controlInvoker.Invoke(new MethodCallInvoker(((FrmFeedItems)this.parent).AllPostsRestored), new object[] { false});
             }
@@ -437,7 +437,7 @@ namespace ZalbeRio.SmartReadPPC.Utils
                     rssReader.Close();
                 if (reader != null)
                     reader.Close();
-                if(parent != null)
+                if(parent != null && restored)
                     controlInvoker.Invoke(new MethodCallInvoker(((FrmFeedItems)this.parent).AllPostsRestored), new object[]{true});
             }
         }
