@@ -230,20 +230,36 @@ namespace ZalbeRio.SmartReadPPC
 					}					
 					else if(this.oldDirectory != this.treDirectory.SelectedNode.Tag.ToString())
 					{
-						//get the directory files
-						string[] feedList = System.IO.Directory.GetFiles(this.oldDirectory);
+						//get the directory files; an empty old directory has none to move
+						string[] feedList = this.oldDirectory.Length > 0 ? System.IO.Directory.GetFiles(this.oldDirectory) : new string[0];
+						// The root "\" already ends in a separator, so it is not doubled.
+						string targetDirectory = this.treDirectory.SelectedNode.Tag.ToString().TrimEnd('\\');
+						System.Collections.ArrayList movedFiles = new System.Collections.ArrayList();
 
 						//move the xml files to the new selected directory 
-						foreach(string feedFile in feedList)
+						try
 						{
-							FileInfo fileInfo = new FileInfo(feedFile);
-							// Only names ending in ".xml" move, and names starting with
-							// "AppConfig" stay put. Both checks are case-sensitive.
-							if (fileInfo.Name.EndsWith(".xml") && (!fileInfo.Name.StartsWith("AppConfig")) && File.Exists(fileInfo.FullName))
+							foreach(string feedFile in feedList)
 							{
-								File.Move(fileInfo.FullName,this.treDirectory.SelectedNode.Tag.ToString() + "\\" + fileInfo.Name);
-							}			
-						}//end of for loop
+								FileInfo fileInfo = new FileInfo(feedFile);
+								// Only names ending in ".xml" move, and names starting with
+								// "AppConfig" stay put. Both checks are case-sensitive.
+								if (fileInfo.Name.EndsWith(".xml") && (!fileInfo.Name.StartsWith("AppConfig")) && File.Exists(fileInfo.FullName))
+								{
+									File.Move(fileInfo.FullName,targetDirectory + "\\" + fileInfo.Name);
+									movedFiles.Add(fileInfo);
+								}			
+							}//end of for loop
+						}
+						catch(Exception)
+						{
+							// Files already moved go back, so all feeds stay in the old directory.
+							foreach(FileInfo fileInfo in movedFiles)
+							{
+								File.Move(targetDirectory + "\\" + fileInfo.Name, fileInfo.FullName);
+							}
+							throw;
+						}
 
 						// Set the new directory
 						this.newDirectory = this.treDirectory.SelectedNode.Tag.ToString();
