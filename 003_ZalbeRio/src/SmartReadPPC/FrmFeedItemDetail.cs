@@ -343,13 +343,13 @@ namespace ZalbeRio.SmartReadPPC
                 {
                     mnuPreviousPost.Enabled = true;
                 }
-                if (this.feedItems.Count == 1)
+                if (this.feedItemsList.Count == 1)
                 {
                     mnuNext.Text = "Done";
                     mnuNextPost.Enabled = false;
                     mnuPreviousPost.Enabled = false;
                 }
-                else if (this.feedItemIndex == this.feedItems.Count - 1)
+                else if (this.feedItemIndex == this.feedItemsList.Count - 1)
                 {
                     mnuNext.Text = "Done";
                     mnuNextPost.Enabled = false;
@@ -413,14 +413,15 @@ namespace ZalbeRio.SmartReadPPC
                         mnuPreviousPost.Enabled = true;
                         try
                         {
-                            if (this.feedItemIndex < this.feedItems.Count - 1)
+                            if (this.feedItemIndex < this.feedItemsList.Count - 1)
                             {
-                                this.feedItemIndex += 1;
-                                TaskListItem taskItem = (TaskListItem)this.feedItemsList[this.feedItemIndex];
+                                // The index moves only once the next post is fetched.
+                                TaskListItem taskItem = (TaskListItem)this.feedItemsList[this.feedItemIndex + 1];
                                 FeedItem feedItem = feedItems[taskItem.TaskID];
+                                this.feedItemIndex += 1;
                                 ShowCurrentPost(feedItem, taskItem);
                             }
-                            if (this.feedItemIndex == this.feedItems.Count - 1)
+                            if (this.feedItemIndex == this.feedItemsList.Count - 1)
                             {
                                 mnuNext.Text = "Done";
                                 mnuNextPost.Enabled = false;
@@ -441,9 +442,9 @@ namespace ZalbeRio.SmartReadPPC
                         {
                             if (this.feedItemIndex > 0)
                             {
-                                this.feedItemIndex -= 1;
-                                TaskListItem taskItem = (TaskListItem)this.feedItemsList[this.feedItemIndex];
+                                TaskListItem taskItem = (TaskListItem)this.feedItemsList[this.feedItemIndex - 1];
                                 FeedItem feedItem = feedItems[taskItem.TaskID];
+                                this.feedItemIndex -= 1;
                                 ShowCurrentPost(feedItem, taskItem);
                             }
                             if (this.feedItemIndex == 0)
