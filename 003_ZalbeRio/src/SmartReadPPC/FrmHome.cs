@@ -2225,7 +2225,7 @@ namespace ZalbeRio.SmartReadPPC
 		}
 
 		/// <summary>
-		/// The pending clip list is emptied before the upload call.
+		/// The pending clip list is emptied once the upload call succeeded.
 		/// </summary>
 		private void UpdateClippedPosts()
 		{
@@ -2244,14 +2244,14 @@ namespace ZalbeRio.SmartReadPPC
 				i++;
 			}
 
-			this.globals.clippedPosts.Clear();
-
 			item.ClipPosts(clippedPosts);
+
+			this.globals.clippedPosts.Clear();
 		}
 
 		/// <summary>
-		/// Both pending lists are copied and cleared before the upload. Any failure is swallowed
-		/// and returns null, which DoSync checks before merging.
+		/// Both pending lists are copied, and cleared once the upload succeeded. Any failure is
+		/// swallowed and returns null, which DoSync checks before merging.
 		/// </summary>
 		private ArrayList UpdateReadState()
 		{
@@ -2266,8 +2266,6 @@ namespace ZalbeRio.SmartReadPPC
 					i++;
 				}
 
-				this.globals.readPosts.Clear();
-
 				string[] unreadPosts = new string[globals.unreadPosts.Count];
 				i = 0;
 				foreach(string postId in this.globals.unreadPosts)
@@ -2276,9 +2274,11 @@ namespace ZalbeRio.SmartReadPPC
 					i++;
 				}
 
-				this.globals.unreadPosts.Clear();
-
 				returnList = sync.MarkPostReadState(readPosts, unreadPosts);
+
+				// Cleared only once the upload succeeded, so a failed sync sends them again.
+				this.globals.readPosts.Clear();
+				this.globals.unreadPosts.Clear();
 			}
 			catch(Exception exc)
 			{
