@@ -690,7 +690,8 @@ namespace ZalbeRio.SmartReadPPC
 		private void mnuCleanup_Click(object sender, System.EventArgs e)
 		{
 			string message = "You are about to remove any posts that are more than 60 days old.  Would you like to continue?";
-			if(MessageBox.Show(message, "NewsGator Mobile Cleanup", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+			// Not while a sync still fetches ("Cancel Sync"): DoSync refills the queues it reads.
+			if(this.mnuSync.Text.ToUpper() == "SYNC" && MessageBox.Show(message, "NewsGator Mobile Cleanup", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
 			{
 				this.CleanFeeds(this.treFeeds.Nodes, 60);
 				this.DoSync();
@@ -815,7 +816,8 @@ namespace ZalbeRio.SmartReadPPC
 		private void mnuFullSync_Click(object sender, System.EventArgs e)
 		{
 			string message = "This process will refresh your device and ensure your feeds are syncronized with your online account.  Do you want to continue?";
-			if(MessageBox.Show(message, "NewsGator Mobile Full Sync", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+			// Not while a sync still fetches ("Cancel Sync"): the worker reads the tree and queues.
+			if(this.mnuSync.Text.ToUpper() == "SYNC" && MessageBox.Show(message, "NewsGator Mobile Full Sync", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
 			{
 				sync.SyncToken = string.Empty;
 
