@@ -1230,7 +1230,10 @@ namespace ZalbeRio.SmartReadPPC
 					string post = string.Empty;
 					while((post = reader.ReadString()).Length > 0)
 					{
-						locations.Add(post);
+						// The list holds Location objects; only the names are stored.
+						Location loc = new Location();
+						loc.name = post;
+						locations.Add(loc);
 					}
 				}
 				catch(Exception exc)
@@ -1389,9 +1392,9 @@ namespace ZalbeRio.SmartReadPPC
 					fs = new FileStream(fileLocations, FileMode.Create, FileAccess.Write, FileShare.None);
 					writer = new BinaryWriter(fs, Encoding.ASCII);
 
-					foreach(string location in this.locations)
+					foreach(Location location in this.locations)
 					{
-						writer.Write(location);
+						writer.Write(location.name);
 					}
 				}
 				catch(Exception exc)
