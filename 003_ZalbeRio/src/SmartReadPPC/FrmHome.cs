@@ -2598,9 +2598,10 @@ namespace ZalbeRio.SmartReadPPC
 					{
 						item.Read = true;
 						this.globals.AddToReadUnreadPosts(true, item.Id);
-						break;
 					}
 				}
+
+				CleanFeeds(node.Nodes, expireDays);
 			}
 		}
 
