@@ -664,6 +664,7 @@ namespace ZalbeRio.SmartReadPPC
 			{
 				if(this.treFeeds.SelectedNode != null)
 				{
+					mnuMarkFeedReadUnread.Enabled = true;
 					if(((ngTreeNode)this.treFeeds.SelectedNode).Feed)
 					{
 						mnuRefreshFeed.Enabled = true;
