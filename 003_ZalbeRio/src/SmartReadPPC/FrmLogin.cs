@@ -420,7 +420,15 @@ namespace ZalbeRio.SmartReadPPC
 					}
 				}
 				catch (Exception)
-				{}
+				{
+					// The settings are not all saved: the form stays open.
+					MessageBox.Show("Could not save the settings. Please try again.",
+						"NewsGator Mobile Credentials",
+						MessageBoxButtons.OK,
+						MessageBoxIcon.Hand,
+						MessageBoxDefaultButton.Button1);
+					e.Cancel = true;
+				}
 			}
 		}
 
