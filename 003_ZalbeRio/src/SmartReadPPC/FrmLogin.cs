@@ -562,9 +562,12 @@ namespace ZalbeRio.SmartReadPPC
 			{
 				Cursor.Current = Cursors.WaitCursor;
 
-				locations.Clear();
+				// Fetched into a new list first, so a failed call leaves the shared list as it was.
+				ArrayList newLocations = new ArrayList();
+				this.GetLocations(ref newLocations);
 
-				this.GetLocations(ref locations);
+				locations.Clear();
+				locations.AddRange(newLocations);
 				if (locations.Count > 0)
 				{
 					this.cboLocations.Items.Clear();
@@ -583,7 +586,14 @@ namespace ZalbeRio.SmartReadPPC
 				//back button or Exit on the parent form
 			}
 			catch (Exception)
-			{}
+			{
+				Cursor.Current = Cursors.Default;
+				MessageBox.Show("Could not update the locations. Please check your network connection.",
+					"NewsGator Mobile Locations",
+					MessageBoxButtons.OK,
+					MessageBoxIcon.Hand,
+					MessageBoxDefaultButton.Button1);
+			}
 			finally
 			{
 				Cursor.Current = Cursors.Default;
