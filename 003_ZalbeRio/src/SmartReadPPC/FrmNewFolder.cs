@@ -99,12 +99,12 @@ namespace ZalbeRio.SmartReadPPC
 		}
 
 		/// <summary>
-		/// An empty name closes as Cancel, so the Closing handler creates nothing. A name of only
-		/// spaces still passes this check.
+		/// An empty name, or one of only spaces, closes as Cancel, so the Closing handler creates
+		/// nothing.
 		/// </summary>
 		private void mnuDone_Click(object sender, EventArgs e)
 		{
-			if (this.txtNewFolder.Text.Length > 0)
+			if (this.txtNewFolder.Text.Trim().Length > 0)
 			{
 				this.DialogResult = DialogResult.OK;
 			}
