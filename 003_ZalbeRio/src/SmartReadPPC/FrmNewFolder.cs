@@ -122,8 +122,8 @@ namespace ZalbeRio.SmartReadPPC
 
 
 		/// <summary>
-		/// The folder is created during close and only for an OK result. Any failure is swallowed,
-		/// and the dialog closes anyway.
+		/// The folder is created during close and only for an OK result. A failure is shown, and
+		/// the dialog stays open.
 		/// </summary>
 		private void FrmNewFolder_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
@@ -149,9 +149,11 @@ namespace ZalbeRio.SmartReadPPC
 					// selected node is the folder this dialog was opened for.
 					this.parentForm.SetNewNode(newNode);
 				}
-				catch(Exception)
+				catch(Exception ex)
 				{
-					
+					string sMsg = "Could not create new folder:\r\n\r\n" + ex.Message;
+					MessageBox.Show(sMsg,"Storage Location",MessageBoxButtons.OK,MessageBoxIcon.Hand,MessageBoxDefaultButton.Button1);
+					e.Cancel = true;
 				}
 			}
 		}//end of FrmNewFolder_Closing method
