@@ -66,6 +66,15 @@ using ZalbeRio.SmartReadPPC.Utils;
 
 		protected override void Dispose( bool disposing ) 
 		{
+			lock(this)
+			{
+				// The timer's Draw finds no graphics object any more and draws nothing.
+				if (disposing && g != null)
+				{
+					g.Dispose();
+					g = null;
+				}
+			}
 			base.Dispose( disposing );
 		}
 
@@ -141,6 +150,7 @@ using ZalbeRio.SmartReadPPC.Utils;
 				    Graphics screenGraphics = this.CreateGraphics();
 				    screenGraphics.Clip = new Region(form);
 				    screenGraphics.FillRectangle(new SolidBrush(Color.White), form);
+				    screenGraphics.Dispose();
 				    g.DrawImage(bmpSplash, splashRegion, splashSrc, GraphicsUnit.Pixel);
 
 				    newStatusString = false;
@@ -234,9 +244,11 @@ using ZalbeRio.SmartReadPPC.Utils;
 			    splashSrc.Width = bmpSplash.Width;
 			    splashSrc.Height = bmpSplash.Height;
 
-			    int statusStringHeight = Convert.ToInt32(CreateGraphics().
+			    Graphics measureGraphics = CreateGraphics();
+			    int statusStringHeight = Convert.ToInt32(measureGraphics.
 				    MeasureString(statusString,
 				    statusStringFont).Height);
+			    measureGraphics.Dispose();
 
 			    statusStringPos.X = splashRegion.X + 4;
 			    statusStringPos.Y = splashRegion.Y + splashRegion.Height - 
@@ -254,7 +266,11 @@ using ZalbeRio.SmartReadPPC.Utils;
 
 			    attr.SetColorKey(bmpAnim.GetPixel(0, 0), bmpAnim.GetPixel(0, 0));
 
-			    // Setup globals for drawing
+			    // Setup globals for drawing; the one of the previous orientation is released
+			    if (g != null)
+			    {
+				    g.Dispose();
+			    }
 			    g = this.CreateGraphics();
 			    g.Clip = new Region(splashRegion);
 		    }
