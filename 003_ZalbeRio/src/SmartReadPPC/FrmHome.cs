@@ -2601,8 +2601,6 @@ namespace ZalbeRio.SmartReadPPC
 						this.globals.AddToReadUnreadPosts(true, item.Id);
 					}
 				}
-
-				CleanFeeds(node.Nodes, expireDays);
 			}
 		}
 
