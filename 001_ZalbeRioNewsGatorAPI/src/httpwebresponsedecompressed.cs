@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using ICSharpCode.SharpZipLib.GZip;
-using ICSharpCode.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 
 namespace ZalbeRio.NewsGatorAPI
 {
@@ -40,7 +40,8 @@ namespace ZalbeRio.NewsGatorAPI
             }
             else if (response.ContentEncoding == "deflate")
             {
-                stream = new ZipInputStream(response.GetResponseStream());
+                // An HTTP deflate body is a zlib stream: deflate data behind a two-byte header.
+                stream = new InflaterInputStream(response.GetResponseStream());
             }
 
             // compressed response stream

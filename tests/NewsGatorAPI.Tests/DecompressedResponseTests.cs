@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Text;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using Xunit;
 using ZalbeRio.NewsGatorAPI;
 
@@ -10,17 +11,20 @@ namespace NewsGatorAPI.Tests
 {
 	public class DecompressedResponseTests
 	{
-		[Fact]
-		public void GzipBodyIsReadUnpacked()
+		[Theory]
+		[InlineData("gzip")]
+		[InlineData("deflate")]
+		public void CompressedBodyIsReadUnpacked(string encoding)
 		{
 			string text = new string('x', 5000) + "end";
 			MemoryStream packed = new MemoryStream();
-			using (GZipStream gzip = new GZipStream(packed, CompressionMode.Compress))
+			// an HTTP deflate body is a zlib stream
+			using (Stream packer = encoding == "gzip" ? new GZipStream(packed, CompressionMode.Compress) : (Stream)new DeflaterOutputStream(packed))
 			{
 				byte[] bytes = Encoding.UTF8.GetBytes(text);
-				gzip.Write(bytes, 0, bytes.Length);
+				packer.Write(bytes, 0, bytes.Length);
 			}
-			using (DiscoveryTests.Server server = new DiscoveryTests.Server().Add("gz", "text/plain", packed.ToArray(), "gzip"))
+			using (DiscoveryTests.Server server = new DiscoveryTests.Server().Add("gz", "text/plain", packed.ToArray(), encoding))
 			{
 				// the class is internal to the library and has no caller there yet
 				Type type = typeof(ngFeed).Assembly.GetType("ZalbeRio.NewsGatorAPI.HttpWebResponseDecompressed");
