@@ -19,8 +19,8 @@ namespace ZalbeRio.NewsGatorAPI
     public class ngFeed
 	{
 		/// <summary>
-		/// Parse looks up the sync token under this namespace, so Serialize must write the token
-		/// with the same URI.
+		/// Parse looks up the sync token under this namespace, so Serialize writes the token with
+		/// the same URI, and Store binds the ng prefix to it.
 		/// </summary>
 		public static readonly string NG_OPML_NS = "http://newsgator.com/schema/extensions";
 
@@ -202,7 +202,7 @@ namespace ZalbeRio.NewsGatorAPI
 
 				writer.WriteStartElement("channel");
 
-				writer.WriteElementString("ng:token", ngFeed.NG_OPML_NS, this.SyncToken);
+				writer.WriteElementString("ng", "token", ngFeed.NG_OPML_NS, this.SyncToken);
 				writer.WriteElementString("title", this.Title);
 
 				writer.WriteElementString("ng:id", this.Id.ToString());
@@ -594,7 +594,7 @@ namespace ZalbeRio.NewsGatorAPI
 					if (feedItem.Media == null)
 					{
 						HasMedia = true;
-						feedItem.Media = new ngMedia(url, len, type, ngMediaFetch.MediaState.NOT_STARTED);
+						feedItem.Media = new ngMedia(url, len, type, (ngMediaFetch.MediaState)state);
 					}
 					else
 					{
@@ -952,7 +952,7 @@ namespace ZalbeRio.NewsGatorAPI
 				writer.WriteAttributeString("version", "2.0");
 				// Declares the ng and media prefixes on the root element for the prefixed names
 				// written below.
-				writer.WriteAttributeString("xmlns", "ng", null, "http://newsgator.com/schema/opml");
+				writer.WriteAttributeString("xmlns", "ng", null, ngFeed.NG_OPML_NS);
 				writer.WriteAttributeString("xmlns", "media", null, "http://search.yahoo.com/mrss/");
 				this.Serialize(ref writer, saveUnreadItems);
 			}
