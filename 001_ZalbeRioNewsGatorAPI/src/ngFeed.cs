@@ -847,8 +847,8 @@ namespace ZalbeRio.NewsGatorAPI
 					// held.
 					if ((throttlePostList == false) || (throttlePostList == true && feedItems.Count < 50))
 					{
-						// unreadPostCount is passed by value, so changes here affect only the
-						// checks later in this call.
+						// unreadPostCount is passed by value, so the caller's count is not
+						// changed.
 						unreadPostCount++;
 
 						int insertionPoint = 0;
@@ -879,9 +879,9 @@ namespace ZalbeRio.NewsGatorAPI
 						FeedItems.Insert(insertionPoint, feedItem);
 					}
 
-					// Once the throttled count reaches 50, the oldest unread item is replaced if
-					// it is older than the new one.
-					if (throttlePostList == true && unreadPostCount >= 50)
+					// An item not inserted above: once the throttled count reaches 50, the oldest
+					// unread item is replaced if it is older than the new one.
+					else if (throttlePostList == true && unreadPostCount >= 50)
 					{
 						ngItem oldestFeedItem = GetOldestFeedItem(this.feedItems);
 						if (oldestFeedItem != null)
