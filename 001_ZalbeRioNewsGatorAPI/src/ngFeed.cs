@@ -434,9 +434,9 @@ namespace ZalbeRio.NewsGatorAPI
 		}
 
 		/// <summary>
-		/// New items are merged into the existing collection; nothing is cleared first. Any
-		/// exception is swallowed. Items added before a failing item stay, and the rest are
-		/// skipped.
+		/// New items are merged into the existing collection; nothing is cleared first. An item
+		/// that cannot be read, such as one with a date or flag the converters cannot parse, stops
+		/// the parse: items added before it stay, and the exception reaches the caller.
 		/// </summary>
 		public void Parse(XmlElement xe, int unreadPostCount, bool sortPostsDescendingDate)
 		{
@@ -462,6 +462,7 @@ namespace ZalbeRio.NewsGatorAPI
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 			finally
 			{
