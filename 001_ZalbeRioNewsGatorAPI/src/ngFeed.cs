@@ -936,18 +936,20 @@ namespace ZalbeRio.NewsGatorAPI
 
 
 		/// <summary>
-		/// Writes &lt;feedFileFolder&gt;\&lt;Id&gt;.xml, replacing any existing file. Errors are
-		/// swallowed, and the finally block still closes the rss element and the document.
+		/// Writes &lt;feedFileFolder&gt;\&lt;Id&gt;.xml, replacing any existing file. The document is
+		/// built in memory and written only once complete, so an error leaves the existing file as
+		/// it was and reaches the caller.
 		/// </summary>
 		public void Store(string feedFileFolder, bool saveUnreadItems)
 		{
 			XmlTextWriter writer = null;
+			System.IO.MemoryStream document = new System.IO.MemoryStream();
 
 			try
 			{
 				myMutex.WaitOne();
 
-                writer = new XmlTextWriter(feedFileFolder + @"\" + this.Id + ".xml", System.Text.UTF8Encoding.UTF8);
+                writer = new XmlTextWriter(document, System.Text.UTF8Encoding.UTF8);
 				writer.WriteStartDocument();
 				writer.WriteStartElement("rss");
 				writer.WriteAttributeString("version", "2.0");
@@ -959,6 +961,7 @@ namespace ZalbeRio.NewsGatorAPI
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 			finally
 			{
@@ -974,6 +977,8 @@ namespace ZalbeRio.NewsGatorAPI
 					writer.Close();
 				}
 			}
+
+			System.IO.File.WriteAllBytes(feedFileFolder + @"\" + this.Id + ".xml", document.ToArray());
 		}
 	}
 }

@@ -48,11 +48,19 @@ namespace NewsGatorAPI.Tests
 			Directory.CreateDirectory(folder);
 			try
 			{
+				feed.FeedItems[0].Media.State = ngMediaFetch.MediaState.STOPPED;
 				feed.Store(folder, true);
-				AssertParsed(Load(folder));
+				ngFeed loaded = Load(folder);
+				AssertParsed(loaded);
+				Assert.Equal("T42", loaded.SyncToken);
+				Assert.Equal(ngMediaFetch.MediaState.STOPPED, loaded.FeedItems[0].Media.State);
 				// without saveUnreadItems only the unread posts are written
 				feed.Store(folder, false);
 				Assert.Equal("2", Load(folder).FeedItems[0].Id);
+				Assert.Single(Load(folder).FeedItems);
+				// a failed write is reported and leaves the stored file as it was
+				feed.FeedItems[1].Description = null;
+				Assert.Throws<NullReferenceException>(() => feed.Store(folder, true));
 				Assert.Single(Load(folder).FeedItems);
 			}
 			finally
@@ -99,6 +107,7 @@ namespace NewsGatorAPI.Tests
 		{
 			ngFeed feed = new ngFeed();
 			feed.Parse(Rss(Item("1", 1, false, "First")), 0, true);
+			Assert.Equal(0, feed.OverMaxPostCount);
 			feed.Parse(Rss(Item("1", 2, true, "Changed") + "<item><title>No id</title></item>"), 0, true);
 			Assert.Single(feed.FeedItems);
 			Assert.Equal("First", feed.FeedItems["1"].Title);
@@ -119,11 +128,27 @@ namespace NewsGatorAPI.Tests
 			feed.Parse(Rss(items.ToString()), 0, true);
 			Assert.Equal(50, feed.FeedItems.Count);
 			Assert.False(feed.FeedItems.Contains("50"));
+			Assert.Equal(10, feed.OverMaxPostCount);
 
 			feed.Parse(Rss(Item("60", 60, false, "t")), 50, true);
 			Assert.Equal(50, feed.FeedItems.Count);
 			Assert.True(feed.FeedItems.Contains("60"));
 			Assert.False(feed.FeedItems.Contains("0"));
+
+			// below 50 items a new post is only inserted, even once the caller's count reaches 50
+			feed = new ngFeed();
+			feed.ThrottlePostList = true;
+			feed.Parse(Rss(Item("1", 1, false, "t") + Item("2", 2, false, "t")), 0, true);
+			feed.Parse(Rss(Item("3", 3, false, "t")), 49, true);
+			Assert.Equal(3, feed.FeedItems.Count);
+			Assert.Equal(0, feed.OverMaxPostCount);
+		}
+
+		[Fact]
+		public void UnreadableItemIsReported()
+		{
+			ngFeed feed = new ngFeed();
+			Assert.Throws<FormatException>(() => feed.Parse(Rss(Item("1", 1, false, "t").Replace("false", "no")), 0, true));
 		}
 
 		[Fact]
