@@ -96,7 +96,10 @@ namespace ZalbeRio.NewsGatorAPI {
 				return value;
 			}
 			set {
+				// The Id map follows the item now held at index.
+				keyMaps.Remove ( ((ngItem) List[index]).Id );
 				List[index] = value;
+				keyMaps [ value.Id ] = index;
 
 			}
 		}
@@ -112,6 +115,8 @@ namespace ZalbeRio.NewsGatorAPI {
                 int index = (int) keyMaps[id] ;
 				ngItem old = (ngItem) List[index];
 				List[index] = value;
+				keyMaps.Remove ( old.Id );
+				keyMaps [ value.Id ] = index;
 
 			}
 		}

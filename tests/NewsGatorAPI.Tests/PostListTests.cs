@@ -42,11 +42,13 @@ namespace NewsGatorAPI.Tests
 			items.Insert(1, Post("x", 0));
 			items.Insert(0, Post("b", 0));		// known id: ignored
 			items.Remove(items["a"]);
+			items[0] = Post("y", 0);
 
-			Assert.Equal(new[] { "x", "b", "c" }, Ids(items));
+			Assert.Equal(new[] { "y", "b", "c" }, Ids(items));
 			for (int i = 0; i < items.Count; i++)
 				Assert.Same(items[i], items[items[i].Id]);
 			Assert.False(items.Contains("a"));
+			Assert.False(items.Contains("x"));
 			Assert.Equal(2, items.Add(Post("c", 0)));
 			Assert.Equal(3, items.Count);
 		}
