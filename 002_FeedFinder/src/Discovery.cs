@@ -25,8 +25,8 @@ namespace FeedFinder
 			if (contentType.Length > 0)
 			{
 				if ((contentType.IndexOf("text/xml+opml") >= 0) ||
-					(contentType.IndexOf("text/xml+opml") >= 0) ||
-					(contentType.IndexOf("text/xml+opml") >= 0))
+					(contentType.IndexOf("text/x-opml") >= 0) ||
+					(contentType.IndexOf("application/opml+xml") >= 0))
 				{
 					urlType = UrlType.Opml;
 				}

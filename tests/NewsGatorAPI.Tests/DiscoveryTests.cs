@@ -96,12 +96,16 @@ namespace NewsGatorAPI.Tests
 		{
 			using (Server server = new Server()
 				.Add("typed", "text/xml+opml", "x")
+				.Add("x-opml", "text/x-opml", "x")
+				.Add("opml-xml", "application/opml+xml", "x")
 				.Add("rss", "application/rss+xml", "x")
 				.Add("list.opml", "text/xml", Opml)
 				.Add("feed.xml", "application/xml", Rss)
 				.Add("page", "text/html", Page))
 			{
 				Assert.Equal(Discovery.UrlType.Opml, Discovery.GetUrlType(server.Url + "typed"));
+				Assert.Equal(Discovery.UrlType.Opml, Discovery.GetUrlType(server.Url + "x-opml"));
+				Assert.Equal(Discovery.UrlType.Opml, Discovery.GetUrlType(server.Url + "opml-xml"));
 				Assert.Equal(Discovery.UrlType.Feed, Discovery.GetUrlType(server.Url + "rss"));
 				Assert.Equal(Discovery.UrlType.Opml, Discovery.GetUrlType(server.Url + "list.opml"));
 				Assert.Equal(Discovery.UrlType.Feed, Discovery.GetUrlType(server.Url + "feed.xml"));
