@@ -188,8 +188,10 @@ namespace ZalbeRio.NewsGatorAPI
 		public void Stop()
 		{
 			run = false;
-			if ( req != null) {
-				req.Abort();
+			// Read once: the download thread clears req as it finishes.
+			HttpWebRequest request = req;
+			if ( request != null) {
+				request.Abort();
 			}
 			threadComplete.WaitOne();
 		}
