@@ -498,5 +498,35 @@ namespace GoPPC.Tests
 				Assert.Equal(4, boxes.Count);
 			}
 		}
+
+		/// <summary>
+		/// P1: a feed file that the picked folder already holds stops the move; the files moved
+		/// before it go back to the feed storage, which stays unchanged.
+		/// </summary>
+		[Fact]
+		public void FailedStorageMoveKeepsTheFeedFiles()
+		{
+			using (Home home = Connect("mail"))
+			{
+				string taken = Directory.CreateDirectory(Path.Combine(home.FeedStorage, "taken")).FullName;
+				foreach (string name in new string[] { "1", "2", "3", "4" }) { File.WriteAllText(Path.Combine(home.FeedStorage, name + ".xml"), "<rss/>"); }
+				string[] files = Directory.GetFiles(home.FeedStorage);
+				File.WriteAllText(Path.Combine(taken, Path.GetFileName(files[files.Length - 1])), "<rss/>");
+				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "lnkFeeds_Click"); Menu(form, "Change Storage Location"); });
+				Step<FrmDirectoryPicker>(delegate(FrmDirectoryPicker picker)
+				{
+					TreeView tree = Field<TreeView>(picker, "treDirectory");
+					tree.SelectedNode = Find(tree.Nodes, taken);
+					Click(picker, "mnuDone_Click");
+				});
+				Step<FrmDirectoryPicker>(delegate(FrmDirectoryPicker picker) { Click(picker, "mnuCancel_Click"); });
+				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "mnuLeft_Click"); });
+				Step<FrmAllSettings>(delegate(FrmAllSettings form) { Click(form, "mnuLeft_Click"); });
+				Click(home.Form, "mnuSettings_Click");
+				Assert.Equal(files, Directory.GetFiles(home.FeedStorage));
+				Assert.Single(Directory.GetFiles(taken));
+				Assert.Equal(2, boxes.Count);
+			}
+		}
 	}
 }

@@ -227,6 +227,8 @@ namespace ZalbeRio.GoPPC {
 							System.Windows.Forms.MessageBox.Show(msg, "Storage Location", System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Information, System.Windows.Forms.MessageBoxDefaultButton.Button1);
 
 							// do move... then reset
+							string newPath = treDirectory.SelectedNode.Tag.ToString() + "\\";
+							System.Collections.ArrayList moved = new System.Collections.ArrayList();
 							try {
 								System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 								// An empty old directory means there is nothing to move; only the
@@ -238,14 +240,19 @@ namespace ZalbeRio.GoPPC {
 										// with "AppConfig" are moved; File.Move throws if the
 										// target file already exists.
 										if (fileInfo.Name.EndsWith(".xml") && !fileInfo.Name.StartsWith("AppConfig") && File.Exists(fileInfo.FullName)) {
-											File.Move(fileInfo.FullName, treDirectory.SelectedNode.Tag.ToString() + "\\" + fileInfo.Name);
+											File.Move(fileInfo.FullName, newPath + fileInfo.Name);
+											moved.Add(fileInfo);
 										}
 									}
 								}
 
 							} catch (Exception ex) {
-								// Rethrown to the outer handler, which cancels the close; files
-								// moved before the failure stay in the new directory.
+								// The files moved before the failure go back to the old directory,
+								// where Directory still points, before the outer handler cancels the
+								// close.
+								foreach (FileInfo fileInfo in moved) {
+									File.Move(newPath + fileInfo.Name, fileInfo.FullName);
+								}
 								throw ex;
 							} finally {
 								System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
