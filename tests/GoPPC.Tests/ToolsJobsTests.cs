@@ -314,7 +314,8 @@ namespace GoPPC.Tests
 
 		/// <summary>
 		/// A3, A5: the feeds a web page links to are listed; closing the list returns to the URL;
-		/// Add without a ticked feed asks for one, then subscribes each ticked feed.
+		/// Add without a ticked feed asks for one, then subscribes each ticked feed, and tells of
+		/// a ticked feed that the service could not add.
 		/// </summary>
 		[Fact]
 		public void AddFeedSubscribesTheTickedFeedsOfAPage()
@@ -322,7 +323,8 @@ namespace GoPPC.Tests
 			string one = service.Serve("/a3a.rss", SyncFixture.Rss(SyncFixture.Item("a3a", "dog", 1)));
 			string two = service.Serve("/a3b.rss", SyncFixture.Rss(SyncFixture.Item("a3b", "elk", 1)));
 			string page = service.Serve("/a3.html", "<html><head><link rel=\"alternate\" type=\"application/rss+xml\" title=\"Dogs\" href=\"" + one
-				+ "\"/><link rel=\"alternate\" type=\"application/atom+xml\" title=\"Elks\" href=\"" + two + "\"/></head><body/></html>");
+				+ "\"/><link rel=\"alternate\" type=\"application/atom+xml\" title=\"Elks\" href=\"" + two + "\"/><link rel=\"alternate\" type=\"application/rss+xml\" title=\"Gone\" href=\""
+				+ one.Replace("a3a", "a3-gone") + "\"/></head><body/></html>");
 			using (Home home = Connect("incr"))
 			using (FrmGenericInput add = new FrmGenericInput("Add Feed(s)", home.Form.MySync, 0))
 			{
@@ -338,7 +340,12 @@ namespace GoPPC.Tests
 				Click(add, "mnuAdd_Click");
 				list.Items[0].Checked = list.Items[1].Checked = true;
 				Click(add, "mnuAdd_Click");
-				Assert.Equal(new string[] { "Please select a feed from the list.", "2 feeds were added successfully!" }, boxes);
+				add.txtInput.Text = page;
+				Click(add, "mnuAdd_Click");
+				list.Items[1].Checked = list.Items[2].Checked = true;
+				Click(add, "mnuAdd_Click");
+				Assert.Equal(new string[] { "Please select a feed from the list.", "2 feeds were added successfully!" }, boxes.GetRange(0, 2));
+				Assert.StartsWith("Could not add feed: ", boxes[2]);
 				Assert.Equal("0", FolderOf("incr", one));
 				Assert.Equal("0", FolderOf("incr", two));
 			}

@@ -307,13 +307,13 @@ namespace ZalbeRio.GoPPC
 						}
 					}
 
-					// With exactly one feed, the per-feed message from the loop is kept.
+					// With exactly one feed, or after a failure, the message from the loop is kept.
 					if (feedsAdded == 0)
 					{
 						message = "Please select a feed from the list.";
 						success = false;
 					}
-					else if (feedsAdded > 1)
+					else if (feedsAdded > 1 && success)
 					{
 						message = feedsAdded.ToString() + " feeds were added successfully!";
 					}
