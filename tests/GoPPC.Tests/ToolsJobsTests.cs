@@ -261,8 +261,8 @@ namespace GoPPC.Tests
 
 		/// <summary>
 		/// A1, A4: a URL on the clipboard fills the box. Add refuses a URL that starts with neither
-		/// http:// nor www, finds no feed on a page without one, and subscribes a feed in the
-		/// folder the dialog was opened on.
+		/// http(s):// nor www, finds no feed on a page without one, and subscribes a feed in the
+		/// folder the dialog was opened on. Paste Url takes a secure URL too.
 		/// </summary>
 		[Fact]
 		public void AddFeedChecksTheUrlAndSubscribesAFeed()
@@ -285,6 +285,9 @@ namespace GoPPC.Tests
 					Assert.Equal(new string[] { "The feed url appears to be invalid... check the url and try again.",
 						"There doesn't appear to be any feeds located at this url.", "Feed added successfully!" }, boxes);
 					Assert.True(add.feedAdded);
+					Clipboard.SetText(url.Replace("http:", "https:"));
+					Click(add, "mnuPasteUrl_Click");
+					Assert.Equal(url.Replace("http:", "https:"), add.txtInput.Text);
 				}
 				Assert.Equal(id.ToString(), FolderOf("places", url));
 			}

@@ -222,7 +222,7 @@ namespace ZalbeRio.GoPPC
 			{
 
 				string clipboardText = OpenNETCF.Windows.Forms.Clipboard.GetText();
-				Regex validUrl = new Regex(@"^(http:\/\/|www)");
+				Regex validUrl = new Regex(@"^(https?:\/\/|www)");
 				if (validUrl.IsMatch(clipboardText))
 				{
 					txtInput.Text = clipboardText;
@@ -324,7 +324,7 @@ namespace ZalbeRio.GoPPC
 
 					if (input.Length > 0)
 					{
-						Regex validUrl = new Regex(@"^(http:\/\/|www)");
+						Regex validUrl = new Regex(@"^(https?:\/\/|www)");
 						if (!validUrl.IsMatch(input))
 						{
 							message = "The feed url appears to be invalid... check the url and try again.";
@@ -332,7 +332,7 @@ namespace ZalbeRio.GoPPC
 						}
 						else
 						{
-							if (!input.ToUpper().StartsWith("HTTP://"))
+							if (!input.ToUpper().StartsWith("HTTP://") && !input.ToUpper().StartsWith("HTTPS://"))
 								input = "http://" + input;
 
 							// Anything that is neither a feed nor an outline file is treated as a
@@ -465,7 +465,7 @@ namespace ZalbeRio.GoPPC
 				if (OpenNETCF.Windows.Forms.Clipboard.ContainsText())
 				{
 					string clipboardText = OpenNETCF.Windows.Forms.Clipboard.GetText();
-					Regex validUrl = new Regex(@"^(http:\/\/|www)");
+					Regex validUrl = new Regex(@"^(https?:\/\/|www)");
 					if (validUrl.IsMatch(clipboardText))
 					{
 						txtInput.Text = clipboardText;
