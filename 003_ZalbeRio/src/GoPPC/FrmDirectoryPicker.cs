@@ -227,7 +227,8 @@ namespace ZalbeRio.GoPPC {
 							System.Windows.Forms.MessageBox.Show(msg, "Storage Location", System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Information, System.Windows.Forms.MessageBoxDefaultButton.Button1);
 
 							// do move... then reset
-							string newPath = treDirectory.SelectedNode.Tag.ToString() + "\\";
+							// The root's path already ends in a backslash, which is not doubled.
+							string newPath = treDirectory.SelectedNode.Tag.ToString().TrimEnd('\\') + "\\";
 							System.Collections.ArrayList moved = new System.Collections.ArrayList();
 							try {
 								System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;

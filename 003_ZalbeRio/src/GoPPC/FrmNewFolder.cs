@@ -141,8 +141,8 @@ namespace ZalbeRio.GoPPC
         try
         {
           // The trimmed name is appended to the parent path, e.g. "\Storage Card" plus " Feeds "
-          // gives "\Storage Card\Feeds".
-          string newPath = path + "\\" + txtNewFolder.Text.Trim();
+          // gives "\Storage Card\Feeds"; the root "\" plus "Feeds" gives "\Feeds".
+          string newPath = path.TrimEnd('\\') + "\\" + txtNewFolder.Text.Trim();
           Directory.CreateDirectory(newPath);
           TreeNode node = new TreeNode();
           node.Text = txtNewFolder.Text.Trim();
