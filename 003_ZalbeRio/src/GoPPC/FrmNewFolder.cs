@@ -116,8 +116,9 @@ namespace ZalbeRio.GoPPC
     #region Screen event handlers
     private void mnuDone_Click(object sender, System.EventArgs e)
     {
-      // On a modal form, setting DialogResult closes it and triggers FrmNewFolder_Closing.
-      if (txtNewFolder.Text.Length > 0)
+      // On a modal form, setting DialogResult closes it and triggers FrmNewFolder_Closing. A name
+      // of spaces alone counts as empty.
+      if (txtNewFolder.Text.Trim().Length > 0)
       {
         DialogResult = DialogResult.OK;
       }
