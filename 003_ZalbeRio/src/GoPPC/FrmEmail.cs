@@ -344,6 +344,7 @@ namespace ZalbeRio.GoPPC
 					// OK.
 					this.txtTo.Text = f.GetEmailAddresses();
 				}
+				f.Dispose();
 			}
 			catch(OutOfMemoryException)
 			{
