@@ -377,7 +377,9 @@ namespace ZalbeRio.GoPPC
 		private string AdjustString(string inString, Font font, float workingArea)
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();    
-			float strLength = CreateGraphics().MeasureString(inString, font).Width;
+			Graphics g = CreateGraphics();
+			float strLength = g.MeasureString(inString, font).Width;
+			g.Dispose();
 			if(strLength > workingArea)
 			{
 				float char2Pixels = inString.Length * workingArea / strLength;
