@@ -184,7 +184,10 @@ namespace ZalbeRio.GoPPC
 
 					g0.Clip = new Region(screenRect);
 
-					g0.FillRectangle(new SolidBrush(Color.White), screenRect);
+					SolidBrush white = new SolidBrush(Color.White);
+					g0.FillRectangle(white, screenRect);
+					white.Dispose();
+					g0.Dispose();
 
 					g.DrawImage(bmpSplash, splashRegion, splashSrc, System.Drawing.GraphicsUnit.Pixel);
 
