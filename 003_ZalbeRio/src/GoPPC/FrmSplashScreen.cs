@@ -312,7 +312,9 @@ namespace ZalbeRio.GoPPC
 
 
 
-				int txtHgt = System.Convert.ToInt32(this.CreateGraphics().MeasureString(_statusString, statusStringFont).Height);
+				Graphics measure = this.CreateGraphics();
+				int txtHgt = System.Convert.ToInt32(measure.MeasureString(_statusString, statusStringFont).Height);
+				measure.Dispose();
 
 				statusStringPos.X = splashRegion.X + 4;
 				statusStringPos.Y = splashRegion.Y + splashRegion.Height - bmpAnim.Height - txtHgt;
