@@ -332,6 +332,11 @@ namespace ZalbeRio.GoPPC
 
 				attr.SetColorKey(bmpAnim.GetPixel(0,0), bmpAnim.GetPixel(0,0));
 				
+				// The graphics of the previous orientation is released before it is replaced.
+				if (g != null)
+				{
+					g.Dispose();
+				}
 				g = this.CreateGraphics();
 
 				g.Clip = new Region(splashRegion);
