@@ -327,8 +327,12 @@ namespace ZalbeRio.GoPPC
 						settings.UpdateFile();
 					}
 				}
-				catch(Exception)
+				catch(Exception ex)
 				{
+					// The dialog stays open, since the credentials may be neither set nor saved.
+					error = "Could not save the credentials: " + ex.Message;
+					MessageBox.Show(error, "NewsGator Go! Credentials", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+					e.Cancel=true;
 				}
 			}
 		}
