@@ -703,12 +703,12 @@ namespace ZalbeRio.GoPPC
 					{
 						target = "http://www.google.com/gwt/n?_gwt_noimg=";
 						if(showImages) target += "0"; else target += "1";
-						target += "&u=" + url;
+						target += "&u=" + Uri.EscapeDataString(url);
 					}
 					// skweezing using skweezer
 					else if(squeezeWeb && squeezeMethod == 0)
 					{
-						target = "http://www.skweezer.net/skweeze.aspx?q=" + url + "&i=";
+						target = "http://www.skweezer.net/skweeze.aspx?q=" + Uri.EscapeDataString(url) + "&i=";
 						if(showImages) target += "1"; else target += "0";
 					}
 					else

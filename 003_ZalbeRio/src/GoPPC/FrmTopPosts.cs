@@ -618,12 +618,12 @@ namespace ZalbeRio.GoPPC
                             executeString = executeString + "1";
                         }
 
-                        executeString = executeString + "&u=" + urlString;
+                        executeString = executeString + "&u=" + Uri.EscapeDataString(urlString);
                     }
                     else if ((squeeze == true) && (surfmode == 0))
                     {
                         // use skweezer
-                        executeString = "http://www.skweezer.net/skweeze.aspx?q=" + urlString + "&i=";
+                        executeString = "http://www.skweezer.net/skweeze.aspx?q=" + Uri.EscapeDataString(urlString) + "&i=";
                         if (showPictures)
                         {
                             executeString = executeString + "1";
