@@ -491,6 +491,7 @@ namespace ZalbeRio.GoPPC
 							// dialog appears with the normal cursor.
 							System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 							System.Windows.Forms.Application.DoEvents();
+							folderForm.Dispose();
 							throw ex;
 						}
 					}
