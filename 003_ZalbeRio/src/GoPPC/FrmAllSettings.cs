@@ -1718,10 +1718,14 @@ namespace ZalbeRio.GoPPC
 			// exists.
 			string storageLoc = parent.MySettings.GetSetting("FeedStorage", System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName));
 			
+			// The return skips the lines below because the picker handler fills in the text and the
+			// bar itself, as in InitEnclosures.
 			if (storageLoc.Length == 0)
 			{
 				//force the user to set-up storage
 				mnuFeedsChangeStorage_Click(this, null);
+
+				return;
 			}
 			else
 			{
