@@ -81,7 +81,8 @@ namespace GoPPC.Tests
 		/// <summary>
 		/// R1, R2, R5: the newspaper view lists the folder's posts newest first across its feeds; a
 		/// tap on one shows it and queues it read for its own feed; read posts can be hidden, and a
-		/// post saved read stays read when the view opens again.
+		/// post saved read stays read when the view opens again. The last post hidden once read
+		/// leaves the one above it selected.
 		/// </summary>
 		[Fact]
 		public void RiverListsTheFolderNewestFirstAndOpensAPost()
@@ -106,14 +107,19 @@ namespace GoPPC.Tests
 				Assert.Equal("A0|A1|B1", Titles(river));
 				Close(river);
 				Assert.True(home.Form.Visible);
-				Assert.Equal("A0|A1|B1", Titles(River(home)));
+				river = River(home);
+				Assert.Equal("A0|A1|B1", Titles(river));
+				Select(river, "B1");
+				Key(Rows(river), Keys.Left);
+				Assert.Equal(Cached(home, "A", "A1").Id, Rows(river).SelectedTask);
 			}
 		}
 
 		/// <summary>
 		/// R3, R4, R8: Left and Mark Read toggle a post, Mark All marks every post read and then all
 		/// unread; closing the view saves the read posts into each feed's cache, the tree counts
-		/// and posts0.dat, with every change queued for the service.
+		/// and posts0.dat, with every change queued for the service; posts saved read and then
+		/// marked unread are saved unread.
 		/// </summary>
 		[Fact]
 		public void RiverReadMarksAreSavedToTheFeedsOnClose()
@@ -142,6 +148,14 @@ namespace GoPPC.Tests
 				Assert.Equal(1, home.Node("B").UnreadCount);
 				Assert.Equal(4, home.Form.MyGlobals.updatedPostsCollection.Count);
 				Assert.True(File.Exists(Path.Combine(folder, "posts0.dat")));
+
+				home.Tree.SelectedNode = home.Tree.Nodes[0].Nodes[0];
+				Click(home.Form, "mnuMarkFeedReadUnread_Click");
+				river = River(home);
+				Click(river, "mnuMarkAll_Click");
+				Close(river);
+				Assert.False(Cached(home, "A", "A0").Read || Cached(home, "B", "B0").Read);
+				Assert.Equal(2, home.Node("B").UnreadCount);
 			}
 		}
 

@@ -242,14 +242,14 @@ namespace ZalbeRio.GoPPC {
                     // Merge any changes to the posts                    
                     foreach (ngRiverItem riverItem in newsgatorRiver.RiverOfNews)
                     {
-                        if (riverItem.Read)
+                        if (riverItem.Persist)
                         {
                             // Only items of the feed just restored are merged, since FeedItems is
-                            // indexed by the item Id of that one feed. The merge only ever sets
-                            // Read to true.
+                            // indexed by the item Id of that one feed. A flagged item's Read state,
+                            // read or unread, is written back.
                             if (riverItem.FeedId == feedData.Id)
                             {
-                                feedData.FeedItems[riverItem.Id].Read = true;
+                                feedData.FeedItems[riverItem.Id].Read = riverItem.Read;
                             }
                         }
                     }
@@ -380,6 +380,8 @@ namespace ZalbeRio.GoPPC {
                     foreach (ngRiverItem feed in newsgatorRiver.RiverOfNews)
                     {
                         feed.Read = false;
+                        // Flagged, as below, so every feed is saved unread on close.
+                        feed.Persist = true;
                         // Updates are queued per feed id string for the store.
                         parentForm.MyGlobals.AddToUpdatedPosts(feed.FeedId.ToString(), feed);
                     }

@@ -321,11 +321,18 @@ namespace ZalbeRio.GoPPC.Controls
     public void RemoveItem(int index)
     {
       List.RemoveAt(index);
+      // A selection past the new end moves to the last item, or to none when the list is empty.
+      if(m_selectedItem >= List.Count)
+        m_selectedItem = List.Count - 1;
+      m_scrollDirty = true;
     }
 
     public void RemoveItem(TaskListItem item)
     {
       List.Remove(item);
+      if(m_selectedItem >= List.Count)
+        m_selectedItem = List.Count - 1;
+      m_scrollDirty = true;
     }
 
     public void AddItem(TaskListItem item, int totalCount)
