@@ -410,7 +410,8 @@ namespace GoPPC.Tests
 		}
 
 		/// <summary>
-		/// D5: Play hands a streaming post's stream to the device's player and counts a view.
+		/// D5: Play hands a streaming post's stream to the device's player and counts a view, for
+		/// a post opened from search results too.
 		/// </summary>
 		[Fact]
 		public void PlayStreamsTheMediaOfAStreamingPost()
@@ -428,6 +429,19 @@ namespace GoPPC.Tests
 				Assert.Equal(1, Post(list, "Live").EnclosureViewCount);
 				Close(view);
 				Close(list);
+
+				Click(home.Form, "mnuSearch_Click");
+				FrmSearch search = Opened<FrmSearch>();
+				Field<RadioButton>(search, "rdoPosts").Checked = true;
+				Field<TextBox>(search, "txtSearch").Text = "On air";
+				Click(search, "mnuSearch_Click");
+				Field<TaskListControl>(search, "lstResults").SelectedItem = 0;
+				Call(search, "ViewPost");
+				view = Field<FrmFeedItemDetail>(search, "frmFeedItemDetail");
+				Click(view, "mnuMenu_Popup");
+				Click(view, "mnuMedia_Click");
+				Assert.Equal("http://127.0.0.1/live.mp4", Opened());
+				search.Close();
 			}
 		}
 

@@ -569,7 +569,10 @@ namespace ZalbeRio.GoPPC
 
                 Shell shell = new Shell();
                 feedItem.EnclosureViewCount += 1;
-                frmHome.MyGlobals.AddToUpdatedPosts(((FrmFeedItems)parentForm).feed.Id.ToString(), feedItem);
+                if (parentForm is FrmFeedItems)
+                {
+                    frmHome.MyGlobals.AddToUpdatedPosts(((FrmFeedItems)parentForm).feed.Id.ToString(), feedItem);
+                }
 
                 // try and play media in default player
                 shell.Execute(media.StreamingUrl);
@@ -934,7 +937,11 @@ namespace ZalbeRio.GoPPC
                         if (media.StreamingUrl.StartsWith("http://"))
                         {
                             feedItem.EnclosureViewCount += 1;
-                            frmHome.MyGlobals.AddToUpdatedPosts(((FrmFeedItems)parentForm).feed.Id.ToString(), feedItem);
+                            // As in ShowCurrentPost, only a post list parent names the post's feed.
+                            if (parentForm is FrmFeedItems)
+                            {
+                                frmHome.MyGlobals.AddToUpdatedPosts(((FrmFeedItems)parentForm).feed.Id.ToString(), feedItem);
+                            }
                             // try and play media in default player
                             shell.Execute(media.StreamingUrl);
                         };
