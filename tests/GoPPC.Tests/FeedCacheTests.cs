@@ -34,7 +34,12 @@ namespace GoPPC.Tests
 			using (Home home = new Home())
 			{
 				string file = Path.Combine(home.FeedStorage, "42.xml");
-				new StoreManager(MakeFeed(), file).Store(false, true);
+				ngFeed feed = MakeFeed();
+				ngYahooMedia stream = new ngYahooMedia();
+				stream.StreamingUrl = "http://127.0.0.1/p1.mp4";
+				stream.ThumbnailUrl = "http://127.0.0.1/p1.jpg";
+				feed.FeedItems["p1"].Media.YahooMedia.Add(stream);
+				new StoreManager(feed, file).Store(false, true);
 
 				ngFeed back = StoreManager.RestorePostsFromCache(file);
 				Assert.Equal(42, back.Id);
@@ -51,6 +56,8 @@ namespace GoPPC.Tests
 				Assert.Equal(ngMediaFetch.MediaState.DOWNLOADED, p2.Media.State);
 				Assert.Equal("http://127.0.0.1/p1.mp3", p1.Media.Url);
 				Assert.Equal(1000, p1.Media.Length);
+				Assert.Equal("http://127.0.0.1/p1.mp4", ((ngYahooMedia)p1.Media.YahooMedia[0]).StreamingUrl);
+				Assert.Equal("http://127.0.0.1/p1.jpg", ((ngYahooMedia)p1.Media.YahooMedia[0]).ThumbnailUrl);
 
 				new StoreManager(MakeFeed(), file).Store(false, false);
 				back = StoreManager.RestorePostsFromCache(file);
@@ -89,6 +96,20 @@ namespace GoPPC.Tests
 				Assert.Equal(new object[] { "42:p1,R1,0;0;0" }, home.Form.MyGlobals.updatedPostsCollection.ToArray());
 				Assert.Null(home.Form.MyGlobals.GetMedia("p1"));
 			}
+		}
+
+		/// <summary>  The in-memory feed cache takes feeds again after it was cleared. </summary>
+		[Fact]
+		public void ClearedFeedCacheCachesTheNextFeed()
+		{
+			Globals globals = new Globals(10);
+			globals.AddFeedToCache(new ngFeed(), false);
+			globals.AddFeedToCache(new ngFeed(), false);
+			globals.ClearFeedCache();
+			ngFeed feed = MakeFeed(), cached = null;
+			globals.AddFeedToCache(feed, false);
+			globals.GetFeedFromCache(42, ref cached);
+			Assert.Same(feed, cached);
 		}
 
 		private static ngItem Restore(Home home)

@@ -211,6 +211,7 @@ namespace ZalbeRio.GoPPC.Utils
 		public void ClearFeedCache()
 		{
 			this.feedsCached.Clear();
+			this.feedsCachedInsertIndex = 0;
 		}
 
 		public void GetFeedFromCache(int feedId, ref ngFeed feed)

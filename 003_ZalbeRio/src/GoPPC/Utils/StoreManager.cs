@@ -385,7 +385,7 @@ namespace ZalbeRio.GoPPC.Utils
 														{
 															try 
 															{
-																streamingUrl = xmlReader.Value.ToString();
+																streamingUrl = xmlReader.GetAttribute("url").ToString();
 															}
 															catch {}
 														}
@@ -393,7 +393,7 @@ namespace ZalbeRio.GoPPC.Utils
 														{
 															try 
 															{
-																thumbnailUrl = xmlReader.Value.ToString();
+																thumbnailUrl = xmlReader.GetAttribute("url").ToString();
 															}
 															catch {}
 														}
