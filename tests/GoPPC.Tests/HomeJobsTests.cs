@@ -84,7 +84,8 @@ namespace GoPPC.Tests
 		/// H1-H4, H21: a first start logs in (a wrong password is refused once), registers the
 		/// device location, subscribes the account to NewsFeed and shows it with its posts; exit
 		/// sends the read marks; the next start skips the login, restores the cached tree and
-		/// syncs the new post in.
+		/// syncs the new post in, the menus waiting for the fetch; a start from the cache that
+		/// can't reach the service gives back the Sync key and the auto-sync.
 		/// </summary>
 		[Fact]
 		public void StartLogsInSyncsANewUserAndRestoresTheCacheOnTheNextStart()
@@ -92,6 +93,7 @@ namespace GoPPC.Tests
 			string news = Feed("/start.rss", "Start News", Posts("/start.rss", 2, 0));
 			using (Home first = new Home())
 			using (Home second = new Home())
+			using (Home third = new Home())
 			try
 			{
 				File.WriteAllText(Path.Combine(folder, "AppConfig.xml"), "<configuration><appSettings>"
@@ -120,20 +122,43 @@ namespace GoPPC.Tests
 
 				Feed("/start.rss", "Start News", SyncFixture.Item("new", "New", 0));
 				handle = second.Form.Handle;
+				service.SlowPath = "/start.rss";
 				Call(second.Form, "FrmHome_Activated", second.Form, EventArgs.Empty);
+				Assert.Equal("Cancel Sync", second.Field<MenuItem>("mnuSync").Text);
 				second.Synced();
 				Call(second.Form, "FrmHome_Closing", second.Form, new CancelEventArgs());
 				Assert.Equal(" My Feeds(1) { NewsGator News(1) { Start News(1) } }", Shape(second.Tree.Nodes));
 				Assert.Single(boxes);
+
+				string config = Path.Combine(folder, "AppConfig.xml");
+				File.WriteAllText(config, File.ReadAllText(config).Replace(":" + service.Port + "\"", ":" + SyncFixture.FreePort() + "\""));
+				handle = third.Form.Handle;
+				Call(third.Form, "FrmHome_Activated", third.Form, EventArgs.Empty);
+				third.Synced();
 			}
 			finally
 			{
+				service.SlowPath = null;
 				// A start left open keeps its AutoSyncWorker, a foreground thread, waiting.
-				foreach (Home home in new Home[] { first, second })
+				foreach (Home home in new Home[] { first, second, third })
 				{
 					typeof(FrmHome).GetField("closing", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(home.Form, true);
 					home.Field<ManualResetEvent>("autoSyncEvent").Set();
 				}
+			}
+		}
+
+		/// <summary>
+		/// H2: a start whose login is cancelled closes with its auto-sync told to stop.
+		/// </summary>
+		[Fact]
+		public void CancelledStartStopsTheAutoSync()
+		{
+			using (Home home = new Home())
+			{
+				IntPtr handle = home.Form.Handle;
+				Call(home.Form, "FrmHome_Activated", home.Form, EventArgs.Empty);
+				Assert.True(home.Field<bool>("closing"));
 			}
 		}
 
@@ -189,7 +214,8 @@ namespace GoPPC.Tests
 		}
 
 		/// <summary>
-		/// H5: Cancel Sync aborts the feed being fetched at once and gives the Sync key back.
+		/// H5: Cancel Sync aborts the feed being fetched at once and gives the Sync key back; the
+		/// Feed/Folder menu stays off while the fetch runs.
 		/// </summary>
 		[Fact]
 		public void CancelSyncAbortsTheFetch()
@@ -202,6 +228,9 @@ namespace GoPPC.Tests
 				{
 					Click(home.Form, "mnuSync_Click");
 					Until(delegate { return home.Field<TextBox>("txtStatusBar").Text.StartsWith("Slow"); });
+					Select(home, "News");
+					Click(home.Form, "mnuMenu_Popup");
+					Assert.False(home.Field<MenuItem>("mnuFeedOrFolder").Enabled);
 					DateTime cancelled = DateTime.Now.AddSeconds(1);
 					Until(delegate { return DateTime.Now > cancelled; });
 					Click(home.Form, "mnuSync_Click");

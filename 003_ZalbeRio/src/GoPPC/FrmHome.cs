@@ -698,6 +698,8 @@ namespace ZalbeRio.GoPPC
 
 						if(newUser == false)
 						{						
+							// DoSync sets okayToFetch again only when it starts the fetch worker.
+							okayToFetch = false;
 							// the offline case: get the subscription list from the cache, get the subscription updates from local storage
 							try
 							{
@@ -719,8 +721,9 @@ namespace ZalbeRio.GoPPC
 								{
 									DoSync(false, true);
 									// Closes the gate before AutoSyncWorker starts, so its first
-									// check waits for the start-up fetch to finish.
-									autoSyncEvent.Reset();
+									// check waits for the start-up fetch to finish. Without a fetch
+									// (radio off, a failed sync) nothing would open it again.
+									if(okayToFetch == true) { autoSyncEvent.Reset(); }
 								}
 
 								// a thread to wait for the auto sync interval, and then initiate a sync
@@ -733,8 +736,9 @@ namespace ZalbeRio.GoPPC
 							finally
 							{
 								// Menus are enabled here even when restoring from the cache
-								// failed.
-								EnableSync();
+								// failed; while the start-up fetch runs, FeedUpdateComplete
+								// enables them when it ends.
+								if(okayToFetch == false) { EnableSync(); }
 							}
 						}
 						else if(newUser == true)
@@ -859,6 +863,13 @@ namespace ZalbeRio.GoPPC
 
         private void FrmHome_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // AutoSyncWorker and FetchFeeds stop at their next check of this flag, after a
+            // cancelled or failed start-up too.
+            closing = true;
+			// Releases AutoSyncWorker if it is blocked on the gate, so it can see closing
+			// and exit.
+			autoSyncEvent.Set();
+
 			// a cancelled start-up does not save or sync anything
 			if(this.DialogResult != DialogResult.Cancel)
 			{
@@ -868,12 +879,6 @@ namespace ZalbeRio.GoPPC
 
                     // close the splash screen
                     CloseSplash();
-                
-                    // AutoSyncWorker and FetchFeeds stop at their next check of this flag.
-                    closing = true;
-					// Releases AutoSyncWorker if it is blocked on the gate, so it can see closing
-					// and exit.
-					autoSyncEvent.Set();
 
                     bool syncOnExit = false;
 					if(settings.GetSetting("SyncOnExit", "true").ToUpper() == "TRUE") { syncOnExit = true; }
@@ -1113,6 +1118,9 @@ namespace ZalbeRio.GoPPC
                         }
                     }
 				 }
+                 // While a fetch runs (the Sync key reads Cancel Sync) the submenu stays off,
+                 // as DisableSync left it, until EnableSync.
+                 if(mnuSync.Text.ToUpper() != "SYNC") { mnuFeedOrFolder.Enabled = false; }
 			}
 			catch(System.Exception) { mnuFeedOrFolder.Enabled = false; }
         }
@@ -1743,20 +1751,21 @@ namespace ZalbeRio.GoPPC
                     }
                 }
             }
-            else if(e.KeyCode == Keys.R)
+            else if(e.KeyCode == Keys.R && mnuSync.Text.ToUpper() == "SYNC")
             {
-                // Letter keys reuse the menu handlers, which ignore their arguments.
+                // Letter keys reuse the menu handlers, which ignore their arguments. Like the
+                // menu items DisableSync turns off, the first four do nothing while a fetch runs.
                 mnuRefreshFeed_Click(this, null);
             }
-            else if(e.KeyCode == Keys.A)
+            else if(e.KeyCode == Keys.A && mnuSync.Text.ToUpper() == "SYNC")
             {
                 mnuMarkFeedReadUnread_Click(this, null);
             }
-            else if(e.KeyCode == Keys.E)
+            else if(e.KeyCode == Keys.E && mnuSync.Text.ToUpper() == "SYNC")
             {
                 mnuFullSync_Click(this, null);
             }
-            else if(e.KeyCode == Keys.C)
+            else if(e.KeyCode == Keys.C && mnuSync.Text.ToUpper() == "SYNC")
             {
                 mnuCleanup_Click(this, null);
             }
