@@ -310,7 +310,7 @@ namespace ZalbeRio.GoPPC.Controls
               // before Start, so a quick series of selections leaves only the last pending thread
               // to set the event.
               Thread ResumeAnimationThread = new Thread( new ThreadStart(ResumeAnimateText));
-              animateCount++;            
+              Interlocked.Increment(ref animateCount);
               ResumeAnimationThread.Start();
             }						
 					}
@@ -914,8 +914,7 @@ namespace ZalbeRio.GoPPC.Controls
     {
       // Waits 2 s so that the start of the new title is readable before it begins to scroll.
       Thread.Sleep(2000);
-      animateCount--;
-      if(animateCount == 0)
+      if(Interlocked.Decrement(ref animateCount) == 0)
         activateAnimation.Set();
     }
 

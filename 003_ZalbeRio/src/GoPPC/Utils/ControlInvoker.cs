@@ -31,7 +31,9 @@ namespace ZalbeRio.GoPPC.Utils
 
 
 		Control control;
-		Queue argumentInvokeList = new Queue();
+		// Worker threads enqueue and the UI thread dequeues at the same time, so the queue is
+		// synchronized.
+		Queue argumentInvokeList = Queue.Synchronized(new Queue());
 
 		public ControlInvoker(Control control)
 		{
