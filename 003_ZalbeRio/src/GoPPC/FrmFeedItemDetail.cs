@@ -430,6 +430,7 @@ namespace ZalbeRio.GoPPC
                             clippedPost.FolderId = Convert.ToInt32(frm.treeView.SelectedNode.Tag);
                         }
                     };
+                    frm.Dispose();
                 };
 
                 if (clippedPost.FolderId != -1)
@@ -445,7 +446,9 @@ namespace ZalbeRio.GoPPC
         private StringBuilder AjustString(string inString, Font font, int space)
         {	
             StringBuilder outString = new StringBuilder();
-            float length=this.CreateGraphics().MeasureString(inString, font).Width;				
+            Graphics graphics = this.CreateGraphics();
+            float length=graphics.MeasureString(inString, font).Width;
+            graphics.Dispose();
             float aval = this.ClientSize.Width - space;
             float refStr;
 

@@ -1104,7 +1104,9 @@ namespace ZalbeRio.GoPPC
 			
 			retString  = new StringBuilder();
 			
-			stringWidth = this.CreateGraphics().MeasureString(inString, font).Width;
+			Graphics graphics = this.CreateGraphics();
+			stringWidth = graphics.MeasureString(inString, font).Width;
+			graphics.Dispose();
 			maxDisplayWidth = this.ClientSize.Width - space;
 			
 			if (stringWidth > maxDisplayWidth)
@@ -1340,6 +1342,7 @@ namespace ZalbeRio.GoPPC
 								post.FolderId = System.Convert.ToInt32 ( foldersForm.treeView.SelectedNode.Tag);
 							}
 						}
+						foldersForm.Dispose();
 					}
 					
 					if ( post.FolderId != -1 )			
@@ -1362,12 +1365,15 @@ namespace ZalbeRio.GoPPC
 				feedItem =  (ngFeedItem) feed.FeedItems[lstFeedItems.SelectedTask];
 
 				FrmEmail emailer = new FrmEmail(ref this.parentForm, Convert.ToInt64(feedItem.Id), feedItem.Title);
-				emailer.ShowDialog();
-			
-				feedItem.Emailed = true;
+				// A dialog closed without sending returns Cancel and leaves the post as it was.
+				if (emailer.ShowDialog() == DialogResult.OK)
+				{
+					feedItem.Emailed = true;
 
-				// this forces the post to be updated
-				this.persistFeed = true;
+					// this forces the post to be updated
+					this.persistFeed = true;
+				}
+				emailer.Dispose();
 			}
 			
 		}

@@ -1979,7 +1979,9 @@ namespace ZalbeRio.GoPPC
         {
             StringBuilder outString = new StringBuilder();
 
-            float actualWidth = this.CreateGraphics().MeasureString(inString, font).Width;
+            System.Drawing.Graphics graphics = this.CreateGraphics();
+            float actualWidth = graphics.MeasureString(inString, font).Width;
+            graphics.Dispose();
             float desiredWidth = this.ClientSize.Width - space;
             if(actualWidth > desiredWidth)
             {

@@ -504,6 +504,7 @@ namespace ZalbeRio.GoPPC {
                                     clip.FolderId = System.Convert.ToInt32(foldersform.treeView.SelectedNode.Tag);
                                 }    
                             }
+                            foldersform.Dispose();
                         }
 
                         // FolderId stays -1 after No, Cancel or no selection, so nothing is
@@ -529,6 +530,7 @@ namespace ZalbeRio.GoPPC {
                     // FrmEmail takes the post id as Int64.
                     FrmEmail frmemail = new FrmEmail(ref parentForm, System.Convert.ToInt64(curPost.Id), curPost.Title);
                     frmemail.ShowDialog();
+                    frmemail.Dispose();
                 }
             }
         }

@@ -1209,9 +1209,9 @@ namespace ZalbeRio.GoPPC.Controls
           curItemHeight = m_itemHeight * 2;
 
         //We need to center our text
-        SizeF measureSize = this.CreateGraphics().MeasureString(item.Title, m_fontSepTitle);
+        SizeF measureSize = g.MeasureString(item.Title, m_fontSepTitle);
         float textLengthWidth = measureSize.Width;
-        float textLengthHeight = this.CreateGraphics().MeasureString(item.Title, m_fontSepTitle).Height;
+        float textLengthHeight = measureSize.Height;
         float currentClientWidth = this.ClientSize.Width;
         // Centred on the full client width, even when the scroll bar is shown.
         int xLocation =  Convert.ToInt32((currentClientWidth - textLengthWidth) / 2);
@@ -1230,7 +1230,9 @@ namespace ZalbeRio.GoPPC.Controls
 		private StringBuilder AdjustString(string inString, Font font, int space)
 		{
 			StringBuilder toString = new StringBuilder();
-			float currentStringLength = this.CreateGraphics().MeasureString(inString, font).Width;
+			Graphics graphics = this.CreateGraphics();
+			float currentStringLength = graphics.MeasureString(inString, font).Width;
+			graphics.Dispose();
 			// currentWidth must already hold the client width. AddItem, InsertItem and OnPaint set
 			// it before any truncation runs.
 			float clientWidth = currentWidth - space;
