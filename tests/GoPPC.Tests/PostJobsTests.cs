@@ -104,7 +104,8 @@ namespace GoPPC.Tests
 				Assert.Equal("New|Post 0|Post 1", Titles(list));
 				Close(list);
 
-				Assert.True(Restored(new FrmFeedItems(home.Form, Path.Combine(home.FeedStorage, "404.xml"), 404)).IsDisposed);
+				list = Restored(new FrmFeedItems(home.Form, Path.Combine(home.FeedStorage, "404.xml"), 404));
+				Until(delegate { return list.IsDisposed; });
 			}
 		}
 
@@ -441,6 +442,7 @@ namespace GoPPC.Tests
 				Click(view, "mnuMenu_Popup");
 				Click(view, "mnuMedia_Click");
 				Assert.Equal("http://127.0.0.1/live.mp4", Opened());
+				Close(view);
 				search.Close();
 			}
 		}

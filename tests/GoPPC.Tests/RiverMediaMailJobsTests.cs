@@ -112,6 +112,7 @@ namespace GoPPC.Tests
 				Select(river, "B1");
 				Key(Rows(river), Keys.Left);
 				Assert.Equal(Cached(home, "A", "A1").Id, Rows(river).SelectedTask);
+				Close(river);
 			}
 		}
 
