@@ -692,11 +692,11 @@ namespace ZalbeRio.GoPPC
                     {
                         webAddress += "1";
                     };
-                    webAddress = webAddress + "&u=" + externalLink;
+                    webAddress = webAddress + "&u=" + Uri.EscapeDataString(externalLink);
                 }
                 else if (squeeze && (squeezeMethod == 0))
                 {
-                    webAddress = "http://www.skweezer.net/skweeze.aspx?q=" + externalLink + "&i=";
+                    webAddress = "http://www.skweezer.net/skweeze.aspx?q=" + Uri.EscapeDataString(externalLink) + "&i=";
                     if (showImages)
                     {
                         webAddress += "1";
