@@ -363,8 +363,8 @@ namespace ZalbeRio.GoPPC
 		/// </summary>
 		private void mnuDone_Click(object sender, EventArgs e)
 		{
-			// Done returns OK, the same result as a successful send.
-			this.DialogResult = DialogResult.OK;
+			// Done leaves without sending: Cancel, so the post is not flagged as e-mailed.
+			this.DialogResult = DialogResult.Cancel;
 		}
 
 		#endregion
