@@ -49,6 +49,10 @@ namespace ZalbeRio.GoPPC.Utils
 			}
 			catch(Exception)
 			{
+				// ControlInvoke never ran for this call: one queued call is taken back, so the
+				// queue and the later dequeues still pair up.
+				if (argumentInvokeList.Count > 0)
+					argumentInvokeList.Dequeue();
 			}
 		}
 
