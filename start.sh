@@ -24,5 +24,5 @@ if [ -z "${DISPLAY:-}" ]; then
 	pids+=($!)
 fi
 until curl -s -o /dev/null http://127.0.0.1:5080/feeds/news.rss; do sleep 0.5; done
-cd 003_ZalbeRio/src/GoPPC/bin/Debug/net48
+cd ZalbeRio.GoPPC/bin/Debug/net48
 MONO_IOMAP=all mono ZalbeRio.GoPPC.exe
