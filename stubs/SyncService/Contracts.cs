@@ -1,4 +1,4 @@
-// The stand-in's SOAP contracts: the five endpoints that library 001's proxies
+// The stand-in's SOAP contracts: the five endpoints that the library's proxies
 // (ZalbeRio.NewsGatorAPI.com.newsgator.services.*) call, and their data types.
 using System;
 using System.ServiceModel;

@@ -1,4 +1,4 @@
-// Stand-in for the online feed-sync service that library 001's Sync calls (PLAN.md, protocol.md).
+// Stand-in for the online feed-sync service that the library ZalbeRio.NewsGatorAPI's Sync calls.
 // Start: dotnet SyncService.dll --urls http://127.0.0.1:PORT [--data FOLDER] [--accounts FILE] [--latest VERSION] [--feeds DIR]
 // FOLDER (default: data beside the dll) gets state.json and outbox.txt; FILE (default: accounts.txt
 // beside the dll) lists "user password" lines; VERSION (default 0.0.0) is what CheckForUpdates

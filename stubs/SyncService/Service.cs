@@ -1,4 +1,4 @@
-// The stand-in's operations: every call of library 001's Sync, done on the state in Store for the
+// The stand-in's operations: every call of ZalbeRio.NewsGatorAPI.Sync, done on the state in Store for the
 // user that the Basic authorization named. Business errors are thrown as exceptions, which
 // SoapCore sends as SOAP faults (HTTP 500) with the message as faultstring. Flags that the
 // program always sends with one value are taken and not used: GetNews' markRead and clippedOnly,

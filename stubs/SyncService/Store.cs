@@ -1,4 +1,4 @@
-// The stand-in's state (protocol.md §4): accounts, locations, folders, subscriptions, posts, read
+// The stand-in's state: accounts, locations, folders, subscriptions, posts, read
 // state, clippings and reads, kept in memory and saved to state.json in the data folder; and the
 // fetching of subscribed feeds (RSS 2.0 or Atom) from their URLs.
 using System;
