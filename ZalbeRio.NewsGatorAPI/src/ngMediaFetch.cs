@@ -223,7 +223,7 @@ namespace ZalbeRio.NewsGatorAPI
 			// Flush threshold. With blockSize 1024 it is 101375; the largest offset before a read
 			// is 101374, and a 1024-byte read ends at 102398, inside the 102400-byte buffer. For
 			// any blockSize, threshold plus blockSize is blockSize * 100 - 1.
-			int blocksize = blockSize * 99 - 1;
+			int flushThreshold = blockSize * 99 - 1;
 
 			try
 			{			
@@ -304,7 +304,7 @@ namespace ZalbeRio.NewsGatorAPI
 						fs = new FileStream (localPath + "\\tmp\\" + localFile, System.IO.FileMode.Append);												
 
 						while (run && count > 0) {
-							if ( cachedBytes >= blocksize ) {
+							if ( cachedBytes >= flushThreshold ) {
 								fs.Write (buffer, 0, cachedBytes);
 								cachedBytes = 0;
 							}
