@@ -408,8 +408,7 @@ namespace ZalbeRio.NewsGatorAPI
 
 			writer.WriteStartElement("description");
 			// Description must not be null here, or Trim throws and the item is left half written.
-			string desc = feedItem.Description.Trim();
-			writer.WriteCData(desc);
+			writer.WriteCData(feedItem.Description.Trim());
 			writer.WriteEndElement();
 
 			// bool.ToString gives "True" or "False".
@@ -547,9 +546,9 @@ namespace ZalbeRio.NewsGatorAPI
 					try
 					{
 						// Each attribute is optional. A missing attribute makes the indexer return
-						// null, and the cast then throws; the empty catch keeps the default above.
-						// The same holds for every attribute read below.
-						url = ((XmlAttribute)itemNode.Attributes["url"]).Value.ToString();
+						// null, and reading its Value then throws; the empty catch keeps the default
+						// above. The same holds for every attribute read below.
+						url = itemNode.Attributes["url"].Value.ToString();
 					}
 					catch 
 					{
@@ -561,7 +560,7 @@ namespace ZalbeRio.NewsGatorAPI
 					long len = -1;
 					try
 					{
-						string strLen = ((XmlAttribute)itemNode.Attributes["length"]).Value.ToString();
+						string strLen = itemNode.Attributes["length"].Value.ToString();
 						if (strLen != null)
 							len = System.Convert.ToInt64(strLen);
 					}
@@ -572,7 +571,7 @@ namespace ZalbeRio.NewsGatorAPI
 					int state = 0; // not started
 					try
 					{
-						string strState = ((XmlAttribute)itemNode.Attributes["state"]).Value.ToString();
+						string strState = itemNode.Attributes["state"].Value.ToString();
 						if (strState != null)
 							state = System.Convert.ToInt32(strState);
 					}
@@ -584,7 +583,7 @@ namespace ZalbeRio.NewsGatorAPI
 					string type = "";
 					try
 					{
-						type = ((XmlAttribute)itemNode.Attributes["type"]).Value.ToString();
+						type = itemNode.Attributes["type"].Value.ToString();
 					}
 					catch
 					{
@@ -618,7 +617,7 @@ namespace ZalbeRio.NewsGatorAPI
                         {
                             try
                             {
-                                streamingUrl = ((XmlAttribute)mediaContentNode.Attributes["url"]).Value.ToString();
+                                streamingUrl = mediaContentNode.Attributes["url"].Value.ToString();
                             }
                             catch
                             {
@@ -629,7 +628,7 @@ namespace ZalbeRio.NewsGatorAPI
                         {
                             try
                             {
-                                thumbnailUrl = ((XmlAttribute)mediaContentNode.Attributes["url"]).Value.ToString();
+                                thumbnailUrl = mediaContentNode.Attributes["url"].Value.ToString();
                             }
                             catch
                             {
@@ -641,7 +640,7 @@ namespace ZalbeRio.NewsGatorAPI
 					string url = "";
 					try
 					{
-						url = ((XmlAttribute)itemNode.Attributes["url"]).Value.ToString();
+						url = itemNode.Attributes["url"].Value.ToString();
 					}
 					catch 
 					{
@@ -651,7 +650,7 @@ namespace ZalbeRio.NewsGatorAPI
 					long fileSize = -1;
 					try
 					{
-						fileSize = System.Convert.ToInt64(((XmlAttribute)itemNode.Attributes["fileSize"]).Value.ToString());
+						fileSize = System.Convert.ToInt64(itemNode.Attributes["fileSize"].Value.ToString());
 					}
 					catch
 					{
@@ -661,7 +660,7 @@ namespace ZalbeRio.NewsGatorAPI
 					string contentType = "";
 					try
 					{
-						contentType = ((XmlAttribute)itemNode.Attributes["type"]).Value.ToString();
+						contentType = itemNode.Attributes["type"].Value.ToString();
 					}
 					catch
 					{
@@ -671,7 +670,7 @@ namespace ZalbeRio.NewsGatorAPI
 					string medium = "";
 					try
 					{
-						medium = ((XmlAttribute)itemNode.Attributes["medium"]).Value.ToString();
+						medium = itemNode.Attributes["medium"].Value.ToString();
 					}
 					catch
 					{
@@ -680,7 +679,7 @@ namespace ZalbeRio.NewsGatorAPI
 					bool isDefault = false;
 					try
 					{
-						isDefault = System.Convert.ToBoolean(((XmlAttribute)itemNode.Attributes["isDefault"]).Value.ToString());
+						isDefault = System.Convert.ToBoolean(itemNode.Attributes["isDefault"].Value.ToString());
 					}
 					catch
 					{
@@ -689,7 +688,7 @@ namespace ZalbeRio.NewsGatorAPI
 					string expression = "";
 					try
 					{
-						expression = ((XmlAttribute)itemNode.Attributes["expression"]).Value.ToString();
+						expression = itemNode.Attributes["expression"].Value.ToString();
 					}
 					catch
 					{
@@ -698,7 +697,7 @@ namespace ZalbeRio.NewsGatorAPI
 					int bitrate = -1;
 					try
 					{
-						bitrate = System.Convert.ToInt32(((XmlAttribute)itemNode.Attributes["bitrate"]).Value.ToString());
+						bitrate = System.Convert.ToInt32(itemNode.Attributes["bitrate"].Value.ToString());
 					}
 					catch
 					{
@@ -707,7 +706,7 @@ namespace ZalbeRio.NewsGatorAPI
 					int framerate = -1;
 					try
 					{
-						framerate = System.Convert.ToInt32(((XmlAttribute)itemNode.Attributes["framerate"]).Value.ToString());
+						framerate = System.Convert.ToInt32(itemNode.Attributes["framerate"].Value.ToString());
 					}
 					catch
 					{
@@ -716,7 +715,7 @@ namespace ZalbeRio.NewsGatorAPI
 					double samplingrate = -1;
 					try
 					{
-						samplingrate = System.Convert.ToDouble(((XmlAttribute)itemNode.Attributes["samplingrate"]).Value.ToString());
+						samplingrate = System.Convert.ToDouble(itemNode.Attributes["samplingrate"].Value.ToString());
 					}
 					catch
 					{
@@ -725,7 +724,7 @@ namespace ZalbeRio.NewsGatorAPI
 					int channels = -1;
 					try
 					{
-						channels = System.Convert.ToInt32(((XmlAttribute)itemNode.Attributes["channels"]).Value.ToString());
+						channels = System.Convert.ToInt32(itemNode.Attributes["channels"].Value.ToString());
 					}
 					catch
 					{
@@ -734,7 +733,7 @@ namespace ZalbeRio.NewsGatorAPI
 					int duration = -1;
 					try
 					{
-						duration = System.Convert.ToInt32(((XmlAttribute)itemNode.Attributes["duration"]).Value.ToString());
+						duration = System.Convert.ToInt32(itemNode.Attributes["duration"].Value.ToString());
 					}
 					catch
 					{
@@ -743,7 +742,7 @@ namespace ZalbeRio.NewsGatorAPI
 					int height = -1;
 					try
 					{
-						height = System.Convert.ToInt32(((XmlAttribute)itemNode.Attributes["height"]).Value.ToString());
+						height = System.Convert.ToInt32(itemNode.Attributes["height"].Value.ToString());
 					}
 					catch
 					{
@@ -752,7 +751,7 @@ namespace ZalbeRio.NewsGatorAPI
 					int width = -1;
 					try
 					{
-						width = System.Convert.ToInt32(((XmlAttribute)itemNode.Attributes["width"]).Value.ToString());
+						width = System.Convert.ToInt32(itemNode.Attributes["width"].Value.ToString());
 					}
 					catch
 					{
@@ -761,7 +760,7 @@ namespace ZalbeRio.NewsGatorAPI
 					string lang = "";
 					try
 					{
-						lang = ((XmlAttribute)itemNode.Attributes["language"]).Value.ToString();
+						lang = itemNode.Attributes["language"].Value.ToString();
 					}
 					catch
 					{

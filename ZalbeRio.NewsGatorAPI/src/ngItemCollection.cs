@@ -92,8 +92,7 @@ namespace ZalbeRio.NewsGatorAPI {
 
 		public ngItem this[int index] {
 			get {
-				ngItem value=(ngItem) List[index];
-				return value;
+				return (ngItem) List[index];
 			}
 			set {
 				// The Id map follows the item now held at index.
@@ -108,8 +107,7 @@ namespace ZalbeRio.NewsGatorAPI {
 			get {
                 // An unknown id unboxes null and throws NullReferenceException.
                 int index = (int) keyMaps[id];
-				ngItem value=(ngItem) List[index];
-				return value;
+				return (ngItem) List[index];
 			}
 			set {
                 int index = (int) keyMaps[id] ;
