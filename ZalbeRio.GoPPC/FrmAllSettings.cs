@@ -1382,9 +1382,9 @@ namespace ZalbeRio.GoPPC
 				}
 			}
 
-			int et = Convert.ToInt32(parent.MySettings.GetSetting("SyncHour","0"));
+			int syncHour = Convert.ToInt32(parent.MySettings.GetSetting("SyncHour","0"));
 			// NumericUpDown throws if the stored hour is outside 0 to 23.
-			this.numSyncHour.Value = et;
+			this.numSyncHour.Value = syncHour;
 			
 			//set sync on start etc
 			bool bSyncOnStart = true;
