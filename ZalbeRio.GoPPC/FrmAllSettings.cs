@@ -849,20 +849,20 @@ namespace ZalbeRio.GoPPC
 							// Stored codes are 0 = off, 1 = every 15 minutes, 2 = every hour and 3
 							// = once a day. With auto sync unchecked the code is 0 whichever radio
 							// is checked. InitSync reads the same codes back.
-							int frequency = 0;
+							int frequency = (int)Globals.SyncInterval.None;
 							if (this.chkAutoSync.Checked)
 							{
 								if (this.rdoFifteenMinutes.Checked)
 								{
-									frequency = 1;
+									frequency = (int)Globals.SyncInterval.EveryFifteenMinutes;
 								}
 								else if (this.rdoEveryHour.Checked)
 								{
-									frequency = 2;
+									frequency = (int)Globals.SyncInterval.EveryHour;
 								}
 								else if (this.rdoOnceADay.Checked)
 								{
-									frequency = 3;
+									frequency = (int)Globals.SyncInterval.OnceADay;
 								}
 							}
 							parent.MySettings.SetSetting("SyncFrequency",frequency.ToString());
@@ -1358,24 +1358,24 @@ namespace ZalbeRio.GoPPC
 
 			//get the frequency option
 			int frequency = Convert.ToInt32(parent.MySettings.GetSetting("SyncFrequency","0"));
-			if (frequency == 0)
+			if (frequency == (int)Globals.SyncInterval.None)
 			{
 				this.chkAutoSync.Checked = false;
 			}
 			else
 			{
 				this.chkAutoSync.Checked = true;
-				if (frequency == 1)
+				if (frequency == (int)Globals.SyncInterval.EveryFifteenMinutes)
 				{
 					this.rdoFifteenMinutes.Checked = true;
 					this.numSyncHour.Enabled = false;
 				}
-				else if (frequency == 2)
+				else if (frequency == (int)Globals.SyncInterval.EveryHour)
 				{
 					this.rdoEveryHour.Checked = true;
 					this.numSyncHour.Enabled = false;
 				}
-				else if (frequency == 3)
+				else if (frequency == (int)Globals.SyncInterval.OnceADay)
 				{
 					this.rdoOnceADay.Checked = true;
 					this.numSyncHour.Enabled = true;
