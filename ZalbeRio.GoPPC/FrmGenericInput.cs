@@ -538,7 +538,7 @@ namespace ZalbeRio.GoPPC
 
 		private void FrmGenericInput_GotFocus(object sender, System.EventArgs e)
 		{
-			if (((object)txtInput != null))
+			if (txtInput != null)
 			{
 				txtInput.Focus();
 			}
