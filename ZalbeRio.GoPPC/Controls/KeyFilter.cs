@@ -64,12 +64,12 @@ namespace ZalbeRio.GoPPC.Controls
 
         public bool PreFilterMessage(ref Microsoft.WindowsCE.Forms.Message m)
         {
-            int num;
+            int wParam;
             // For this message type, only WParam 2 is consumed and every other value passes on.
             if (m.Msg == 0x312)
             {
-                num = ((int)m.WParam);
-                if (num != 2)
+                wParam = ((int)m.WParam);
+                if (wParam != 2)
                 {
                     return false;
                 }
@@ -80,8 +80,8 @@ namespace ZalbeRio.GoPPC.Controls
             {
                 return false;
             }
-            num = ((int)m.WParam);
-            switch (num)
+            wParam = ((int)m.WParam);
+            switch (wParam)
             {
                 // Handled keys are consumed even when no handler is subscribed, so they never
                 // reach the focused control.
