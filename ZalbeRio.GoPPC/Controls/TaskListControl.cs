@@ -644,7 +644,7 @@ namespace ZalbeRio.GoPPC.Controls
 						if (m_selectedItem > 0)
 						{
 							int index = SelectedItem - 1;
-							bool foundSep = false;
+							bool foundItem = false;
 							for(; index >= 0; --index)
 							{
 								TaskListItem item = (TaskListItem) List[index];
@@ -652,11 +652,11 @@ namespace ZalbeRio.GoPPC.Controls
 								// is a separator.
 								if(!item.Separator || index==0)
 								{
-									foundSep = true;
+									foundItem = true;
 									break;
 								}
 							}
-							if(foundSep)
+							if(foundItem)
 							{
 							SelectedItem = index;
 							m_scrollDirty = true;
@@ -680,18 +680,18 @@ namespace ZalbeRio.GoPPC.Controls
 						if (m_selectedItem < List.Count - 1)
 						{
 							int index = SelectedItem + 1;
-							bool foundSep = false;
+							bool foundItem = false;
 							for(; index < List.Count; ++index)
 							{
 								TaskListItem item = (TaskListItem) List[index];
 								if(!item.Separator)
 								{
-									foundSep = true;
+									foundItem = true;
 									break;
 								}
 							}
 							// When only separators lie below, the selection stays where it is.
-							if(!foundSep)
+							if(!foundItem)
 								break;
 							SelectedItem = index;
               
