@@ -42,10 +42,10 @@ namespace ZalbeRio.GoPPC.Controls
     private int m_thumbnailHeight = 42;
     private int m_thumbnailWidth = 56;
     
-    private int m_selectedItem = -1;
+    private int m_selectedItem = SELECTED_ITEM_NONE;
 		private bool m_scrollDirty = true;
 
-    private Globals.ScreenOrientation currentOrientation = 0;
+    private Globals.ScreenOrientation currentOrientation = Globals.ScreenOrientation.Portrait;
 
 		public const int SELECTED_ITEM_NONE = -1;
 
@@ -463,7 +463,7 @@ namespace ZalbeRio.GoPPC.Controls
 			// length is the caller's total item count, not a string length.
 			if(length > (tempLength))
 			{
-				space += 12;
+				space += Const.ScrollBarWidth;
 			}
       
 			StringBuilder adjustString = new StringBuilder();
@@ -486,7 +486,7 @@ namespace ZalbeRio.GoPPC.Controls
 
 			if(length > tempLength)
 			{
-				space += 12;
+				space += Const.ScrollBarWidth;
 			}
 
 			StringBuilder adjustString = AdjustString(target, m_fontDescription, space);
