@@ -1051,12 +1051,12 @@ namespace ZalbeRio.GoPPC.Controls
 			// Draw Title 
       if(item.ByteProgress.Length > 0)
       {
-        g.DrawString(item.Title, currentFont, (selected)?m_brushSelText:currentBrush, 18, curPos + 2);
+        g.DrawString(item.Title, currentFont, (selected)?m_brushSelText:currentBrush, Const.ColTitle, curPos + 2);
         int progressYPos = curPos + m_textHeight + 3;
         string dataProgress = item.ByteProgress;
         if(dataProgress.Length > Const.ByteProgressTextLimit)
           dataProgress = dataProgress.Substring(0, Const.ByteProgressTextLimit);
-			  g.DrawString(dataProgress, m_fontDescription, (selected)?m_brushSelText:currentBrush, 2, progressYPos);
+			  g.DrawString(dataProgress, m_fontDescription, (selected)?m_brushSelText:currentBrush, Const.ColDescription, progressYPos);
         Size controlSize = ClientSize;
         // Space for the scroll bar is always subtracted here. For example, a 240 px client width
         // puts the bar at x = 176.
@@ -1065,10 +1065,10 @@ namespace ZalbeRio.GoPPC.Controls
       }
       else
       {
-        int itemWidth = ClientSize.Width - 18;
+        int itemWidth = ClientSize.Width - Const.ColTitle;
         if(List.Count > m_maxCount)
           itemWidth -= Const.ScrollBarWidth;
-        Rectangle destRect = new Rectangle(18, curPos, itemWidth, m_textHeight * 2 + 2);        
+        Rectangle destRect = new Rectangle(Const.ColTitle, curPos, itemWidth, m_textHeight * 2 + 2);        
 			  g.DrawString(item.Title, currentFont, (selected)?m_brushSelText:currentBrush, destRect);
       }
 
@@ -1151,16 +1151,16 @@ namespace ZalbeRio.GoPPC.Controls
 				// Draw Title
 				if(item.Description.Length > 0)
 				{
-					g.DrawString(item.Title, currentFont, (selected)?m_brushSelText:currentBrush, 18, curPos + 2);
+					g.DrawString(item.Title, currentFont, (selected)?m_brushSelText:currentBrush, Const.ColTitle, curPos + 2);
 					int nDescPos = curPos+m_textHeight+3;
-					g.DrawString(item.Description, m_fontDescription, (selected)?m_brushSelText:currentBrush, 2, nDescPos);
+					g.DrawString(item.Description, m_fontDescription, (selected)?m_brushSelText:currentBrush, Const.ColDescription, nDescPos);
 				}
 				else
 				{
-					int itemWidth = ClientSize.Width - 18;
+					int itemWidth = ClientSize.Width - Const.ColTitle;
 					if(List.Count > m_maxCount)
 						itemWidth -= Const.ScrollBarWidth;
-          Rectangle destRect = new Rectangle(18, curPos, itemWidth, m_textHeight * 2 + 2);        
+          Rectangle destRect = new Rectangle(Const.ColTitle, curPos, itemWidth, m_textHeight * 2 + 2);        
 					g.DrawString(item.Title, currentFont, (selected)?m_brushSelText:currentBrush, destRect);
 				}
 
