@@ -2772,7 +2772,7 @@ namespace ZalbeRio.SmartReadPPC
 			}
 			finally
 			{
-				this.controlInvoker.Invoke(new MethodCallInvoker(this.FeedUpdateComplete), new object[]{(int)postsNotFetched});
+				this.controlInvoker.Invoke(new MethodCallInvoker(this.FeedUpdateComplete), new object[]{postsNotFetched});
 			}
 		}
 
