@@ -1228,12 +1228,12 @@ namespace ZalbeRio.SmartReadPPC
 					fs = new FileStream(fileName, FileMode.Open);
 					reader = new BinaryReader(fs, Encoding.ASCII);
 
-					string post = string.Empty;
-					while((post = reader.ReadString()).Length > 0)
+					string locationName = string.Empty;
+					while((locationName = reader.ReadString()).Length > 0)
 					{
 						// The list holds Location objects; only the names are stored.
 						Location loc = new Location();
-						loc.name = post;
+						loc.name = locationName;
 						locations.Add(loc);
 					}
 				}
