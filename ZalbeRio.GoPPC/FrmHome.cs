@@ -1178,12 +1178,12 @@ namespace ZalbeRio.GoPPC
             // "Sync".
             if(mnuSync.Text.ToUpper() == "SYNC")
             {
-                bool showPrompt = false;
+                bool suppressPrompt = false;
 				// When SupressSyncMessage is "true", the sync starts without asking for
 				// confirmation.
-				if(settings.GetSetting("SupressSyncMessage", "false").ToUpper() == "TRUE") { showPrompt = true; }
+				if(settings.GetSetting("SupressSyncMessage", "false").ToUpper() == "TRUE") { suppressPrompt = true; }
 
-				if(showPrompt)
+				if(suppressPrompt)
 				{
 					DoSync(false, false);
 				}
