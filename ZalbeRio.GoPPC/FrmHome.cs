@@ -883,18 +883,18 @@ namespace ZalbeRio.GoPPC
                     bool syncOnExit = false;
 					if(settings.GetSetting("SyncOnExit", "true").ToUpper() == "TRUE") { syncOnExit = true; }
 
-					bool syncNow = false;
+					bool phoneRadioOff = false;
 					try
 					{
 						// Same radio check as in DoSync. A switched-off phone radio skips the
 						// send.
-						syncNow = (Microsoft.WindowsMobile.Status.SystemState.PhoneRadioPresent && Microsoft.WindowsMobile.Status.SystemState.PhoneRadioOff);
+						phoneRadioOff = (Microsoft.WindowsMobile.Status.SystemState.PhoneRadioPresent && Microsoft.WindowsMobile.Status.SystemState.PhoneRadioOff);
 					}
 					catch {}
 
 					// Pending states and clippings are sent only when SyncOnExit is on and the
 					// radio is not switched off.
-					if(syncOnExit == true && syncNow == false)
+					if(syncOnExit == true && phoneRadioOff == false)
 					{
 						try
 						{
@@ -2005,14 +2005,14 @@ namespace ZalbeRio.GoPPC
         private void DoFolderSync(ngTreeNode treeNode)
         {
 			// Same radio check as in DoSync: a switched-off phone radio skips the folder sync.
-			bool syncNow = false;
+			bool phoneRadioOff = false;
 			try
 			{
-				syncNow = (Microsoft.WindowsMobile.Status.SystemState.PhoneRadioPresent && Microsoft.WindowsMobile.Status.SystemState.PhoneRadioOff);
+				phoneRadioOff = (Microsoft.WindowsMobile.Status.SystemState.PhoneRadioPresent && Microsoft.WindowsMobile.Status.SystemState.PhoneRadioOff);
 			}
 			catch {}
 
-			if(syncNow == true) { return; }
+			if(phoneRadioOff == true) { return; }
 
 			string feedStorage = settings.GetSetting("FeedStorage",Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName));
 
@@ -2153,16 +2153,16 @@ namespace ZalbeRio.GoPPC
         /// </summary>
         private void DoSync(bool fullSync, bool silent)
         {
-			// syncNow is true only when a phone radio is present and switched off; the sync is
+			// phoneRadioOff is true only when a phone radio is present and switched off; the sync is
 			// then skipped. If the state cannot be read, the sync goes ahead.
-			bool syncNow = false;
+			bool phoneRadioOff = false;
 			try
 			{
-				syncNow = (Microsoft.WindowsMobile.Status.SystemState.PhoneRadioPresent && Microsoft.WindowsMobile.Status.SystemState.PhoneRadioOff);
+				phoneRadioOff = (Microsoft.WindowsMobile.Status.SystemState.PhoneRadioPresent && Microsoft.WindowsMobile.Status.SystemState.PhoneRadioOff);
 			}
 			catch {}
 
-			if(syncNow == true) { return; }
+			if(phoneRadioOff == true) { return; }
 
             bool failure = false;
             string message = string.Empty;
@@ -3712,14 +3712,14 @@ namespace ZalbeRio.GoPPC
 		/// </summary>
 		private void FeedRefresh(ngTreeNode node, ref ngFeed feed)
 		{
-			bool syncNow = false;
+			bool phoneRadioOff = false;
 			try
 			{
-				syncNow = (Microsoft.WindowsMobile.Status.SystemState.PhoneRadioPresent && Microsoft.WindowsMobile.Status.SystemState.PhoneRadioOff);
+				phoneRadioOff = (Microsoft.WindowsMobile.Status.SystemState.PhoneRadioPresent && Microsoft.WindowsMobile.Status.SystemState.PhoneRadioOff);
 			}
 			catch {}
 
-			if(syncNow == true) { return; }
+			if(phoneRadioOff == true) { return; }
 
 			string feedStorage = settings.GetSetting("FeedStorage",Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName));
 			
@@ -3809,14 +3809,14 @@ namespace ZalbeRio.GoPPC
 		/// </summary>
 		private void ForceFeedRefresh(ngTreeNode node)
 		{
-			bool syncNow = false;
+			bool phoneRadioOff = false;
 			try
 			{
-				syncNow = (Microsoft.WindowsMobile.Status.SystemState.PhoneRadioPresent && Microsoft.WindowsMobile.Status.SystemState.PhoneRadioOff);
+				phoneRadioOff = (Microsoft.WindowsMobile.Status.SystemState.PhoneRadioPresent && Microsoft.WindowsMobile.Status.SystemState.PhoneRadioOff);
 			}
 			catch {}
 
-			if(syncNow == true) { return; }
+			if(phoneRadioOff == true) { return; }
 
 			string feedStorage = settings.GetSetting("FeedStorage",Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName));
 
