@@ -1886,12 +1886,12 @@ namespace ZalbeRio.GoPPC
             FindTreeNode(feed.Id, treFeeds.Nodes[0].Nodes, ref treeNode);
             if(treeNode != null)
             {
-				int readPosts = 0;
+				int unreadPosts = 0;
 				int totalPosts = 0;
-				GetPostCounts(feed, out readPosts, out totalPosts);
+				GetPostCounts(feed, out unreadPosts, out totalPosts);
 
-				if(treeNode.UnreadCount != readPosts) { saveChanges = true; }
-                treeNode.UnreadCount = readPosts;
+				if(treeNode.UnreadCount != unreadPosts) { saveChanges = true; }
+                treeNode.UnreadCount = unreadPosts;
 				treeNode.TotalCount = totalPosts;
                 RefreshTreeNode(treeNode);
                 UpdateFolderReadCount(treeNode);
@@ -2718,15 +2718,15 @@ namespace ZalbeRio.GoPPC
         /// </summary>
         private void UpdateFolderReadCount(ngTreeNode treeNode)
         {
-			int readCount = 0;
+			int unreadCount = 0;
             if(treeNode != null && treeNode.Feed == false)
             {
                 foreach (ngTreeNode n in treeNode.Nodes)
                 {
-                    readCount += n.UnreadCount;
+                    unreadCount += n.UnreadCount;
                 }
 
-                treeNode.UnreadCount = readCount;
+                treeNode.UnreadCount = unreadCount;
                 if(treeNode.UnreadCount > 0)
                 {
                     treeNode.Text = treeNode.Title + " (" + treeNode.UnreadCount.ToString() + ")";
@@ -2812,11 +2812,11 @@ namespace ZalbeRio.GoPPC
 					{
 						treeNode.Fetched = fetchedState;
 
-						int readCount = 0;
+						int unreadCount = 0;
 						int totalCount = 0;
-						GetPostCounts(feed, out readCount, out totalCount);
+						GetPostCounts(feed, out unreadCount, out totalCount);
 
-						treeNode.UnreadCount = readCount;
+						treeNode.UnreadCount = unreadCount;
 						treeNode.TotalCount = totalCount;
 						RefreshTreeNode(treeNode);
 						UpdateFolderReadCount(treeNode);
@@ -3766,11 +3766,11 @@ namespace ZalbeRio.GoPPC
                 if(feed.HasMedia == true) { node.Fetched = ngTreeNode.FetchedState.FetchedWithMedia; }
                 else { node.Fetched = ngTreeNode.FetchedState.Fetched; }
 
-				int readCount = 0;
+				int unreadCount = 0;
 				int totalCount = 0;
-				GetPostCounts(feed, out readCount, out totalCount);
+				GetPostCounts(feed, out unreadCount, out totalCount);
 
-				node.UnreadCount = readCount;
+				node.UnreadCount = unreadCount;
 				node.TotalCount = totalCount;
                 RefreshTreeNode(node);
                 UpdateFolderReadCount(node);
@@ -3873,11 +3873,11 @@ namespace ZalbeRio.GoPPC
 				    if(feed.HasMedia == true) { node.Fetched = ngTreeNode.FetchedState.FetchedWithMedia; }
 				    else { node.Fetched = ngTreeNode.FetchedState.Fetched; }
 					
-                    int readCount = 0;
+                    int unreadCount = 0;
                     int totalCount = 0;
-                    GetPostCounts(feed, out readCount, out totalCount);
+                    GetPostCounts(feed, out unreadCount, out totalCount);
  
-                    node.UnreadCount = readCount;
+                    node.UnreadCount = unreadCount;
                     node.TotalCount = totalCount;
                     RefreshTreeNode(node);
                     UpdateFolderReadCount(node);
@@ -3984,7 +3984,7 @@ namespace ZalbeRio.GoPPC
 
         /// <summary>
         /// Applies the server's unread list. A post that is unread locally but absent from its
-        /// feed's server entry becomes read. readCount counts the posts that stay unread and
+        /// feed's server entry becomes read. unreadCount counts the posts that stay unread and
         /// becomes the node's UnreadCount. Feeds not named in unreadPosts are not touched.
         /// </summary>
         private void MergeServerAndLocalPostState(ZalbeRio.NewsGatorAPI.com.newsgator.services.postItem.FeedMetadata[] unreadPosts)
@@ -3994,7 +3994,7 @@ namespace ZalbeRio.GoPPC
                 foreach (ZalbeRio.NewsGatorAPI.com.newsgator.services.postItem.FeedMetadata feedMetadata in unreadPosts)
                 {
                     int feedID = System.Convert.ToInt32(feedMetadata.FeedID);
-                    int readCount = 0;
+                    int unreadCount = 0;
 					string feedPath = settings.GetSetting("FeedStorage",Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName)) + "\\";
 
 					ZalbeRio.NewsGatorAPI.ngFeed feed = StoreManager.RestorePostsFromCache(feedPath, feedID);
@@ -4021,13 +4021,13 @@ namespace ZalbeRio.GoPPC
                                 }
                                 else
                                 {
-                                    readCount++;
+                                    unreadCount++;
                                 }
                             }
                         }
 
                         // store the newly updated feed
-                        if(readCount > 0)
+                        if(unreadCount > 0)
 						{
 							StoreManager store	= new StoreManager(null, ref feed, feed.Id, feedPath);
 							store.Store(false, false);
@@ -4037,7 +4037,7 @@ namespace ZalbeRio.GoPPC
 						FeedExistsInTree(feed.Id, -1, treFeeds.Nodes, ref treeNode);
 						if(treeNode != null) 
 						{ 
-							treeNode.UnreadCount = readCount; 
+							treeNode.UnreadCount = unreadCount; 
 							treeNode.TotalCount = feed.FeedItems.Count;
 							RefreshTreeNode(treeNode);
 							UpdateFolderReadCount(treeNode);
@@ -4153,16 +4153,16 @@ namespace ZalbeRio.GoPPC
 		}
 
 		/// <summary>
-		/// readCount receives the number of posts whose Read is false; callers store it as
+		/// unreadCount receives the number of posts whose Read is false; callers store it as
 		/// UnreadCount.
 		/// </summary>
-		private void GetPostCounts(ngFeed feed, out int readCount, out int totalCount)
+		private void GetPostCounts(ngFeed feed, out int unreadCount, out int totalCount)
 		{
-			readCount = 0;
+			unreadCount = 0;
 			totalCount = 0;
 			foreach (ngFeedItem post in feed.FeedItems)
 			{
-				if(post.Read == false) { readCount++; }
+				if(post.Read == false) { unreadCount++; }
 				totalCount++;
 			}
 		}
