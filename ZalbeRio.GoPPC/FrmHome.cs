@@ -2472,9 +2472,9 @@ namespace ZalbeRio.GoPPC
 					
 					while((postId = binReader.ReadString()).Length > 0)
 					{
-						int feedId = binReader.ReadInt32();
+						int folderId = binReader.ReadInt32();
 						ClippedPost clippedPost = new ClippedPost();
-						clippedPost.FolderId= feedId;
+						clippedPost.FolderId= folderId;
 						clippedPost.PostId = postId;
 						globals.AddToClippedPosts(clippedPost);
 					}
