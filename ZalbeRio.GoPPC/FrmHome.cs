@@ -459,11 +459,11 @@ namespace ZalbeRio.GoPPC
                     // The running runtime version is compared with compactFrameworkVersion field
                     // by field, and the first field that differs decides. Example: 2.0.6129.0 is
                     // lower because 6129 < 7045. A parse failure skips the warning.
-                    string[] array = compactFrameworkVersion.Split(new char[] { '.' });
-                    int appMajor = System.Convert.ToInt32(array[0]);
-                    int appMinor = System.Convert.ToInt32(array[1]);
-                    int appBuild = System.Convert.ToInt32(array[2]);
-                    int appRevision = System.Convert.ToInt32(array[3]);
+                    string[] versionParts = compactFrameworkVersion.Split(new char[] { '.' });
+                    int appMajor = System.Convert.ToInt32(versionParts[0]);
+                    int appMinor = System.Convert.ToInt32(versionParts[1]);
+                    int appBuild = System.Convert.ToInt32(versionParts[2]);
+                    int appRevision = System.Convert.ToInt32(versionParts[3]);
 
                     bool useWarning = false;
                     if (major < appMajor) { useWarning = true; }
