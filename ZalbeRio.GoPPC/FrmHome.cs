@@ -2733,7 +2733,7 @@ namespace ZalbeRio.GoPPC
                 }
                 else
                 {
-                    treeNode.Text = (string)treeNode.Title;
+                    treeNode.Text = treeNode.Title;
                 }
             }
 
@@ -3497,7 +3497,7 @@ namespace ZalbeRio.GoPPC
 					index++;
 				}
 				
-				((System.Web.Services.Protocols.WebClientProtocol)sync.postItem).Timeout = 240000;
+				sync.postItem.Timeout = 240000;
 				// The service timeout was raised to 240000 ms just before this line, so the
 				// watchdog fires at 270000 ms. The finally block then sets the timeout to 60000
 				// ms, whatever it was before.
@@ -3517,7 +3517,7 @@ namespace ZalbeRio.GoPPC
             }
 			finally
 			{
-				((System.Web.Services.Protocols.WebClientProtocol)sync.postItem).Timeout = 60000;
+				sync.postItem.Timeout = 60000;
 			} 
         }
 
@@ -4076,7 +4076,7 @@ namespace ZalbeRio.GoPPC
                     {
                         ngFeedItem feedItem = (ngFeedItem)feed.FeedItems[i];
                         System.TimeSpan ts = (System.DateTime.Now - feedItem.PubDate);
-                        if(ts.TotalDays > expireDays) { ((ZalbeRio.NewsGatorAPI.ngItem)feedItem).Read = true;
+                        if(ts.TotalDays > expireDays) { feedItem.Read = true;
 							globals.AddToUpdatedPosts(feed.Id.ToString(), feedItem); }
 
 						if(feedItem.Read == true)
@@ -4135,7 +4135,7 @@ namespace ZalbeRio.GoPPC
 				bool found = false;
 				foreach (ngFeedItem fItem in ngFeed.FeedItems)
 				{
-					if(((ngItem)fItem).Id == postId)
+					if(fItem.Id == postId)
 					{
 						feedItem = fItem;
 						
