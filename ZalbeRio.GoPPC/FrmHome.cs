@@ -2432,8 +2432,7 @@ namespace ZalbeRio.GoPPC
 					{
 						ngLocation ngl = new ngLocation();
 						ngl.Id = locationId;
-						string locationName = binReader.ReadString();
-						ngl.Name = locationName;
+						ngl.Name = binReader.ReadString();
 						locations.Add(ngl);
 					}
 				}
@@ -3749,9 +3748,7 @@ namespace ZalbeRio.GoPPC
                 }
                 else
                 {
-                    XmlElement returnValue = sync.GetNews(feed.Id, true, feed.SyncToken, false, 0, false, scrubHtml);
-                    docElement = returnValue;
-                    docElement = returnValue;
+                    docElement = sync.GetNews(feed.Id, true, feed.SyncToken, false, 0, false, scrubHtml);
                 }
 
                 feed.ThrottlePostList = maxedPostCount;
