@@ -1889,7 +1889,7 @@ namespace ZalbeRio.GoPPC
 			string optionalContent;
 			int itemCount;
 			bool sortOrdered;
-			bool isAtEnd = false;
+			bool outOfOrder = false;
 			ngMediaFetch mediaFetcher;
 			ControlInvoker invoker;
 			DateTime compareDate;
@@ -1995,14 +1995,14 @@ namespace ZalbeRio.GoPPC
 												}
 											}
 
-											// isAtEnd becomes true the first time an item lands
+											// outOfOrder becomes true the first time an item lands
 											// anywhere but the end, and it stays true.
 											// AllPostsRestored then receives it as orderReversed
 											// and rebuilds the whole list, because rows already
 											// shown no longer match the collection order.
 											if (itemCount != this.feed.FeedItems.Count)
 											{
-												isAtEnd = true; 
+												outOfOrder = true; 
 											}
 
 											if (feedItem.Media != null &&
@@ -2036,13 +2036,13 @@ namespace ZalbeRio.GoPPC
 											// heading, and out-of-order items get none until the
 											// final rebuild.
 											compareDate = DateTime.MaxValue;
-											if (itemCount > 0 && !isAtEnd)
+											if (itemCount > 0 && !outOfOrder)
 											{
 												// The previous item in sorted order decides whether
 												// this row starts a new day.
 												compareDate = feed.FeedItems[itemCount - 1].PubDate;
 											}
-											else if (isAtEnd)
+											else if (outOfOrder)
 											{
 												compareDate = DateTime.MinValue;
 											}
@@ -2474,7 +2474,7 @@ namespace ZalbeRio.GoPPC
 				if (!formThread.Equals(Thread.CurrentThread))
 				{
 					invoker = new ControlInvoker(this);
-					invoker.Invoke(new MethodCallInvoker(this.AllPostsRestored), new object[] {success, isAtEnd});
+					invoker.Invoke(new MethodCallInvoker(this.AllPostsRestored), new object[] {success, outOfOrder});
 				}
 			}
 		}
