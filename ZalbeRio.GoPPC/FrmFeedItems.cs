@@ -322,7 +322,7 @@ namespace ZalbeRio.GoPPC
 				try
 				{
 					pctIcon.Visible = true;
-					pctIcon.Image = (Image) rssBitmap;
+					pctIcon.Image = rssBitmap;
 				}
 				catch (Exception ex)
 				{
@@ -1847,7 +1847,7 @@ namespace ZalbeRio.GoPPC
 				}
 
 
-				syncFeed.Parse((XmlElement)feedData, currentPostCount, orderReversed);
+				syncFeed.Parse(feedData, currentPostCount, orderReversed);
 
 
 
@@ -2121,14 +2121,14 @@ namespace ZalbeRio.GoPPC
 											// A value of -1 marks an attribute that was absent or
 											// failed to parse. MediaAction and mnuMenu_Popup treat
 											// a ContentFilesize of 0 or less as "stream only".
-											long yContentFilesize = (long) -1;
+											long yContentFilesize = -1;
 											string yContentType = string.Empty;
 											string yContentMedium = string.Empty;
 											bool yContentIsDefault = false;
 											string yContentExpression = string.Empty;
 											int yContentBitrate = -1;
 											int yContentFramerate = -1;
-											double yContentSamplingrate = (double) -1;
+											double yContentSamplingrate = -1;
 											int yContentChannels = -1;
 											int yContentDuration = -1;
 											int yContentHeight = -1;
@@ -2371,7 +2371,7 @@ namespace ZalbeRio.GoPPC
 										else if (reader.NodeType == XmlNodeType.Element && reader.Name.ToUpper() == "ENCLOSURE")
 										{
 											string eUrl = string.Empty;
-											long eLength = (long) -1;
+											long eLength = -1;
 											string eType = string.Empty;
 											// A missing state attribute leaves 0, which is cast
 											// straight to ngMediaFetch.MediaState.
