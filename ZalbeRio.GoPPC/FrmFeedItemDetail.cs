@@ -589,7 +589,7 @@ namespace ZalbeRio.GoPPC
         {
             try
             {
-                ngItem feedItem = (ngItem)this.feedItems[this.feedItemIndex];
+                ngItem feedItem = this.feedItems[this.feedItemIndex];
                 ShowCurrentPost(feedItem);
                 this.mnuNext.Text = "Next";
                 if (!this.mnuNextPost.Enabled)
@@ -861,7 +861,7 @@ namespace ZalbeRio.GoPPC
         {
             try
             {
-                ngItem feedItem = (ngItem)this.feedItems[this.feedItemIndex];
+                ngItem feedItem = this.feedItems[this.feedItemIndex];
                 ClipPost(feedItem);
             }
             catch (System.OutOfMemoryException oome)
@@ -881,7 +881,7 @@ namespace ZalbeRio.GoPPC
             {
                 try
                 {
-                    ngItem feedItem = (ngItem)this.feedItems[this.feedItemIndex];
+                    ngItem feedItem = this.feedItems[this.feedItemIndex];
                     ViewFullPost(feedItem.Link);
                 }
                 catch (System.OutOfMemoryException oome)
@@ -906,7 +906,7 @@ namespace ZalbeRio.GoPPC
             {
                 this.mnuClipPost.Enabled = true;
 
-                ngItem feedItem = (ngItem)this.feedItems[this.feedItemIndex];
+                ngItem feedItem = this.feedItems[this.feedItemIndex];
                 if (feedItem.Clipped)
                 {
                     this.mnuClipPost.Enabled = false;
@@ -930,7 +930,7 @@ namespace ZalbeRio.GoPPC
         {
             try
             {
-                ngItem feedItem = (ngItem)this.feedItems[this.feedItemIndex];
+                ngItem feedItem = this.feedItems[this.feedItemIndex];
                 if (feedItem.Media != null)
                 {
                     if (feedItem.Media.YahooMedia.Count > 0)
