@@ -511,8 +511,8 @@ namespace ZalbeRio.GoPPC {
                         // flagged or queued.
                         if (clip.FolderId != -1) // means that they chose a folder
                         {
-                            ((ngRiverItem)curPost).Persist = true;
-                            ((ngRiverItem)curPost).Clipped = true;
+                            curPost.Persist = true;
+                            curPost.Clipped = true;
                             parentForm.MyGlobals.AddToClippedPosts(clip);
                         }
                     }
@@ -656,7 +656,7 @@ namespace ZalbeRio.GoPPC {
                 { dateString = "Yesterday"; }
                 else if (feedItem.PubDate.Year == System.DateTime.Now.Year &&
                     System.DateTime.Now.DayOfYear - feedItem.PubDate.DayOfYear < 7)
-                { dateString = ((System.DayOfWeek)feedItem.PubDate.DayOfWeek).ToString();  }
+                { dateString = feedItem.PubDate.DayOfWeek.ToString();  }
                 else
                 { dateString = feedItem.PubDate.ToShortDateString(); }
 
@@ -686,7 +686,7 @@ namespace ZalbeRio.GoPPC {
                 // Same as bShowReadPosts || !item.Read: unread posts are always listed, read ones
                 // only when the setting is on.
                 if((item.Read && bShowReadPosts != false) || !item.Read)
-                { AddFeedItemToList((ngRiverItem) item, ref dayBreak); }             
+                { AddFeedItemToList(item, ref dayBreak); }             
             }
         }
 
