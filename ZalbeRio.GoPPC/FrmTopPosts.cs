@@ -57,9 +57,9 @@ namespace ZalbeRio.GoPPC
 
                 searchFauxFeed.Title = "Search Results";
             }
-            catch (System.Exception ex1)
+            catch (System.Exception ex)
             {
-                throw ex1;
+                throw ex;
             }
         }
 
@@ -275,19 +275,19 @@ namespace ZalbeRio.GoPPC
                             Cursor.Current = Cursors.WaitCursor;
                             ViewPost();
                         }
-                        catch (OutOfMemoryException ex1)
+                        catch (OutOfMemoryException ex)
                         {
                             // Failures opening an article are logged, not shown. The log call
                             // takes the shared Offset by reference.
-                            Globals.LogException("FrmTopPosts::lstResults_KeyDown", "Could not view feed", ex1.Message, ref parentForm.MyGlobals.Offset);
+                            Globals.LogException("FrmTopPosts::lstResults_KeyDown", "Could not view feed", ex.Message, ref parentForm.MyGlobals.Offset);
                         }
-                        catch (System.IO.IOException ex1)
+                        catch (System.IO.IOException ex)
                         {
-                            Globals.LogException("FrmTopPosts::lstResults_KeyDown", "Could not view feed", ex1.Message, ref parentForm.MyGlobals.Offset);
+                            Globals.LogException("FrmTopPosts::lstResults_KeyDown", "Could not view feed", ex.Message, ref parentForm.MyGlobals.Offset);
                         }
-                        catch (Exception ex1)
+                        catch (Exception ex)
                         {
-                            Globals.LogException("FrmTopPosts::lstResults_KeyDown", "Could not view feed", ex1.Message, ref parentForm.MyGlobals.Offset);
+                            Globals.LogException("FrmTopPosts::lstResults_KeyDown", "Could not view feed", ex.Message, ref parentForm.MyGlobals.Offset);
                         }
                         finally
                         {
@@ -299,9 +299,9 @@ namespace ZalbeRio.GoPPC
                         break;
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Globals.LogException("FrmTopPosts::lstResults_KeyDown", String.Empty, ex1.Message, ref parentForm.MyGlobals.Offset);
+                Globals.LogException("FrmTopPosts::lstResults_KeyDown", String.Empty, ex.Message, ref parentForm.MyGlobals.Offset);
             }
         }
         /// <summary>
@@ -315,17 +315,17 @@ namespace ZalbeRio.GoPPC
                 Cursor.Current = Cursors.WaitCursor;
                 ViewPost();
             }
-            catch (OutOfMemoryException ex1)
+            catch (OutOfMemoryException ex)
             {
-                Globals.LogException("FrmTopPosts::lstResults_MouseUp", "Could not view feed", ex1.Message, ref parentForm.MyGlobals.Offset);
+                Globals.LogException("FrmTopPosts::lstResults_MouseUp", "Could not view feed", ex.Message, ref parentForm.MyGlobals.Offset);
             }
-            catch (System.IO.IOException ex1)
+            catch (System.IO.IOException ex)
             {
-                Globals.LogException("FrmTopPosts::lstResults_MouseUp", "Could not view feed", ex1.Message, ref parentForm.MyGlobals.Offset);
+                Globals.LogException("FrmTopPosts::lstResults_MouseUp", "Could not view feed", ex.Message, ref parentForm.MyGlobals.Offset);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Globals.LogException("FrmTopPosts::lstResults_MouseUp", "Could not view feed", ex1.Message, ref parentForm.MyGlobals.Offset);
+                Globals.LogException("FrmTopPosts::lstResults_MouseUp", "Could not view feed", ex.Message, ref parentForm.MyGlobals.Offset);
             }
             finally
             {
@@ -366,9 +366,9 @@ namespace ZalbeRio.GoPPC
         private void mnuView_Click(object sender, EventArgs e)
         {
             try { ViewPost(); }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                String msg = "Could not subscribe to feed.\r\n\r\n" + ex1.Message;
+                String msg = "Could not subscribe to feed.\r\n\r\n" + ex.Message;
                 MessageBox.Show(msg, "Add Feed", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
             }
         }
@@ -387,17 +387,17 @@ namespace ZalbeRio.GoPPC
                     DrawForm();
                     RefreshUI();
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     DrawForm();
-                    throw ex1;
+                    throw ex;
                 }
             }
-            catch (System.Net.WebException ex1)
+            catch (System.Net.WebException ex)
             {
                 // A WebException that carries a response means the server answered and rejected
                 // the call. One without a response means no connection was made.
-                if (ex1.Response != null)
+                if (ex.Response != null)
                 {
                     errMsg = "Please check your NewsGator credentials";
                 }
@@ -406,9 +406,9 @@ namespace ZalbeRio.GoPPC
                     errMsg = "Please ensure you have a network connection";
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                errMsg = "Search failed: + " + ex1.Message + "\r\n\r\nPlease try again.";
+                errMsg = "Search failed: + " + ex.Message + "\r\n\r\nPlease try again.";
             }
             finally
             {
@@ -650,11 +650,11 @@ namespace ZalbeRio.GoPPC
                     // caller must catch and show it.
                     throw new System.Exception(msg);
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     Cursor.Current = Cursors.Default;
                     Application.DoEvents();
-                    String msg = "Could not launch " + executeString + ": " + ex1.Message;
+                    String msg = "Could not launch " + executeString + ": " + ex.Message;
                     throw new System.Exception(msg);
                 }
                 finally
