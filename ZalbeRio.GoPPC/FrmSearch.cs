@@ -407,12 +407,12 @@ namespace ZalbeRio.GoPPC
                             this.RefreshUI();
 
                         }
-                        catch (Exception deee)
+                        catch (Exception ex)
                         {
                             results = false;
                             mnuSearch.Text = "Search";
                             DrawForm();
-                            throw deee;
+                            throw ex;
                         }
                     }
                     else
