@@ -576,8 +576,7 @@ namespace ZalbeRio.GoPPC
             t.FullTitle = title;
 			t.TaskID = feed.Id.ToString();
 			t.Url = feed.Link;
-			string description = feed.Description;
-			t.Description = description.Trim();
+			t.Description = feed.Description.Trim();
 			t.State = TaskListItem.state.FOLDER;
 			// Feeds are kept in descending order of title. The new item goes before the first item
 			// whose title it equals or exceeds, so inserting B into [C, A] gives [C, B, A], and a
