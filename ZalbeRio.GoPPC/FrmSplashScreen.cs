@@ -59,8 +59,7 @@ namespace ZalbeRio.GoPPC
 
 			// UCK!!! FOR DIFFERENT SCREEN RESOLUTIONS
 
-			System.Drawing.Rectangle srect = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
-			if (srect.Height == 240 ||System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height == 320)
+			if (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height == 240 ||System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height == 320)
 			{
 				bmpSplash = new System.Drawing.Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream("ZalbeRio.GoPPC.Images.splash-240x240.png"));
 			}
@@ -105,9 +104,7 @@ namespace ZalbeRio.GoPPC
 		{
 			// save current screen orientation
 
-			System.Drawing.Rectangle rect = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
-            
-			if (rect.Width > System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height) 
+			if (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width > System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height) 
 			{
 				currentOrientation = ZalbeRio.GoPPC.Utils.Globals.ScreenOrientation.Landscape;
 			}
@@ -244,9 +241,7 @@ namespace ZalbeRio.GoPPC
 			{
 				ZalbeRio.GoPPC.Utils.Globals.ScreenOrientation orientation;
 
-				System.Drawing.Rectangle rect = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
-            
-				if (rect.Width > System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height) 
+				if (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width > System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height) 
 				{
 					orientation = ZalbeRio.GoPPC.Utils.Globals.ScreenOrientation.Landscape;
 				}
@@ -276,9 +271,7 @@ namespace ZalbeRio.GoPPC
 
 				
 
-				System.Drawing.Rectangle rect = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
-            
-				if (rect.Width > bmpSplash.Width)
+				if (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width > bmpSplash.Width)
 				{
 					splashRegion.X = (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width - bmpSplash.Width) / 2;
 					splashRegion.Width = bmpSplash.Width;
@@ -289,9 +282,7 @@ namespace ZalbeRio.GoPPC
 					splashRegion.Width = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
 				}
 
-				System.Drawing.Rectangle rect1 = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
-            
-				if (rect1.Height > bmpSplash.Height)
+				if (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height > bmpSplash.Height)
 				{
 					splashRegion.Y = (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height - bmpSplash.Height) / 2;
 					splashRegion.Height = bmpSplash.Height;
