@@ -63,7 +63,7 @@ namespace ZalbeRio.GoPPC
 				if(File.Exists(file))
 				{
 					reader = new StreamReader(file);
-					xmlReader = new System.Xml.XmlTextReader(reader as TextReader);
+					xmlReader = new System.Xml.XmlTextReader(reader);
 					// External DTDs and entities in the file are not resolved.
 					xmlReader.XmlResolver = null;
 
