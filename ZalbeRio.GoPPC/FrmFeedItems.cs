@@ -779,22 +779,22 @@ namespace ZalbeRio.GoPPC
 								contentMediaOnly = true;
 						}
 
-						// The DOWNLOADED state also leaves "Play Media". These texts must stay in
+						// The COMPLETE state also leaves "Play Media". These texts must stay in
 						// step with the state branches in MediaAction.
 						if ( false == contentMediaOnly )
 						{
 							// if downloading, display "Stop Download"
-							if (feedItem.Media.State == ngMediaFetch.MediaState.DOWNLOADING)
+							if (feedItem.Media.State == ngMediaFetch.MediaState.IN_PROCESS)
 							{
 								this.mnuMedia.Text = "Stop Download";
 							}
 								//	if not downloaded, display "Get Media"
-							else if (feedItem.Media.State == ngMediaFetch.MediaState.UNDOWNLOADED)
+							else if (feedItem.Media.State == ngMediaFetch.MediaState.NOT_STARTED)
 							{
 								this.mnuMedia.Text = "Get Media";
 							}
 								//	if partial or unknown length, display "Start Download"
-							else if (feedItem.Media.State == ngMediaFetch.MediaState.PARTIAL
+							else if (feedItem.Media.State == ngMediaFetch.MediaState.STOPPED
 								|| feedItem.Media.State == ngMediaFetch.MediaState.UNKNOWN_LENGTH)
 							{
 								this.mnuMedia.Text = "Start Download";
@@ -1209,20 +1209,20 @@ namespace ZalbeRio.GoPPC
 									throw exception;
 								}
 							}
-							if (feedItem.Media.State == ngMediaFetch.MediaState.DOWNLOADING)
+							if (feedItem.Media.State == ngMediaFetch.MediaState.IN_PROCESS)
 							{
 								mediaFetcher.Stop();
 								return;
 							}
 							
 							//	Start Download
-							if (feedItem.Media.State == ngMediaFetch.MediaState.PARTIAL
+							if (feedItem.Media.State == ngMediaFetch.MediaState.STOPPED
 								|| feedItem.Media.State == ngMediaFetch.MediaState.UNKNOWN_LENGTH)
 							{
 								mediaFetcher.Start();
 								return;
 							}
-							else if (feedItem.Media.State == ngMediaFetch.MediaState.UNDOWNLOADED)
+							else if (feedItem.Media.State == ngMediaFetch.MediaState.NOT_STARTED)
 							{
 								// An existing fetcher for an undownloaded post is left alone; only
 								// a newly created one is started.
@@ -1232,7 +1232,7 @@ namespace ZalbeRio.GoPPC
 							}
 							
 							//  Play Media
-							if (feedItem.Media.State == ngMediaFetch.MediaState.DOWNLOADED)
+							if (feedItem.Media.State == ngMediaFetch.MediaState.COMPLETE)
 							{
 								// The path is built as storage folder plus backslash plus the name
 								// taken from the URL.
@@ -2006,7 +2006,7 @@ namespace ZalbeRio.GoPPC
 											}
 
 											if (feedItem.Media != null &&
-												feedItem.Media.State == ngMediaFetch.MediaState.DOWNLOADING )
+												feedItem.Media.State == ngMediaFetch.MediaState.IN_PROCESS )
 											{
 												mediaFetcher = null;
 												mediaFetcher = parentForm.MyGlobals.GetMedia(feedItem.Id);
@@ -2017,7 +2017,7 @@ namespace ZalbeRio.GoPPC
 													 * right thing.  we have to do this before we call add, because
 													 * the post gets displayed within add and this updates the state
 													 */
-													feedItem.Media.State = ngMediaFetch.MediaState.PARTIAL;
+													feedItem.Media.State = ngMediaFetch.MediaState.STOPPED;
 												}
 											}
 

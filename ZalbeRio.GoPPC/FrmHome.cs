@@ -1079,8 +1079,8 @@ namespace ZalbeRio.GoPPC
                         // Feed
                         mnuRefreshFeed.Enabled = true;
 
-                        if(((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode).Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.Fetched || 
-                           ((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode).Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FetchedWithMedia)
+                        if(((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode).Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FETCHED || 
+                           ((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode).Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.MEDIA_FETCHED)
                         {
                             mnuMarkFeedReadUnread.Enabled = true;
                         }
@@ -1211,8 +1211,8 @@ namespace ZalbeRio.GoPPC
             ZalbeRio.NewsGatorAPI.ngTreeNode node = (ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode;
             if(node != null && node.Feed == true)
             {
-                if(node.Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.Fetched || 
-					node.Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FetchedWithMedia)
+                if(node.Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FETCHED || 
+					node.Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.MEDIA_FETCHED)
                 {
                     try
                     {
@@ -1576,7 +1576,7 @@ namespace ZalbeRio.GoPPC
                 {
                     Cursor.Current = Cursors.WaitCursor;
 
-                    if (((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode).Fetched != ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.Queued)
+                    if (((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode).Fetched != ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FETCHING)
                     {
                         ForceFeedRefresh((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode);
                     }
@@ -1697,8 +1697,8 @@ namespace ZalbeRio.GoPPC
             // every feed it passes; Enter opens the feed through treFeeds_KeyDown.
             if(e.Action == TreeViewAction.ByMouse && treFeeds.SelectedNode != null && ((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode).Feed == true)
             {
-                if(((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode).Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.Fetched ||
-                    ((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode).Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FetchedWithMedia)
+                if(((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode).Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FETCHED ||
+                    ((ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode).Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.MEDIA_FETCHED)
                 {
                     try
                     {
@@ -1728,8 +1728,8 @@ namespace ZalbeRio.GoPPC
             {
                 ZalbeRio.NewsGatorAPI.ngTreeNode node = (ZalbeRio.NewsGatorAPI.ngTreeNode)treFeeds.SelectedNode;
                 if(node != null && node.Feed == true &&
-                    (node.Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.Fetched ||
-                     node.Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FetchedWithMedia))
+                    (node.Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FETCHED ||
+                     node.Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.MEDIA_FETCHED))
                 {
                     try
                     {
@@ -1939,8 +1939,8 @@ namespace ZalbeRio.GoPPC
         {
             string feedStorage = settings.GetSetting("FeedStorage",Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName));
 
-            if(node.Fetched == ngTreeNode.FetchedState.Fetched ||
-                node.Fetched == ngTreeNode.FetchedState.FetchedWithMedia)
+            if(node.Fetched == ngTreeNode.FetchedState.FETCHED ||
+                node.Fetched == ngTreeNode.FetchedState.MEDIA_FETCHED)
             {
 
                 ngFeed feed = null;
@@ -2306,7 +2306,7 @@ namespace ZalbeRio.GoPPC
 				{
 					if(n.UnreadCount != 50)
 					{
-						n.Fetched = ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.Queued;
+						n.Fetched = ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FETCHING;
 						n.DoFullFetch = true;
 					}
 				}
@@ -2788,7 +2788,7 @@ namespace ZalbeRio.GoPPC
 			{
 				if(feed != null)
 				{
-					UpdateFeedInTree(feed, ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.Fetched, treFeeds.Nodes);
+					UpdateFeedInTree(feed, ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FETCHED, treFeeds.Nodes);
 				}
 			}
 			catch(System.Exception ex)
@@ -2848,17 +2848,17 @@ namespace ZalbeRio.GoPPC
 				// The indexes refer to the order of the images added to imageListFeeds in
 				// InitializeComponent, so reordering those images changes every icon. Index 0 is
 				// used for folders.
-				if(treeNode.Fetched == ngTreeNode.FetchedState.Unsubscribed)
+				if(treeNode.Fetched == ngTreeNode.FetchedState.NOT_FETCHED)
 				{
 					treeNode.ImageIndex = 1;
 					treeNode.SelectedImageIndex = 1;
 				}
-				else if(treeNode.Fetched == ngTreeNode.FetchedState.Queued)
+				else if(treeNode.Fetched == ngTreeNode.FetchedState.FETCHING)
 				{
 					treeNode.ImageIndex = 2;
 					treeNode.SelectedImageIndex = 2;
 				}
-				else if(treeNode.Fetched == ngTreeNode.FetchedState.Fetched)
+				else if(treeNode.Fetched == ngTreeNode.FetchedState.FETCHED)
 				{
 					if(treeNode.UnreadCount > 0)
 					{
@@ -2871,12 +2871,12 @@ namespace ZalbeRio.GoPPC
 						treeNode.SelectedImageIndex = 5;
 					}
 				}
-				else if(treeNode.Fetched == ngTreeNode.FetchedState.ErrorState)
+				else if(treeNode.Fetched == ngTreeNode.FetchedState.FETCH_FAILED)
 				{
 					treeNode.ImageIndex = 4;
 					treeNode.SelectedImageIndex = 4;
 				}
-				else if(treeNode.Fetched == ngTreeNode.FetchedState.FetchedWithMedia)
+				else if(treeNode.Fetched == ngTreeNode.FetchedState.MEDIA_FETCHED)
 				{
 					if(treeNode.UnreadCount > 0)
 					{
@@ -2916,7 +2916,7 @@ namespace ZalbeRio.GoPPC
 		}
 
         /// <summary>
-        /// Collects a detached copy of every Queued feed in the subtree, depth first. A copy
+        /// Collects a detached copy of every FETCHING feed in the subtree, depth first. A copy
         /// carries only Id, FolderId, Title and DoFullFetch, so the fetch thread can read the list
         /// while the UI thread edits the tree.
         /// </summary>
@@ -2928,7 +2928,7 @@ namespace ZalbeRio.GoPPC
                 {
                     GetFeedsToFetch(treeNode.Nodes, ref feedsToFetch);
                 }
-                else if (treeNode.Fetched == ngTreeNode.FetchedState.Queued)
+                else if (treeNode.Fetched == ngTreeNode.FetchedState.FETCHING)
                 {
                     ngTreeNode tn = new ngTreeNode();
                     tn.Id = treeNode.Id;
@@ -2982,8 +2982,8 @@ namespace ZalbeRio.GoPPC
 				}
                 else if(node.Feed == true && foldersOnly == false && node.UnreadCount == 0)
                 {
-                    if(node.Fetched == ngTreeNode.FetchedState.Fetched ||
-                        node.Fetched == ngTreeNode.FetchedState.FetchedWithMedia)
+                    if(node.Fetched == ngTreeNode.FetchedState.FETCHED ||
+                        node.Fetched == ngTreeNode.FetchedState.MEDIA_FETCHED)
                     {
 						int feedId = node.Id;
                         treeNodeCollection.RemoveAt(i);
@@ -3093,15 +3093,15 @@ namespace ZalbeRio.GoPPC
                                     newTreeNoode.Title = title;
                                     // A feed that failed last time is queued again for a full
                                     // fetch.
-                                    if(newTreeNoode.Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.ErrorState)
+                                    if(newTreeNoode.Fetched == ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FETCH_FAILED)
                                     {
-                                        newTreeNoode.Fetched = ngTreeNode.FetchedState.Queued;
+                                        newTreeNoode.Fetched = ngTreeNode.FetchedState.FETCHING;
                                         newTreeNoode.DoFullFetch = true;
                                     }
 
 									// This runs after the error check, so when both apply the feed
 									// ends up queued with DoFullFetch false.
-									if(xe.Attributes["ng:updated"].Value.ToUpper() == "TRUE") { newTreeNoode.Fetched = ngTreeNode.FetchedState.Queued; newTreeNoode.DoFullFetch = false; }
+									if(xe.Attributes["ng:updated"].Value.ToUpper() == "TRUE") { newTreeNoode.Fetched = ngTreeNode.FetchedState.FETCHING; newTreeNoode.DoFullFetch = false; }
                                     
                                     newTreeNoode.Delete = false;
                                     newTreeNoode.Feed = true;
@@ -3140,7 +3140,7 @@ namespace ZalbeRio.GoPPC
 								newTreeNoode = new ngTreeNode();
 								newTreeNoode.Delete = false;
 								newTreeNoode.Feed = true;
-								newTreeNoode.Fetched = ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.Queued;
+								newTreeNoode.Fetched = ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FETCHING;
 								newTreeNoode.Id = feedId;
 								newTreeNoode.FolderId = folderId;
 								newTreeNoode.Title = title;
@@ -3345,7 +3345,7 @@ namespace ZalbeRio.GoPPC
 					{
 						// this is a RSS feed
 						newTreeNode = new ngTreeNode();
-                        newTreeNode.Fetched = ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.Unsubscribed; 
+                        newTreeNode.Fetched = ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.NOT_FETCHED; 
 						newTreeNode.Id = System.Convert.ToInt32(xe.Attributes["ng:id"].Value);
 						newTreeNode.FolderId = System.Convert.ToInt32(xe.Attributes["ng:folderId"].Value);
 						newTreeNode.Title = xe.Attributes["title"].Value.Trim().Replace("\r\n", " ").Replace("\r", " ").Replace("\n", " ");
@@ -3353,7 +3353,7 @@ namespace ZalbeRio.GoPPC
 						newTreeNode.Feed = true;
 						UpdateSplashStatus("Queueing " + newTreeNode.Title + " (" + thisFeedCount.ToString() + "/" + totalFeedCount.ToString() + ")");
                         
-						newTreeNode.Fetched = ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.Queued; 
+						newTreeNode.Fetched = ZalbeRio.NewsGatorAPI.ngTreeNode.FetchedState.FETCHING; 
                         newTreeNode.DoFullFetch = true;
 					}
 				}
@@ -3650,8 +3650,8 @@ namespace ZalbeRio.GoPPC
 							{		
 								Globals.LogException("FrmHome::ViewFeed", "error in feed refresh", ex.Message, ref globals.Offset);
 
-								if(ngFeed.HasMedia == true) { node.Fetched = ngTreeNode.FetchedState.FetchedWithMedia; }
-								else { node.Fetched = ngTreeNode.FetchedState.Fetched; }
+								if(ngFeed.HasMedia == true) { node.Fetched = ngTreeNode.FetchedState.MEDIA_FETCHED; }
+								else { node.Fetched = ngTreeNode.FetchedState.FETCHED; }
 								RefreshTreeNode(node);
 							}
 						}
@@ -3725,7 +3725,7 @@ namespace ZalbeRio.GoPPC
 			try
 			{
 				Cursor.Current = Cursors.WaitCursor;
-                node.Fetched = ngTreeNode.FetchedState.Queued;
+                node.Fetched = ngTreeNode.FetchedState.FETCHING;
 				RefreshTreeNode(node);
 				
 				txtStatusBar.Visible = true;
@@ -3760,8 +3760,8 @@ namespace ZalbeRio.GoPPC
 
                 timer.Dispose();
 
-                if(feed.HasMedia == true) { node.Fetched = ngTreeNode.FetchedState.FetchedWithMedia; }
-                else { node.Fetched = ngTreeNode.FetchedState.Fetched; }
+                if(feed.HasMedia == true) { node.Fetched = ngTreeNode.FetchedState.MEDIA_FETCHED; }
+                else { node.Fetched = ngTreeNode.FetchedState.FETCHED; }
 
 				int unreadCount = 0;
 				int totalCount = 0;
@@ -3801,7 +3801,7 @@ namespace ZalbeRio.GoPPC
 
 		/// <summary>
 		/// Deletes the cached file and fetches all posts again with an empty token. On failure the
-		/// node is marked ErrorState, which the next DoSync merge turns back into a queued full
+		/// node is marked FETCH_FAILED, which the next DoSync merge turns back into a queued full
 		/// fetch, and the user is told here.
 		/// </summary>
 		private void ForceFeedRefresh(ngTreeNode node)
@@ -3820,7 +3820,7 @@ namespace ZalbeRio.GoPPC
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                node.Fetched = ngTreeNode.FetchedState.Queued;
+                node.Fetched = ngTreeNode.FetchedState.FETCHING;
                 try
                 {
                     txtStatusBar.Visible = true;
@@ -3867,8 +3867,8 @@ namespace ZalbeRio.GoPPC
 
 				    timer.Dispose();
 
-				    if(feed.HasMedia == true) { node.Fetched = ngTreeNode.FetchedState.FetchedWithMedia; }
-				    else { node.Fetched = ngTreeNode.FetchedState.Fetched; }
+				    if(feed.HasMedia == true) { node.Fetched = ngTreeNode.FetchedState.MEDIA_FETCHED; }
+				    else { node.Fetched = ngTreeNode.FetchedState.FETCHED; }
 					
                     int unreadCount = 0;
                     int totalCount = 0;
@@ -3893,7 +3893,7 @@ namespace ZalbeRio.GoPPC
                 }
                 catch(System.Exception ex)
                 {
-					node.Fetched = ngTreeNode.FetchedState.ErrorState;
+					node.Fetched = ngTreeNode.FetchedState.FETCH_FAILED;
 					throw ex;
 				}
 			}
@@ -4492,17 +4492,17 @@ namespace ZalbeRio.GoPPC
 					if(feed.FolderId <= 0) { feed.FolderId = node.FolderId; }
 					if(feed.Title.Length == 0) { feed.Title = node.Title; }
 
-                    ngTreeNode.FetchedState fetchedState = ngTreeNode.FetchedState.ErrorState;
+                    ngTreeNode.FetchedState fetchedState = ngTreeNode.FetchedState.FETCH_FAILED;
 
                     // After Cancel Sync clears okayToFetch, each remaining feed is reported in
-                    // ErrorState without a network call. The loop still runs to the end, and the
+                    // FETCH_FAILED without a network call. The loop still runs to the end, and the
                     // progress bar does not advance for those feeds.
                     if(okayToFetch == true)
                     {
 				        Timer timer = null;
 				        try
 				        {
-					        fetchedState = ngTreeNode.FetchedState.Queued;
+					        fetchedState = ngTreeNode.FetchedState.FETCHING;
 					        controlInvoker.Invoke(new ZalbeRio.GoPPC.Utils.MethodCallInvoker(UpdateStatusBarText), new object[] { node.Title });
 					        controlInvoker.Invoke(new ZalbeRio.GoPPC.Utils.MethodCallInvoker(UpdateStatusBarProgress), new object[] {  });
 					    
@@ -4551,8 +4551,8 @@ namespace ZalbeRio.GoPPC
 
 					        feed.Parse(docElement, unreadPostCount,sortPostsDescending);
 
-					        if(feed.HasMedia == true) { fetchedState = ngTreeNode.FetchedState.FetchedWithMedia; }
-					        else { fetchedState = ngTreeNode.FetchedState.Fetched; }
+					        if(feed.HasMedia == true) { fetchedState = ngTreeNode.FetchedState.MEDIA_FETCHED; }
+					        else { fetchedState = ngTreeNode.FetchedState.FETCHED; }
 							
 							// The feed is stored on this thread before the tree is updated, so a
 							// later ViewFeed reads the new posts.
@@ -4560,7 +4560,7 @@ namespace ZalbeRio.GoPPC
 						}
 						catch(System.Exception ex)
 						{
-							fetchedState = ngTreeNode.FetchedState.ErrorState;				
+							fetchedState = ngTreeNode.FetchedState.FETCH_FAILED;				
 							Globals.LogException("FrmHome::FetchFeeds", "could not fetch feed", ex.Message, ref globals.Offset);
 						}
 						finally
@@ -4570,7 +4570,7 @@ namespace ZalbeRio.GoPPC
 					}
                     else
                     {
-                        fetchedState = ngTreeNode.FetchedState.ErrorState;				
+                        fetchedState = ngTreeNode.FetchedState.FETCH_FAILED;				
                     }
 					
 					// Reported for every feed, fetched or not. UpdateFeedInTree finds the matching
@@ -4670,7 +4670,7 @@ namespace ZalbeRio.GoPPC
 						ZalbeRio.GoPPC.Controls.TaskListItem t = frmFeedItems.FeedList.GetTaskListItem(args.Id);
 						if(t != null)
 						{
-							t.MediaState = NewsGatorAPI.ngMediaFetch.MediaState.Progress;
+							t.MediaState = NewsGatorAPI.ngMediaFetch.MediaState.IN_PROCESS;
 							t.Title = frmFeedItems.FeedList.AdjustString(t.State, t.Title, feed.FeedItems.Count);
 						}
 					}
@@ -4689,7 +4689,7 @@ namespace ZalbeRio.GoPPC
 					lock(feed.FeedItems)
 					{
 						ngFeedItem ngItem = (ngFeedItem)feed.FeedItems[args.Id];
-						ngItem.Media.State = NewsGatorAPI.ngMediaFetch.MediaState.Progress;
+						ngItem.Media.State = NewsGatorAPI.ngMediaFetch.MediaState.IN_PROCESS;
 						ngItem.Media.Length = args.FileSize;
 					}
 
@@ -4759,7 +4759,7 @@ namespace ZalbeRio.GoPPC
 						ZalbeRio.GoPPC.Controls.TaskListItem t = frmFeedItems.FeedList.GetTaskListItem(args.Id);
 						if(t != null)
 						{
-							t.MediaState = NewsGatorAPI.ngMediaFetch.MediaState.Fail;
+							t.MediaState = NewsGatorAPI.ngMediaFetch.MediaState.FAILED;
 						}
 					}
 
@@ -4776,7 +4776,7 @@ namespace ZalbeRio.GoPPC
 					lock(feed.FeedItems)
 					{
 						ngFeedItem ngItem = (ngFeedItem)feed.FeedItems[args.Id];
-						ngItem.Media.State = NewsGatorAPI.ngMediaFetch.MediaState.Fail;
+						ngItem.Media.State = NewsGatorAPI.ngMediaFetch.MediaState.FAILED;
 					}
 
 					StoreManager sm = new StoreManager(feed, xmlFileName);
@@ -4826,7 +4826,7 @@ namespace ZalbeRio.GoPPC
 						ZalbeRio.GoPPC.Controls.TaskListItem t = frmFeedItems.FeedList.GetTaskListItem(args.Id);
 						if(t != null)
 						{
-							t.MediaState = NewsGatorAPI.ngMediaFetch.MediaState.None;
+							t.MediaState = NewsGatorAPI.ngMediaFetch.MediaState.STOPPED;
 						}
 					}
 
@@ -4843,7 +4843,7 @@ namespace ZalbeRio.GoPPC
 					lock(feed.FeedItems)
 					{
 						ngFeedItem ngItem = (ngFeedItem)feed.FeedItems[args.Id];
-						ngItem.Media.State = NewsGatorAPI.ngMediaFetch.MediaState.None;
+						ngItem.Media.State = NewsGatorAPI.ngMediaFetch.MediaState.STOPPED;
 					}
 
 					StoreManager sm = new StoreManager(feed, xmlFileName);
@@ -4879,7 +4879,7 @@ namespace ZalbeRio.GoPPC
 						ZalbeRio.GoPPC.Controls.TaskListItem t = frmFeedItems.FeedList.GetTaskListItem(args.Id);
 						if(t != null)
 						{
-							t.MediaState = NewsGatorAPI.ngMediaFetch.MediaState.Local;
+							t.MediaState = NewsGatorAPI.ngMediaFetch.MediaState.COMPLETE;
 							t.Progress = 100;
 							t.ByteProgress = CreateByteString(args.FileSize) + "/" + args.FileSizeString;
 							// With read posts hidden, the item leaves the list, because the post
@@ -4907,7 +4907,7 @@ namespace ZalbeRio.GoPPC
 					lock(feed.FeedItems)
 					{
 						ngFeedItem ngItem = (ngFeedItem)feed.FeedItems[args.Id];
-						ngItem.Media.State = NewsGatorAPI.ngMediaFetch.MediaState.Local;
+						ngItem.Media.State = NewsGatorAPI.ngMediaFetch.MediaState.COMPLETE;
 						ngItem.Media.Length = args.FileSize;
 						// A finished download counts as reading the post, and the change is queued
 						// for the server.

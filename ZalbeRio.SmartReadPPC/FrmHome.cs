@@ -728,7 +728,7 @@ namespace ZalbeRio.SmartReadPPC
 		private void mnuView_Click(object sender, System.EventArgs e)
 		{
 			ngTreeNode node = (ngTreeNode)this.treFeeds.SelectedNode;
-			if(node != null && node.Feed == true && node.Fetched == ngTreeNode.FetchedState.Fetched)
+			if(node != null && node.Feed == true && node.Fetched == ngTreeNode.FetchedState.FETCHED)
 			{
 				try
 				{
@@ -873,7 +873,7 @@ namespace ZalbeRio.SmartReadPPC
 			// not. Enter opens it in treFeeds_KeyDown.
 			if(e.Action == TreeViewAction.ByMouse)
 			{
-				if(this.treFeeds.SelectedNode != null && ((ngTreeNode)this.treFeeds.SelectedNode).Feed && ((ngTreeNode)this.treFeeds.SelectedNode).Fetched == ngTreeNode.FetchedState.Fetched)
+				if(this.treFeeds.SelectedNode != null && ((ngTreeNode)this.treFeeds.SelectedNode).Feed && ((ngTreeNode)this.treFeeds.SelectedNode).Fetched == ngTreeNode.FetchedState.FETCHED)
 				{
 					try
 					{
@@ -897,7 +897,7 @@ namespace ZalbeRio.SmartReadPPC
 			if(e.KeyCode == Keys.Enter)
 			{
 				node = (ngTreeNode)this.treFeeds.SelectedNode;
-				if(node != null && node.Feed == true && node.Fetched == ngTreeNode.FetchedState.Fetched)
+				if(node != null && node.Feed == true && node.Fetched == ngTreeNode.FetchedState.FETCHED)
 				{
 					try
 					{
@@ -995,7 +995,7 @@ namespace ZalbeRio.SmartReadPPC
 		{
 			string appPath = this.settings.GetSetting("FeedStorage", Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName));
 
-			if(node.Fetched == ngTreeNode.FetchedState.Fetched)
+			if(node.Fetched == ngTreeNode.FetchedState.FETCHED)
 			{
 				ngFeed feed = null;
 				this.globals.GetFeedFromCache(node.Id, ref feed);
@@ -1674,7 +1674,7 @@ namespace ZalbeRio.SmartReadPPC
 			{
 				if(feed != null)
 				{
-					UpdateFeedInTree(feed, ngTreeNode.FetchedState.Fetched, this.treFeeds.Nodes);
+					UpdateFeedInTree(feed, ngTreeNode.FetchedState.FETCHED, this.treFeeds.Nodes);
 				}
 			}
 			catch
@@ -1734,7 +1734,7 @@ namespace ZalbeRio.SmartReadPPC
 					treeNode.ImageIndex = 2;
 					treeNode.SelectedImageIndex = 2;
 				}
-				else if(treeNode.Fetched == ngTreeNode.FetchedState.Fetched)
+				else if(treeNode.Fetched == ngTreeNode.FetchedState.FETCHED)
 				{
 					treeNode.ImageIndex = 3;
 					treeNode.SelectedImageIndex = 3;
@@ -1810,7 +1810,7 @@ namespace ZalbeRio.SmartReadPPC
 				{
 					treeNodeCollection.RemoveAt(i);
 				}
-				else if(node.Feed == true && !foldersOnly && node.UnreadCount == 0 && node.Fetched == ngTreeNode.FetchedState.Fetched)
+				else if(node.Feed == true && !foldersOnly && node.UnreadCount == 0 && node.Fetched == ngTreeNode.FetchedState.FETCHED)
 				{
 					treeNodeCollection.RemoveAt(i);
 
@@ -2071,7 +2071,7 @@ namespace ZalbeRio.SmartReadPPC
 					if(unreadCount > 0)
 					{
 						node = new ngTreeNode();
-						node.Fetched = ngTreeNode.FetchedState.Fetched;
+						node.Fetched = ngTreeNode.FetchedState.FETCHED;
 						node.Id = Convert.ToInt32(xe.Attributes["ng:id"].Value);
 						node.FolderId = Convert.ToInt32(xe.Attributes["ng:folderId"].Value);
 						node.Title = xe.Attributes["title"].Value;
@@ -2427,7 +2427,7 @@ namespace ZalbeRio.SmartReadPPC
 
 					t.Dispose();
 
-					node.Fetched = ngTreeNode.FetchedState.Fetched;
+					node.Fetched = ngTreeNode.FetchedState.FETCHED;
 
 					int newCount = this.GetUnreadPostCount(feed);
 					node.UnreadCount = newCount;
@@ -2969,7 +2969,7 @@ namespace ZalbeRio.SmartReadPPC
 						t.Dispose();
 						postsNotFetched = postsNotFetched + feed.OverMaxPostCount;
 
-						newFetchedState = ngTreeNode.FetchedState.Fetched;
+						newFetchedState = ngTreeNode.FetchedState.FETCHED;
 
 						StoreFeed(appPath, ref feed);
 					}

@@ -272,14 +272,14 @@ namespace ZalbeRio.GoPPC.Controls
               
 
             // The previous selection may still show a scrolled substring, so its truncated title
-            // is rebuilt from FullTitle. Media items in state mfsNone keep their title
+            // is rebuilt from FullTitle. Media items in state NOT_STARTED keep their title
             // untruncated, as in AddItem.
             if(m_selectedItem >= 0 && m_selectedItem != value)
             {
               if(m_selectedItem < List.Count)
               {
                 TaskListItem listItem = (TaskListItem)List[m_selectedItem];
-                if((listItem.HasMedia == false)||(listItem.HasMedia && listItem.MediaState != ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.mfsNone))
+                if((listItem.HasMedia == false)||(listItem.HasMedia && listItem.MediaState != ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.NOT_STARTED))
                 {
                   listItem.Title = AdjustString(listItem.State, listItem.FullTitle, List.Count);                  
                 }
@@ -342,7 +342,7 @@ namespace ZalbeRio.GoPPC.Controls
       // drawn wrapped in a two-line rectangle.
       if(item.Description.Length > 0)
       {        
-        if((item.HasMedia == false)||(item.HasMedia && item.MediaState != ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.mfsNone))
+        if((item.HasMedia == false)||(item.HasMedia && item.MediaState != ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.NOT_STARTED))
         {
           item.Title= AdjustString(item.State, item.Title, totalCount);          
         }
@@ -384,7 +384,7 @@ namespace ZalbeRio.GoPPC.Controls
       currentWidth = base.ClientSize.Width;
       if(item.Description.Length > 0)
       {        
-        if((item.HasMedia == false)||(item.HasMedia && item.MediaState != ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.mfsNone))
+        if((item.HasMedia == false)||(item.HasMedia && item.MediaState != ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.NOT_STARTED))
         {
           item.Title= AdjustString(item.State, item.Title, totalCount);          
         }
@@ -1017,7 +1017,7 @@ namespace ZalbeRio.GoPPC.Controls
     {
 			SolidBrush currentBrush = null;
 			Font currentFont = m_fontTitle;			
-			currentBrush = ((item.State == TaskListItem.state.READ_ENABLED) || (item.State == TaskListItem.state.READ_DISABLED) || (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.mfsComplete))?m_brushClosedText:m_brushText;						
+			currentBrush = ((item.State == TaskListItem.state.READ_ENABLED) || (item.State == TaskListItem.state.READ_DISABLED) || (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.COMPLETE))?m_brushClosedText:m_brushText;						
 
       int itemWidth = 0;
       Rectangle destRect;
@@ -1046,7 +1046,7 @@ namespace ZalbeRio.GoPPC.Controls
     {
 			SolidBrush currentBrush = null;
 			Font currentFont = m_fontTitle;			
-			currentBrush = ((item.State == TaskListItem.state.READ_ENABLED) || (item.State == TaskListItem.state.READ_DISABLED) || (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.mfsComplete))?m_brushClosedText:m_brushText;						
+			currentBrush = ((item.State == TaskListItem.state.READ_ENABLED) || (item.State == TaskListItem.state.READ_DISABLED) || (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.COMPLETE))?m_brushClosedText:m_brushText;						
 
 			// Draw Title 
       if(item.ByteProgress.Length > 0)
@@ -1061,7 +1061,7 @@ namespace ZalbeRio.GoPPC.Controls
         // Space for the scroll bar is always subtracted here. For example, a 240 px client width
         // puts the bar at x = 176.
         int progressXPos = controlSize.Width - Const.ProgressWidth - Const.ScrollBarWidth - 4;
-        DrawProgress(g, item.Progress, !(item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.mfsComplete), progressXPos, progressYPos);
+        DrawProgress(g, item.Progress, !(item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.COMPLETE), progressXPos, progressYPos);
       }
       else
       {
@@ -1081,23 +1081,23 @@ namespace ZalbeRio.GoPPC.Controls
 
 				iconIndex = 5;
 			}
-      else if (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.mfsNone)
+      else if (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.NOT_STARTED)
       {
         iconIndex =0 ;
       }
-			else if (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.mfsInProcess)
+			else if (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.IN_PROCESS)
 			{
         iconIndex =1;
 			}
-			else if (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.mfsComplete)
+			else if (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.COMPLETE)
 			{
         iconIndex =2;
 			}
-			else if (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.mfsFailed)
+			else if (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.FAILED)
 			{
         iconIndex =3;
 			}
-      else if (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.mfsCanceled)
+      else if (item.MediaState == ZalbeRio.NewsGatorAPI.ngMediaFetch.MediaState.STOPPED)
       {
         iconIndex = 4;
       }

@@ -346,7 +346,7 @@ namespace ZalbeRio.GoPPC.Utils
 		/// <summary>  Only these feeds have posts in the cache; FrmHome opens no other. </summary>
 		private static bool IsFetched(ngTreeNode node)
 		{
-			return node.Fetched == ngTreeNode.FetchedState.Fetched || node.Fetched == ngTreeNode.FetchedState.FetchedWithMedia;
+			return node.Fetched == ngTreeNode.FetchedState.FETCHED || node.Fetched == ngTreeNode.FetchedState.MEDIA_FETCHED;
 		}
 
 		/// <summary>

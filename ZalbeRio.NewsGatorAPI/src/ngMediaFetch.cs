@@ -26,19 +26,11 @@ namespace ZalbeRio.NewsGatorAPI
 		#region Local Enumerators
 		/// <summary>
 		/// Apart from NOT_STARTED, each value is a distinct power of two. The integer values are
-		/// written to the feed cache. The program's other names for the same states: not yet
-		/// downloaded UNDOWNLOADED, mfsNone; downloading Progress, DOWNLOADING, mfsInProcess;
-		/// stopped, to be resumed, None, PARTIAL, mfsCanceled; failed Fail, mfsFailed; done Local,
-		/// DOWNLOADED, mfsComplete. UNKNOWN_LENGTH (resumable, size unknown) and NOMEDIA (a list
-		/// row without media) mean states of their own.
+		/// written to the feed cache. STOPPED is a download stopped, to be resumed; UNKNOWN_LENGTH
+		/// one that can be resumed but whose size is unknown; NOMEDIA a list row without media.
 		/// </summary>
 		public enum MediaState {
 			NOT_STARTED = 0, COMPLETE = 1, DELETED=2, STOPPED=4, FAILED=8, IN_PROCESS=16,
-			UNDOWNLOADED = NOT_STARTED, mfsNone = NOT_STARTED,
-			Progress = IN_PROCESS, DOWNLOADING = IN_PROCESS, mfsInProcess = IN_PROCESS,
-			None = STOPPED, PARTIAL = STOPPED, mfsCanceled = STOPPED,
-			Fail = FAILED, mfsFailed = FAILED,
-			Local = COMPLETE, DOWNLOADED = COMPLETE, mfsComplete = COMPLETE,
 			UNKNOWN_LENGTH = 32, NOMEDIA = 64}
 		
 		#endregion

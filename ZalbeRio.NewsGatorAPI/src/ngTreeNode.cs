@@ -63,13 +63,11 @@ namespace ZalbeRio.NewsGatorAPI
 
 		#region Lcoal Enumerators
 		/// <summary>
-		/// The program names the same states Unsubscribed (a new feed node, not yet queued),
-		/// Queued (waiting for or in its fetch), Fetched, ErrorState and FetchedWithMedia. The
-		/// integer values are written to folders.opml.
+		/// NOT_FETCHED is a new feed node, not yet queued; FETCHING one waiting for or in its
+		/// fetch. The integer values are written to folders.opml.
 		/// </summary>
 		public enum FetchedState {
-			NOT_FETCHED=0, FETCHING=1, FETCHED=2, FETCH_FAILED=3, FETCHED_NO_UNREAD=4, MEDIA_FETCHED=5,
-			Unsubscribed=NOT_FETCHED, Queued=FETCHING, Fetched=FETCHED, ErrorState=FETCH_FAILED, FetchedWithMedia=MEDIA_FETCHED}
+			NOT_FETCHED=0, FETCHING=1, FETCHED=2, FETCH_FAILED=3, FETCHED_NO_UNREAD=4, MEDIA_FETCHED=5}
 		#endregion
 		#region Class Level Variables
 

@@ -11,8 +11,8 @@ namespace GoPPC.Tests
 			ngFeed feed = new ngFeed();
 			feed.Id = 42;
 			feed.Title = "Podcast";
-			feed.FeedItems.Add(MakeItem("p1", false, false, ngMediaFetch.MediaState.PARTIAL));
-			feed.FeedItems.Add(MakeItem("p2", true, true, ngMediaFetch.MediaState.DOWNLOADED));
+			feed.FeedItems.Add(MakeItem("p1", false, false, ngMediaFetch.MediaState.STOPPED));
+			feed.FeedItems.Add(MakeItem("p2", true, true, ngMediaFetch.MediaState.COMPLETE));
 			return feed;
 		}
 
@@ -52,8 +52,8 @@ namespace GoPPC.Tests
 				Assert.False(p1.Read);
 				Assert.True(p2.Read);
 				Assert.True(p2.Clipped);
-				Assert.Equal(ngMediaFetch.MediaState.PARTIAL, p1.Media.State);
-				Assert.Equal(ngMediaFetch.MediaState.DOWNLOADED, p2.Media.State);
+				Assert.Equal(ngMediaFetch.MediaState.STOPPED, p1.Media.State);
+				Assert.Equal(ngMediaFetch.MediaState.COMPLETE, p2.Media.State);
 				Assert.Equal("http://127.0.0.1/p1.mp3", p1.Media.Url);
 				Assert.Equal(1000, p1.Media.Length);
 				Assert.Equal("http://127.0.0.1/p1.mp4", ((ngYahooMedia)p1.Media.YahooMedia[0]).StreamingUrl);
@@ -67,8 +67,8 @@ namespace GoPPC.Tests
 
 		/// <summary>
 		/// A download's start, stop and completion reach the feed file in the states that the
-		/// post list's media menu acts on: stop leaves a download it resumes (PARTIAL), and
-		/// completion one it plays (DOWNLOADED), read, queued for the server and no longer
+		/// post list's media menu acts on: stop leaves a download it resumes (STOPPED), and
+		/// completion one it plays (COMPLETE), read, queued for the server and no longer
 		/// registered.
 		/// </summary>
 		[Fact]
@@ -77,21 +77,21 @@ namespace GoPPC.Tests
 			using (Home home = new Home())
 			{
 				ngFeed feed = MakeFeed();
-				feed.FeedItems["p1"].Media.State = ngMediaFetch.MediaState.UNDOWNLOADED;
+				feed.FeedItems["p1"].Media.State = ngMediaFetch.MediaState.NOT_STARTED;
 				new StoreManager(feed, Path.Combine(home.FeedStorage, "42.xml")).Store(false, true);
 				ngMediaFetch fetch = new ngMediaFetch(42, "p1", home.FeedStorage, "p1.mp3", "http://127.0.0.1/p1.mp3", 1000);
 				home.Form.MyGlobals.AddMedia("p1", fetch);
 				MediaArgs args = new MediaArgs("p1", 42, 1000, "1000", 0, "0 bps", "http://127.0.0.1/p1.mp3");
 
 				home.Form.DownloadStart(args);
-				Assert.Equal(ngMediaFetch.MediaState.DOWNLOADING, Restore(home).Media.State);
+				Assert.Equal(ngMediaFetch.MediaState.IN_PROCESS, Restore(home).Media.State);
 
 				home.Form.DownloadStop(args);
-				Assert.Equal(ngMediaFetch.MediaState.PARTIAL, Restore(home).Media.State);
+				Assert.Equal(ngMediaFetch.MediaState.STOPPED, Restore(home).Media.State);
 
 				home.Form.DownloadComplete(args);
 				ngItem p1 = Restore(home);
-				Assert.Equal(ngMediaFetch.MediaState.DOWNLOADED, p1.Media.State);
+				Assert.Equal(ngMediaFetch.MediaState.COMPLETE, p1.Media.State);
 				Assert.True(p1.Read);
 				Assert.Equal(new object[] { "42:p1,R1,0;0;0" }, home.Form.MyGlobals.updatedPostsCollection.ToArray());
 				Assert.Null(home.Form.MyGlobals.GetMedia("p1"));

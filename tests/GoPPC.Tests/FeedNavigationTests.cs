@@ -25,13 +25,13 @@ namespace GoPPC.Tests
 			ngTreeNode root = Node(0, false, ngTreeNode.FetchedState.NOT_FETCHED);
 			ngTreeNode a = Node(100, false, ngTreeNode.FetchedState.NOT_FETCHED);
 			ngTreeNode b = Node(200, false, ngTreeNode.FetchedState.NOT_FETCHED);
-			a.Nodes.Add(Node(1, true, ngTreeNode.FetchedState.Fetched));
-			a.Nodes.Add(Node(2, true, ngTreeNode.FetchedState.Queued));
-			b.Nodes.Add(Node(3, true, ngTreeNode.FetchedState.FetchedWithMedia));
+			a.Nodes.Add(Node(1, true, ngTreeNode.FetchedState.FETCHED));
+			a.Nodes.Add(Node(2, true, ngTreeNode.FetchedState.FETCHING));
+			b.Nodes.Add(Node(3, true, ngTreeNode.FetchedState.MEDIA_FETCHED));
 			root.Nodes.Add(a);
 			root.Nodes.Add(b);
-			root.Nodes.Add(Node(4, true, ngTreeNode.FetchedState.Fetched));
-			root.Nodes.Add(Node(5, true, ngTreeNode.FetchedState.ErrorState));
+			root.Nodes.Add(Node(4, true, ngTreeNode.FetchedState.FETCHED));
+			root.Nodes.Add(Node(5, true, ngTreeNode.FetchedState.FETCH_FAILED));
 			home.Tree.Nodes.Add(root);
 		}
 

@@ -110,7 +110,7 @@ namespace GoPPC.Tests
 				Assert.Contains("NewsGator Go! Sync", boxes);
 				Assert.Equal(" My Feeds(2) { NewsGator News(2) { Start News(2) } }", Shape(first.Tree.Nodes));
 				ngTreeNode feed = first.Node("Start News");
-				Assert.Equal(ngTreeNode.FetchedState.Fetched, feed.Fetched);
+				Assert.Equal(ngTreeNode.FetchedState.FETCHED, feed.Fetched);
 				Assert.True(Cached(first, feed.Id));
 				Assert.Equal("NGMobile-" + System.Net.Dns.GetHostName(), first.Form.MySync.Location.Name);
 				Assert.True(File.Exists(Path.Combine(folder, "locations.dat")));
@@ -236,7 +236,7 @@ namespace GoPPC.Tests
 					Click(home.Form, "mnuSync_Click");
 					home.Synced();
 					Assert.True(DateTime.Now - cancelled < TimeSpan.FromSeconds(3));
-					Assert.Equal(ngTreeNode.FetchedState.ErrorState, home.Node("Slow").Fetched);
+					Assert.Equal(ngTreeNode.FetchedState.FETCH_FAILED, home.Node("Slow").Fetched);
 				}
 				finally
 				{

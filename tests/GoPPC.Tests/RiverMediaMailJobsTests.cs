@@ -315,7 +315,7 @@ namespace GoPPC.Tests
 					Click(list, "mnuMedia_Click");
 					string part = Path.Combine(Path.Combine(storage, "tmp"), "ep.mp3");
 					Until(delegate { return File.Exists(part) && new FileInfo(part).Length > 0; });
-					Assert.Equal(ngMediaFetch.MediaState.DOWNLOADING, Cached(home, "Pod", "Episode").Media.State);
+					Assert.Equal(ngMediaFetch.MediaState.IN_PROCESS, Cached(home, "Pod", "Episode").Media.State);
 					Assert.Equal("Stop Download", MediaText(list));
 					Click(list, "mnuMedia_Click");
 					Assert.Equal(ngMediaFetch.MediaState.STOPPED, Rows(list).GetTaskListItem(id).MediaState);
